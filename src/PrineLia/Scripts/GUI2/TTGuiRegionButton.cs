@@ -1,0 +1,12 @@
+using UnityEngine;
+
+
+
+
+
+public class TTGuiRegionButton : TTGuiButton
+{
+
+    public ServerRegion itsRegion;
+
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using Conductor;
+using UnityEngine.EventSystems;
+
+public class TTGuiSwipeModeSwitcher : TTGuiGestureHandler
+{
+}

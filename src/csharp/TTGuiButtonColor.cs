@@ -1,0 +1,60 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using TMPro;
+using System;
+
+public class TTGuiButtonColor : TTGuiControl {
+
+    public Action<TTGuiButtonColor> EventPressed;
+    public Action EventReleased;
+	public bool itsIsToggle;
+	public Sprite itsSpriteToggled;
+    private Sprite itsSpriteDefault;
+    
+    public bool itsIsToggled;
+    public bool itsCanBeUntoggled = true;
+    private Image itsButtonImage;
+    private Image itsIconImage;
+
+	public override void StartInternal() {
+        itsIconImage = transform.Find("Icon").GetComponent<Image>();
+        itsIconImage.color = Color.white;
+        itsSpriteDefault = itsIconImage.sprite;
+        base.StartInternal();
+		SetToggled(false);
+
+	}
+
+	public void Press(PointerEventData theData) {
+        if (GetToggled() && !itsCanBeUntoggled) {
+            return;
+        }
+        SetToggled(!GetToggled());
+
+		if (EventPressed != null)
+			EventPressed (this);
+	}
+
+	public void SetToggled (bool theToggled) {
+		itsIsToggled = theToggled;
+		if (theToggled) {
+			if (itsSpriteToggled != null)
+				itsIconImage.sprite = itsSpriteToggled;
+		} else {
+			if (itsSpriteToggled != null)
+				itsIconImage.sprite = itsSpriteDefault;
+		}
+	}
+
+	public bool GetToggled () {
+		return itsIsToggled;
+	}
+
+   	protected override void UpdateAppearance () {
+        
+	}
+
+
+
+}
