@@ -3,6 +3,34 @@ using System.Collections.Generic;
 using System.Text;
 
 //------------------------------------------------------------------------------
+//                            DataConverter
+//------------------------------------------------------------------------------
+
+public abstract class DataConverter
+{
+    public abstract void Add(bool theBool);
+    public abstract void Add(byte theNumber);
+    public abstract void Add(byte[] theData);
+    public abstract void Add(int theNumber);
+    public abstract void Add(long theNumber);
+    public abstract void Add(double theNumber);
+    public abstract void Add(float theNumber);
+    public abstract void Add(string theString);
+    public abstract void ResetToStart();
+    public abstract bool ReadBool();
+    public abstract byte ReadByte();
+    public abstract byte[] ReadData();
+    public abstract int ReadInt();
+    public abstract long ReadLong();
+    public abstract string ReadString();
+    public abstract float ReadFloat();
+    public abstract double ReadDouble();
+    public abstract byte[] GetBytes();
+    public abstract bool HasBytesLeft();
+    public abstract long GetByteIndex();
+}
+
+//------------------------------------------------------------------------------
 //                            FileDataConverter
 //------------------------------------------------------------------------------
 
