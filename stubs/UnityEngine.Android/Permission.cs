@@ -1,0 +1,12 @@
+// Stand-in for Unity (UnityEngine.Android.Permission): src/ imports the namespace and uses nothing from it;
+// the permission names are Android's.
+namespace UnityEngine.Android
+{
+    public struct Permission
+    {
+        public const string Camera = "android.permission.CAMERA";
+        public const string Microphone = "android.permission.RECORD_AUDIO";
+        public const string ExternalStorageRead = "android.permission.READ_EXTERNAL_STORAGE";
+        public const string ExternalStorageWrite = "android.permission.WRITE_EXTERNAL_STORAGE";
+    }
+}
