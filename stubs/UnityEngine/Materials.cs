@@ -16,15 +16,6 @@ namespace UnityEngine
             this.shader = shader;
         }
 
-        public Material(Material source)
-        {
-            shader = source.shader;
-            name = source.name;
-            itsColors = new Dictionary<string, Color>(source.itsColors);
-            itsFloats = new Dictionary<string, float>(source.itsFloats);
-            itsTextures = new Dictionary<string, Texture>(source.itsTextures);
-        }
-
         public Shader shader { get; set; }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }

@@ -74,25 +74,17 @@ namespace UnityEngine
 
         public Bounds bounds { get { return itsBounds; } set { itsBounds = value; } }
 
-        public void SetVertices(List<Vector3> inVertices) { itsVertices = inVertices.ToArray(); }
-        public void SetNormals(List<Vector3> inNormals) { itsNormals = inNormals.ToArray(); }
-        public void SetColors(List<Color> inColors) { itsColors = inColors.ToArray(); }
-        public void SetUVs(int channel, List<Vector2> uvs) { itsUVs[channel] = uvs.ToArray(); }
+        public void SetTriangles(List<int> triangles, int submesh) { SetTriangles(triangles.ToArray(), submesh); }
 
-        public void SetTriangles(int[] triangles, int submesh) { SetTriangles(triangles, submesh, true); }
-        public void SetTriangles(List<int> triangles, int submesh) { SetTriangles(triangles.ToArray(), submesh, true); }
-
-        public void SetTriangles(int[] triangles, int submesh, bool calculateBounds)
+        // Sets one sub-mesh's triangles and recalculates the bounds, as Unity does by default.
+        public void SetTriangles(int[] triangles, int submesh)
         {
             if (submesh < 0 || submesh >= itsSubMeshes.Count)
             {
                 throw new IndexOutOfRangeException("Failed setting triangles. Submesh index is out of bounds.");
             }
             itsSubMeshes[submesh] = Copy(triangles);
-            if (calculateBounds)
-            {
-                RecalculateBounds();
-            }
+            RecalculateBounds();
         }
 
         public int[] GetTriangles(int submesh) { return (int[])itsSubMeshes[submesh].Clone(); }

@@ -9,13 +9,12 @@ using UnityEngine.Networking;
 
 namespace UnityEngine
 {
-    public class WWW : IEnumerator, IDisposable
+    public class WWW : IEnumerator
     {
         private readonly byte[] itsBytes = new byte[0];
 
         public WWW(string url)
         {
-            this.url = url;
             string aPath = url;
             if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
             {
@@ -36,7 +35,6 @@ namespace UnityEngine
             }
         }
 
-        public string url { get; private set; }
         public string error { get; private set; }
         public bool isDone { get { return true; } }
         public float progress { get { return 1f; } }
@@ -59,9 +57,5 @@ namespace UnityEngine
         object IEnumerator.Current { get { return null; } }
         bool IEnumerator.MoveNext() { return !isDone; }
         void IEnumerator.Reset() { }
-
-        public void Dispose()
-        {
-        }
     }
 }
