@@ -39,7 +39,7 @@ namespace UnityEngine.EventSystems
             aData.pointerPress = aPressed != null ? aPressed : aClick;
             aData.rawPointerPress = target;
             aData.pointerClick = aClick;
-            aData.clickTime = Time.unscaledTime;
+            aData.clickTime = Time.time;
             aData.clickCount = 1;
             aData.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(target);
             if (aData.pointerDrag != null)

@@ -226,8 +226,8 @@ namespace UnityEngine.UI
         protected void UpdateBounds()
         {
             Rect aViewRect = viewRect.rect;
-            itsViewMin = aViewRect.min;
-            itsViewMax = aViewRect.max;
+            itsViewMin = new Vector2(aViewRect.xMin, aViewRect.yMin);
+            itsViewMax = new Vector2(aViewRect.xMax, aViewRect.yMax);
             if (content == null)
             {
                 itsContentMin = itsContentMax = Vector2.zero;
@@ -240,8 +240,8 @@ namespace UnityEngine.UI
             foreach (Vector3 aCorner in aCorners)
             {
                 Vector2 aLocal = viewRect.InverseTransformPoint(aCorner);
-                itsContentMin = Vector2.Min(itsContentMin, aLocal);
-                itsContentMax = Vector2.Max(itsContentMax, aLocal);
+                itsContentMin = new Vector2(Mathf.Min(itsContentMin.x, aLocal.x), Mathf.Min(itsContentMin.y, aLocal.y));
+                itsContentMax = new Vector2(Mathf.Max(itsContentMax.x, aLocal.x), Mathf.Max(itsContentMax.y, aLocal.y));
             }
             for (int anAxis = 0; anAxis < 2; anAxis++)
             {

@@ -1,5 +1,5 @@
-// Stand-in for Unity (UnityEngine.Sprite, Font, TextAnchor): the assets and settings UI components
-// hold. Sprites keep their texture and rect; nothing is drawn.
+// Stand-in for Unity (UnityEngine.Sprite, Font, TextAnchor, TextAsset): the assets and settings UI
+// components hold, and text assets. Sprites keep their texture and rect; nothing is drawn.
 namespace UnityEngine
 {
     public sealed class Sprite : Object
@@ -19,6 +19,10 @@ namespace UnityEngine
     }
 
     public sealed class Font : Object
+    {
+    }
+
+    public class TextAsset : Object
     {
     }
 
