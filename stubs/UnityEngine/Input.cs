@@ -1,6 +1,6 @@
 // Stand-in for Unity (UnityEngine.Input, Touch, TouchPhase, KeyCode): the state the player feeds
-// through StandIn.SetTouches, SetMouse and PressKey. A pressed key is down for one frame and up in
-// the next; a touch that ended is gone after its frame, one that began or moved is stationary next.
+// through StandIn.SetTouches, SetMouse, PressKey and TypeText. A pressed key is down for one frame
+// and up in the next, typed text is there for one frame; a touch that ended is gone after its frame, one that began or moved is stationary next.
 using System;
 using System.Collections.Generic;
 
@@ -41,6 +41,7 @@ namespace UnityEngine
         static bool theMouseDown, theMouseWasDown;
         static HashSet<KeyCode> theKeysDown = new HashSet<KeyCode>();
         static HashSet<KeyCode> theKeysUp = new HashSet<KeyCode>();
+        static string theInputString = "";
 
         public static int touchCount { get { return theTouches.Length; } }
         public static Touch[] touches { get { return (Touch[])theTouches.Clone(); } }
@@ -59,6 +60,9 @@ namespace UnityEngine
         public static bool GetKey(string name) { return GetKey(ToKeyCode(name)); }
         public static bool GetKeyDown(string name) { return GetKeyDown(ToKeyCode(name)); }
         public static bool GetKeyUp(string name) { return GetKeyUp(ToKeyCode(name)); }
+
+        // The characters typed this frame ("\b" deletes, "\n" ends a line).
+        public static string inputString { get { return theInputString; } }
 
         public static bool anyKey { get { return theKeysDown.Count > 0 || theMouseDown; } }
         public static bool anyKeyDown { get { return theKeysDown.Count > 0 || GetMouseButtonDown(0); } }
@@ -83,10 +87,13 @@ namespace UnityEngine
 
         internal static void PressKey(KeyCode theKey) { theKeysDown.Add(theKey); }
 
+        internal static void Type(string theText) { theInputString += theText; }
+
         internal static void EndFrame()
         {
             theKeysUp = theKeysDown;
             theKeysDown = new HashSet<KeyCode>();
+            theInputString = "";
             theMouseWasDown = theMouseDown;
             var aTouches = new List<Touch>();
             foreach (Touch aTouch in theTouches)
@@ -110,6 +117,7 @@ namespace UnityEngine
             theMouseDown = theMouseWasDown = false;
             theKeysDown.Clear();
             theKeysUp.Clear();
+            theInputString = "";
         }
     }
 }

@@ -191,7 +191,12 @@ namespace UnityEngine
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
         {
             Vector2 aLocal;
-            return ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out aLocal) && rect.rect.Contains(aLocal);
+            if (!ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out aLocal))
+            {
+                return false;
+            }
+            Rect aRect = rect.rect;
+            return aLocal.x >= aRect.xMin && aLocal.x < aRect.xMax && aLocal.y >= aRect.yMin && aLocal.y < aRect.yMax;
         }
 
         public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)

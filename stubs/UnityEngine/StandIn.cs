@@ -141,6 +141,7 @@ namespace UnityEngine
         public static void SetTouches(params Touch[] theTouches) { Input.SetTouches(theTouches); }
         public static void SetMouse(Vector2 thePosition, bool theDown) { Input.SetMouse(thePosition, theDown); }
         public static void PressKey(KeyCode theKey) { Input.PressKey(theKey); }
+        public static void TypeText(string theText) { Input.Type(theText); }
 
         public static void SendApplicationPause(bool thePaused) { SendToActive("OnApplicationPause", thePaused); }
         public static void SendApplicationFocus(bool theFocused) { SendToActive("OnApplicationFocus", theFocused); }
