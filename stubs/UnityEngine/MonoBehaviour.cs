@@ -10,6 +10,8 @@ namespace UnityEngine
 {
     public class MonoBehaviour : Behaviour
     {
+        public static void print(object message) { Debug.Log(message); }
+
         public Coroutine StartCoroutine(IEnumerator routine) { return StandIn.StartCoroutine(this, routine, null); }
 
         public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
