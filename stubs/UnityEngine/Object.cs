@@ -1,6 +1,6 @@
-// Stand-in for Unity (UnityEngine.Object): identity and name, Destroy at the end of the frame,
-// implicit bool and == null for destroyed objects, Instantiate as a deep copy of the hierarchy
-// (see Cloner below), FindObjectOfType.
+// Stand-in for Unity (UnityEngine.Object, UnityEngine.ScriptableObject): identity and name,
+// Destroy at the end of the frame, implicit bool and == null for destroyed objects, Instantiate as
+// a deep copy of the hierarchy (Instantiate.cs), FindObjectOfType.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -131,5 +131,10 @@ namespace UnityEngine
         {
             return new List<T>(StandIn.FindComponents<T>()).ToArray();
         }
+    }
+
+    // The base of the project's own asset classes.
+    public class ScriptableObject : Object
+    {
     }
 }

@@ -10,6 +10,7 @@ namespace UnityEngine
         // The time at the beginning of this frame.
         public static float time { get { return (float)itsTime; } }
         public static float deltaTime { get { return StandIn.FrameStep; } }
+        public static float unscaledDeltaTime { get { return StandIn.FrameStep; } }
         public static int frameCount { get { return itsFrameCount; } }
     }
 }
