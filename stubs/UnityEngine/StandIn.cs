@@ -513,6 +513,14 @@ namespace UnityEngine
                 return;
             }
             Finish(theCoroutine);
+            // those waiting for it go on at once
+            foreach (Coroutine aWaiting in theCoroutines.FindAll(aCoroutine => aCoroutine.itsWaitFor == (object)theCoroutine))
+            {
+                if (!aWaiting.itsIsDone && ReferenceEquals(aWaiting.itsWaitFor, theCoroutine))
+                {
+                    Advance(aWaiting);
+                }
+            }
         }
 
         static void Finish(Coroutine theCoroutine)
