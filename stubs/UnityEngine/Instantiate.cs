@@ -30,10 +30,7 @@ namespace UnityEngine
             }
             if (aSourceRoot is null)
             {
-                Object anAsset = (Object)theOriginal.MemberwiseCloneObject();
-                anAsset.NewIdentity();
-                anAsset.name = theOriginal.name + "(Clone)";
-                return anAsset;
+                return CloneAsset(theOriginal);
             }
 
             var aMap = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
@@ -65,6 +62,34 @@ namespace UnityEngine
                 StandIn.ActivationChanged(aRoot, true);
             }
             return aMap[theOriginal];
+        }
+
+        // An asset (texture, mesh, material ...): its fields copied, its arrays and lists copied too.
+        static Object CloneAsset(Object theOriginal)
+        {
+            Object anAsset = (Object)theOriginal.MemberwiseCloneObject();
+            anAsset.NewIdentity();
+            anAsset.name = theOriginal.name + "(Clone)";
+            for (Type aType = anAsset.GetType(); aType != typeof(Object); aType = aType.BaseType)
+            {
+                foreach (FieldInfo aField in aType.GetFields(BindingFlags.Instance | BindingFlags.Public
+                                                             | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    object aValue = aField.GetValue(anAsset);
+                    if (aValue is Array anArray)
+                    {
+                        aField.SetValue(anAsset, anArray.Clone());
+                    }
+                    else if (aValue is IList aList && aValue.GetType().IsGenericType
+                             && aValue.GetType().GetGenericTypeDefinition() == typeof(List<>))
+                    {
+                        var aCopy = (IList)Activator.CreateInstance(aValue.GetType());
+                        foreach (object anItem in aList) aCopy.Add(anItem);
+                        aField.SetValue(anAsset, aCopy);
+                    }
+                }
+            }
+            return anAsset;
         }
 
         static GameObject CloneTree(GameObject theSource, Dictionary<Object, Object> theMap,
