@@ -1,5 +1,5 @@
 // Stand-in for Unity (UnityEngine.Matrix4x4): a column-major 4x4 matrix as Unity's (mRowColumn fields,
-// index = row + column * 4) with TRS, inverse and the point/vector products.
+// index = row + column * 4) with TRS, inverse, point products and the matrix product.
 using System;
 
 namespace UnityEngine
@@ -114,14 +114,6 @@ namespace UnityEngine
                 m00 * point.x + m01 * point.y + m02 * point.z + m03,
                 m10 * point.x + m11 * point.y + m12 * point.z + m13,
                 m20 * point.x + m21 * point.y + m22 * point.z + m23);
-        }
-
-        public Vector3 MultiplyVector(Vector3 vector)
-        {
-            return new Vector3(
-                m00 * vector.x + m01 * vector.y + m02 * vector.z,
-                m10 * vector.x + m11 * vector.y + m12 * vector.z,
-                m20 * vector.x + m21 * vector.y + m22 * vector.z);
         }
 
         public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)

@@ -69,13 +69,6 @@ namespace UnityEngine
             return aResult >= 360f ? 0f : aResult;
         }
 
-        public static Quaternion Inverse(Quaternion rotation)
-        {
-            float aNorm = rotation.x * rotation.x + rotation.y * rotation.y + rotation.z * rotation.z + rotation.w * rotation.w;
-            if (aNorm < 1E-20f) return identity;
-            return new Quaternion(-rotation.x / aNorm, -rotation.y / aNorm, -rotation.z / aNorm, rotation.w / aNorm);
-        }
-
         public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
         public static Quaternion Normalize(Quaternion q)

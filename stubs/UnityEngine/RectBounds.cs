@@ -44,9 +44,6 @@ namespace UnityEngine
             set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
         }
 
-        public Vector2 min { get { return new Vector2(xMin, yMin); } set { xMin = value.x; yMin = value.y; } }
-        public Vector2 max { get { return new Vector2(xMax, yMax); } set { xMax = value.x; yMax = value.y; } }
-
         public float xMin { get { return m_XMin; } set { float aMax = xMax; m_XMin = value; m_Width = aMax - m_XMin; } }
         public float yMin { get { return m_YMin; } set { float aMax = yMax; m_YMin = value; m_Height = aMax - m_YMin; } }
         public float xMax { get { return m_Width + m_XMin; } set { m_Width = value - m_XMin; } }

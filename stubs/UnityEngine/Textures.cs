@@ -1,8 +1,8 @@
 // Stand-in for Unity (UnityEngine.Texture, Texture2D, RenderTexture and their enums): textures keep
 // their size and settings. A Texture2D holds real pixels (row 0 at the bottom, as in Unity): Get/SetPixel,
 // GetPixelBilinear, GetPixels32, ReadPixels from RenderTexture.active, LoadImage through StbImageSharp,
-// EncodeToPNG through StbImageWriteSharp. A RenderTexture is not rendered into: its pixels are blank
-// (transparent black) unless a camera clears it to a colour (ClearTo).
+// EncodeToPNG through StbImageWriteSharp. A RenderTexture is not rendered into (cameras draw nothing):
+// its pixels read blank (transparent black).
 using System;
 using System.IO;
 
@@ -45,7 +45,7 @@ namespace UnityEngine
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public int anisoLevel { get; set; } = 1;
 
-        // The pixels a reader sees, row by row from the bottom; the default texture has none.
+        // The pixels a reader sees, row by row from the bottom: blank unless the texture holds its own.
         internal virtual Color[] GetPixelData() { return new Color[itsWidth * itsHeight]; }
     }
 
@@ -197,7 +197,6 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        private Color[] itsPixels;
         private bool itsIsCreated;
 
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default)
@@ -214,8 +213,8 @@ namespace UnityEngine
 
         public static RenderTexture active { get; set; }
 
-        public override int width { get { return itsWidth; } set { itsWidth = value; itsPixels = null; } }
-        public override int height { get { return itsHeight; } set { itsHeight = value; itsPixels = null; } }
+        public override int width { get { return itsWidth; } set { itsWidth = value; } }
+        public override int height { get { return itsHeight; } set { itsHeight = value; } }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
         public int antiAliasing { get; set; } = 1;
@@ -233,25 +232,11 @@ namespace UnityEngine
         public void Release()
         {
             itsIsCreated = false;
-            itsPixels = null;
         }
 
+        // Its contents are blank anyway.
         public void DiscardContents()
         {
-            itsPixels = null;
-        }
-
-        // What a camera rendering into this texture leaves when it clears it: every pixel one colour.
-        internal void ClearTo(Color theColor)
-        {
-            itsIsCreated = true;
-            itsPixels = new Color[itsWidth * itsHeight];
-            for (int i = 0; i < itsPixels.Length; i++) itsPixels[i] = theColor;
-        }
-
-        internal override Color[] GetPixelData()
-        {
-            return itsPixels ?? new Color[itsWidth * itsHeight];
         }
     }
 }
