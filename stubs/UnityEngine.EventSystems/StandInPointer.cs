@@ -13,6 +13,11 @@ namespace UnityEngine.EventSystems
 
         private static readonly Dictionary<int, PointerEventData> theirPointers = new Dictionary<int, PointerEventData>();
 
+        static StandInPointer()
+        {
+            StandIn.EventReset += theirPointers.Clear;
+        }
+
         public static void Down(GameObject target, int finger, Vector2 position)
         {
             if (theirPointers.ContainsKey(finger))
@@ -209,10 +214,37 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        // Input.touches / touchCount / mousePosition follow the pointers held.
+        // Input.touches / touchCount follow the pointers held (a lifted one ends in this frame); the mouse
+        // follows the first finger held, as Unity's mouse simulation from touches does.
         private static void FeedInput(PointerEventData theData, TouchPhase thePhase)
         {
-            // TODO: unity-core's input feeding
+            List<Touch> aTouches = new List<Touch>();
+            foreach (Touch aTouch in Input.touches)
+            {
+                if (aTouch.fingerId != theData.pointerId)
+                {
+                    aTouches.Add(aTouch);
+                }
+            }
+            Touch aNew = new Touch();
+            aNew.fingerId = theData.pointerId;
+            aNew.position = theData.position;
+            aNew.deltaPosition = theData.delta;
+            aNew.phase = thePhase;
+            aNew.tapCount = 1;
+            aTouches.Add(aNew);
+            aTouches.Sort((a, b) => a.fingerId.CompareTo(b.fingerId));
+            StandIn.SetTouches(aTouches.ToArray());
+
+            PointerEventData aFirst = null;
+            foreach (PointerEventData aHeld in theirPointers.Values)
+            {
+                if (aFirst == null || aHeld.pointerId < aFirst.pointerId)
+                {
+                    aFirst = aHeld;
+                }
+            }
+            StandIn.SetMouse(aFirst != null ? aFirst.position : theData.position, aFirst != null);
         }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for Unity (UnityEngine.UI.Selectable, Button, Scrollbar, InputField): selectable controls.
-// A pressed selectable becomes the EventSystem's selected object; a selected InputField takes the
-// typed characters (each through onValidateInput), submits on Enter and ends editing when it loses
-// the selection. Nothing renders.
+// A pressed selectable becomes the EventSystem's selected object; a selected or clicked InputField
+// takes the typed characters (Input.inputString, each through onValidateInput), submits on Enter and
+// ends editing when it loses the selection. Nothing renders.
 using System;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
@@ -63,7 +63,7 @@ namespace UnityEngine.UI
     {
     }
 
-    public class InputField : Selectable, ISubmitHandler
+    public class InputField : Selectable, IPointerClickHandler, ISubmitHandler
     {
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
 
@@ -155,6 +155,15 @@ namespace UnityEngine.UI
         {
             DeactivateInputField();
             base.OnDeselect(eventData);
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left)
+            {
+                return;
+            }
+            ActivateInputField();
         }
 
         public virtual void OnSubmit(BaseEventData eventData)
