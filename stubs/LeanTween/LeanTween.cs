@@ -1,0 +1,171 @@
+// Stand-in for LeanTween (Russell Savage's tweening library): tweens of a GameObject's local position,
+// scale or local rotation, advanced by the frame loop (a hidden "~LeanTween" object's Update moves them
+// by Time.deltaTime); setOnComplete's callback is called when a tween ends.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public enum LeanTweenType
+{
+    notUsed,
+    linear,
+    easeInQuad,
+    easeOutQuad,
+    easeInOutQuad
+}
+
+public class LTDescr
+{
+    internal enum eKind
+    {
+        eMoveLocal,
+        eScale,
+        eRotateLocal
+    }
+
+    internal eKind itsKind;
+    internal GameObject itsGameObject;
+    internal Vector3 itsFrom;
+    internal Vector3 itsTo;
+    internal float itsTime;
+    internal float itsDelay;
+    internal float itsElapsed;
+    internal bool itsStarted;
+    internal LeanTweenType itsEase = LeanTweenType.linear;
+    internal Action itsOnComplete;
+
+    public LTDescr setEase(LeanTweenType easeType)
+    {
+        itsEase = easeType;
+        return this;
+    }
+
+    public LTDescr setOnComplete(Action onComplete)
+    {
+        itsOnComplete = onComplete;
+        return this;
+    }
+
+    public LTDescr setDelay(float delay)
+    {
+        itsDelay = delay;
+        return this;
+    }
+
+    /// <summary>Moves the tween on by theDelta seconds; true when it has ended.</summary>
+    internal bool Advance(float theDelta)
+    {
+        if (itsGameObject == null)
+        {
+            return true;
+        }
+        itsElapsed += theDelta;
+        if (itsElapsed < itsDelay)
+        {
+            return false;
+        }
+        Transform aTransform = itsGameObject.transform;
+        if (!itsStarted)
+        {
+            itsStarted = true;
+            itsFrom = itsKind == eKind.eMoveLocal ? aTransform.localPosition : itsKind == eKind.eScale ? aTransform.localScale : aTransform.localEulerAngles;
+        }
+        float aRatio = itsTime <= 0f ? 1f : Mathf.Clamp01((itsElapsed - itsDelay) / itsTime);
+        float anEased = Ease(aRatio);
+        switch (itsKind)
+        {
+            case eKind.eMoveLocal:
+                aTransform.localPosition = Vector3.LerpUnclamped(itsFrom, itsTo, anEased);
+                break;
+            case eKind.eScale:
+                aTransform.localScale = Vector3.LerpUnclamped(itsFrom, itsTo, anEased);
+                break;
+            default:
+                aTransform.localEulerAngles = new Vector3(Mathf.LerpAngle(itsFrom.x, itsTo.x, anEased), Mathf.LerpAngle(itsFrom.y, itsTo.y, anEased), Mathf.LerpAngle(itsFrom.z, itsTo.z, anEased));
+                break;
+        }
+        return aRatio >= 1f;
+    }
+
+    private float Ease(float theRatio)
+    {
+        switch (itsEase)
+        {
+            case LeanTweenType.easeInQuad:
+                return theRatio * theRatio;
+            case LeanTweenType.easeOutQuad:
+                return theRatio * (2f - theRatio);
+            case LeanTweenType.easeInOutQuad:
+                return theRatio < 0.5f ? 2f * theRatio * theRatio : -1f + (4f - 2f * theRatio) * theRatio;
+            default:
+                return theRatio;
+        }
+    }
+}
+
+public class LeanTween : MonoBehaviour
+{
+    private static readonly List<LTDescr> itsTweens = new List<LTDescr>();
+    private static LeanTween itsRunner;
+
+    public static LTDescr moveLocal(GameObject gameObject, Vector3 to, float time)
+    {
+        return Add(LTDescr.eKind.eMoveLocal, gameObject, to, time);
+    }
+
+    public static LTDescr scale(GameObject gameObject, Vector3 to, float time)
+    {
+        return Add(LTDescr.eKind.eScale, gameObject, to, time);
+    }
+
+    public static LTDescr rotateLocal(GameObject gameObject, Vector3 to, float time)
+    {
+        return Add(LTDescr.eKind.eRotateLocal, gameObject, to, time);
+    }
+
+    /// <summary>Cancels every tween; their callbacks are not called.</summary>
+    public static void cancelAll()
+    {
+        itsTweens.Clear();
+    }
+
+    /// <summary>Cancels the tweens of gameObject.</summary>
+    public static void cancel(GameObject gameObject)
+    {
+        itsTweens.RemoveAll(aTween => aTween.itsGameObject == gameObject);
+    }
+
+    private static LTDescr Add(LTDescr.eKind theKind, GameObject theGameObject, Vector3 theTo, float theTime)
+    {
+        if (itsRunner == null)
+        {
+            itsRunner = new GameObject("~LeanTween").AddComponent<LeanTween>();
+        }
+        LTDescr aTween = new LTDescr();
+        aTween.itsKind = theKind;
+        aTween.itsGameObject = theGameObject;
+        aTween.itsTo = theTo;
+        aTween.itsTime = theTime;
+        itsTweens.Add(aTween);
+        return aTween;
+    }
+
+    private void Update()
+    {
+        foreach (LTDescr aTween in itsTweens.ToArray())
+        {
+            if (!itsTweens.Contains(aTween))
+            {
+                continue;
+            }
+            if (aTween.Advance(Time.deltaTime))
+            {
+                itsTweens.Remove(aTween);
+                if (aTween.itsOnComplete != null && aTween.itsGameObject != null)
+                {
+                    aTween.itsOnComplete();
+                }
+            }
+        }
+    }
+}
