@@ -21,7 +21,8 @@ namespace Klak.Ndi
         Texture
     }
 
-    public class NdiResources : ScriptableObject
+    /// <summary>KlakNDI's resource asset (a ScriptableObject in Unity).</summary>
+    public class NdiResources : Object
     {
     }
 

@@ -75,16 +75,23 @@ public class LTDescr
         switch (itsKind)
         {
             case eKind.eMoveLocal:
-                aTransform.localPosition = Vector3.LerpUnclamped(itsFrom, itsTo, anEased);
+                aTransform.localPosition = itsFrom + (itsTo - itsFrom) * anEased;
                 break;
             case eKind.eScale:
-                aTransform.localScale = Vector3.LerpUnclamped(itsFrom, itsTo, anEased);
+                aTransform.localScale = itsFrom + (itsTo - itsFrom) * anEased;
                 break;
             default:
-                aTransform.localEulerAngles = new Vector3(Mathf.LerpAngle(itsFrom.x, itsTo.x, anEased), Mathf.LerpAngle(itsFrom.y, itsTo.y, anEased), Mathf.LerpAngle(itsFrom.z, itsTo.z, anEased));
+                aTransform.localEulerAngles = new Vector3(LerpAngle(itsFrom.x, itsTo.x, anEased), LerpAngle(itsFrom.y, itsTo.y, anEased), LerpAngle(itsFrom.z, itsTo.z, anEased));
                 break;
         }
         return aRatio >= 1f;
+    }
+
+    /// <summary>Degrees from theFrom towards theTo the short way round.</summary>
+    private static float LerpAngle(float theFrom, float theTo, float theRatio)
+    {
+        float aDelta = ((theTo - theFrom) % 360f + 540f) % 360f - 180f;
+        return theFrom + aDelta * theRatio;
     }
 
     private float Ease(float theRatio)

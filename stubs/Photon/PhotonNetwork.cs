@@ -25,8 +25,8 @@ namespace Photon.Pun
     {
     }
 
-    /// <summary>The project's Photon settings asset (PhotonServerSettings).</summary>
-    public class ServerSettings : ScriptableObject
+    /// <summary>The project's Photon settings asset (PhotonServerSettings; a ScriptableObject in PUN).</summary>
+    public class ServerSettings : UnityEngine.Object
     {
         public AppSettings AppSettings = new AppSettings();
     }
@@ -45,7 +45,7 @@ namespace Photon.Pun
             {
                 if (itsServerSettings == null)
                 {
-                    itsServerSettings = ScriptableObject.CreateInstance<ServerSettings>();
+                    itsServerSettings = new ServerSettings();
                 }
                 return itsServerSettings;
             }
@@ -67,10 +67,15 @@ namespace Photon.Pun
             PhotonStandInServer.SetCurrentClient(theOwner == null ? null : PhotonStandInServer.GetClientOf(theOwner));
         }
 
+        /// <summary>The current client's nickname; a client made later starts with the last one set.</summary>
         public static string NickName
         {
             get { return NetworkingClient.LocalPlayer.NickName; }
-            set { NetworkingClient.LocalPlayer.NickName = value; }
+            set
+            {
+                NetworkingClient.LocalPlayer.NickName = value;
+                LoadBalancingClient.itsDefaultNickName = value;
+            }
         }
 
         public static Player LocalPlayer

@@ -98,9 +98,12 @@ namespace Photon.Realtime
         internal List<object> itsCallbackTargets = new List<object>();
         internal HashSet<object> itsDisabledTargets = new HashSet<object>();
 
+        internal static string itsDefaultNickName = "";
+
         public LoadBalancingClient()
         {
             LocalPlayer = new Player();
+            LocalPlayer.NickName = itsDefaultNickName;
             LocalPlayer.UserId = Guid.NewGuid().ToString();
         }
 

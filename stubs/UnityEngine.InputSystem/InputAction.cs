@@ -309,7 +309,8 @@ namespace UnityEngine.InputSystem
         }
     }
 
-    public class InputActionAsset : ScriptableObject
+    /// <summary>The project's actions asset (a ScriptableObject in Unity).</summary>
+    public class InputActionAsset : Object
     {
         private readonly List<InputActionMap> itsMaps = new List<InputActionMap>();
 
@@ -371,7 +372,7 @@ namespace UnityEngine.InputSystem
         /// </summary>
         internal static InputActionAsset ReadFromFile(string thePath)
         {
-            InputActionAsset anAsset = ScriptableObject.CreateInstance<InputActionAsset>();
+            InputActionAsset anAsset = new InputActionAsset();
             if (!File.Exists(thePath))
             {
                 Debug.LogError("Input System: no input actions at " + thePath);

@@ -134,7 +134,8 @@ namespace UnityEngine.InputSystem
             }
             if (aTarget == null)
             {
-                aTarget = Object.FindObjectOfType(aType) as Component;
+                MethodInfo aFind = typeof(Object).GetMethod("FindObjectOfType", Type.EmptyTypes).MakeGenericMethod(aType);
+                aTarget = aFind.Invoke(null, null) as Component;
             }
             if (aTarget == null)
             {

@@ -29,14 +29,15 @@ namespace UnityEngine.Localization
         }
     }
 
-    public class Locale : ScriptableObject
+    /// <summary>A locale (a ScriptableObject asset in Unity).</summary>
+    public class Locale : Object
     {
         public LocaleIdentifier Identifier { get; set; }
         public string LocaleName { get; set; }
 
         public static Locale CreateLocale(string theCode)
         {
-            Locale aLocale = ScriptableObject.CreateInstance<Locale>();
+            Locale aLocale = new Locale();
             aLocale.Identifier = new LocaleIdentifier(theCode);
             aLocale.LocaleName = theCode;
             aLocale.name = theCode;

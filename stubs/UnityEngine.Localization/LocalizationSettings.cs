@@ -169,7 +169,8 @@ namespace UnityEngine.Localization.Settings
         }
     }
 
-    public class LocalizationSettings : ScriptableObject
+    /// <summary>The project's localization settings (a ScriptableObject asset in Unity).</summary>
+    public class LocalizationSettings : Object
     {
         private static LocalizationSettings itsInstance;
         private static LocalesProvider itsAvailableLocales;
@@ -185,7 +186,7 @@ namespace UnityEngine.Localization.Settings
             {
                 if (itsInstance == null)
                 {
-                    itsInstance = ScriptableObject.CreateInstance<LocalizationSettings>();
+                    itsInstance = new LocalizationSettings();
                 }
                 return itsInstance;
             }

@@ -145,7 +145,7 @@ public class iTween : MonoBehaviour
             case EaseType.easeInOutElastic:
                 return EaseInOutElastic(theValue);
             default:
-                return theValue >= 1f ? 1f : 1f - Mathf.Pow(2f, -10f * theValue);
+                return theValue >= 1f ? 1f : 1f - MathF.Pow(2f, -10f * theValue);
         }
     }
 
@@ -160,9 +160,9 @@ public class iTween : MonoBehaviour
         float aTime = theValue * 2f - 1f;
         if (aTime < 0f)
         {
-            return -0.5f * Mathf.Pow(2f, 10f * aTime) * Mathf.Sin((aTime - aShift) * (2f * Mathf.PI) / aPeriod);
+            return -0.5f * MathF.Pow(2f, 10f * aTime) * Mathf.Sin((aTime - aShift) * (2f * Mathf.PI) / aPeriod);
         }
-        return Mathf.Pow(2f, -10f * aTime) * Mathf.Sin((aTime - aShift) * (2f * Mathf.PI) / aPeriod) * 0.5f + 1f;
+        return MathF.Pow(2f, -10f * aTime) * Mathf.Sin((aTime - aShift) * (2f * Mathf.PI) / aPeriod) * 0.5f + 1f;
     }
 
     /// <summary>Calls the method named in itsArgs[theNameKey] on the components of the target object (or this one).</summary>
