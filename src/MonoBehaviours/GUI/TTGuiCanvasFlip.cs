@@ -10,7 +10,7 @@ public class TTGuiCanvasFlip : KGFObject
 
   protected virtual void HandleEventSettingsChanged(object arg1, TTSetting arg2)
   {
-    if(arg2 == TTSetting.eLeftHanded)
+    if(arg2 == TTSetting.LeftHanded)
     {
       UpdateFlipState();
     }

@@ -525,7 +525,7 @@ public class TTGuiColorChooser : TTGuiButton
   {
     base.HandleEventSettingsChanged(arg1, arg2);
 
-    if(arg2 == TTSetting.eLeftHanded)
+    if(arg2 == TTSetting.LeftHanded)
     {
       itsGui.DelayGuiActionToNextFrame(CalculateScreenRect);
     }

@@ -485,7 +485,7 @@ public class TTGuiControl : TTGuiGestureHandler, IKGFGetText
 
     protected virtual void HandleEventSettingsChanged(object arg1, TTSetting arg2)
     {
-        if (arg2 == TTSetting.eHandWanted)
+        if (arg2 == TTSetting.LeftHanded)
         {
             UpdateFlipState();
         }

@@ -108,7 +108,7 @@ public class TTSceneGraphNode
         bool aIsSelected = itsSceneGraph.GetSceneGraphNodesSelected().Contains(this);
         bool anIsNotLocked = !itsSceneGraph.GetNodeIsLocked(this);
         bool anIsLockedActive = itsSceneGraph.GetNodeIsLockedActive(this);
-        if (itsData.GetRecordingAnimationStatus() != enumRecordableAnimationStatus.NONE &&
+        if (itsData.GetRecordingAnimationStatus() != TTData.eRecordingAnimationStatus.eNone &&
             itsSceneGraph.GetSceneGraphNodesActive().Contains(this))
         {
             aInteractionState = InteractionState.SelectedRecording;

@@ -17,7 +17,7 @@ public class TTGuiPanelCapture : TTGuiControl
     {
         base.StartInternal();
         itsData = KGFAccessor.GetObject<TTData>();
-        itsData.EventGuiModeChange += HandleEventGuiModeChange;
+        itsData.EventGuiModeChanged += theVacuumLayers => HandleEventGuiModeChange();
 
         itsCameraManager = KGFAccessor.GetObject<TTCameraManager>();
         itsCameraManager.EventCapturedGuiRect += HandleEventCapturedGuiRect;

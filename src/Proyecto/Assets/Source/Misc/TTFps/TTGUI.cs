@@ -825,7 +825,7 @@ public class TTGUI : TTGuiControl
 
     protected override void HandleEventSettingsChange(object arg1, TTSetting arg2)
     {
-        if (arg2 == TTSetting.LeftHandedMode)
+        if (arg2 == TTSetting.LeftHanded)
         {
             DelayGuiActionToNextFrame(CalculateClientRect);
         }
