@@ -35,6 +35,11 @@ public class TTGuiScrollSnapping : MonoBehaviour, IPointerDownHandler, IPointerU
     //flag
     private bool itsSnap;
 
+    [Tooltip("The page selection icons, one child with an Image a page")]
+    public Transform itsPageSelectionIcons;
+    public Sprite itsSelectedPage;
+    public Sprite itsUnselectedPage;
+
 
 
 
@@ -117,6 +122,47 @@ public class TTGuiScrollSnapping : MonoBehaviour, IPointerDownHandler, IPointerU
     public void OnPointerUp(PointerEventData theData)
     {
         itsSnap = true;
+    }
+
+
+    //jump to a page
+    public void SetPage(int thePage)
+    {
+        itsScreenContainer.localPosition = new Vector3(-thePage * GetPageDistance(), itsScreenContainer.localPosition.y, itsScreenContainer.localPosition.z);
+        itsSnap = false;
+    }
+
+    //the page nearest to the current scroll position
+    public int GetNearestPage()
+    {
+        int aPage = Mathf.RoundToInt(-itsScreenContainer.localPosition.x / GetPageDistance());
+        return Mathf.Clamp(aPage, 0, itsScreenContainer.childCount - 1);
+    }
+
+    //show the page's selection icon as selected and the others as unselected
+    public void SetPageSelection(int thePage)
+    {
+        if (itsPageSelectionIcons == null)
+        {
+            return;
+        }
+
+        for (int i = 0; i < itsPageSelectionIcons.childCount; i++)
+        {
+            Image anIcon = itsPageSelectionIcons.GetChild(i).GetComponent<Image>();
+            if (anIcon != null)
+            {
+                anIcon.sprite = (i == thePage) ? itsSelectedPage : itsUnselectedPage;
+            }
+        }
+    }
+
+    //the distance between two snap points (as OnPointerDown sets them)
+    private float GetPageDistance()
+    {
+        float aSpacing = itsScreenContainer.GetComponent<HorizontalLayoutGroup>().spacing;
+        float aChildWidth = itsScreenContainer.GetChild(0).GetComponent<RectTransform>().rect.width;
+        return aChildWidth + aSpacing;
     }
 
 

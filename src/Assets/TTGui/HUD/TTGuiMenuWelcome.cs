@@ -8,7 +8,7 @@ public class TTGuiMenuWelcome : TTGuiControl
 
     public TTGuiButton itsButtonStart;
     public TTGuiButton itsButtonClose;
-    public ScrollSnapRect itsSnapRect;
+    public TTGuiScrollSnapping itsSnapRect;
 
     ///////////////////////////////////////
     /// KGF Monobehavior

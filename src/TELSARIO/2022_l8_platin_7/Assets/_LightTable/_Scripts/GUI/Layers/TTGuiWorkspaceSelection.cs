@@ -534,7 +534,7 @@ public class TTGuiWorkspaceSelection : TTGuiGestureHandler
         TTSceneGraphNode node = itsSceneGraph.GetSceneGraphNode(theLayerID);
         TTSceneGraphNode root = itsSceneGraph.GetRootNode(node);
         
-        if (select && theNodesToLock != null && root.GetInteractionState() == TTInteractionState.EnInteractionState.enUnlocked)
+        if (select && theNodesToLock != null && root.GetInteractionState() == TTSceneGraphNode.InteractionState.Available)
         {
             theNodesToLock.Add(root);
         }

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// A localized string asset; KGFLocalizedContent finds it by its name.
+public class KGFString : ScriptableObject
+{
+}
