@@ -53,7 +53,7 @@ public class TTCameraStream : KGFObject
 		itsDisplayManager = KGFAccessor.GetObject<TTDisplayManager>();
 		itsData.EventVideoSharingStart += StartStream;
 		itsData.EventVideoSharingStop += StopStream;
-		if(TTGlobals.GetCommandLineArg(eCommandLineArgs.eStartSpout) == true)
+		if((bool)TTGlobals.GetCommandLineArg(eCommandLineArgs.eStartSpout) == true)
 		{
 			StartCoroutine (StartVideoSharingDelayed ());
 		}

@@ -243,7 +243,7 @@ public class TTSceneGraphCameraManager : KGFObject
             aCanvasAspect = aCanvasWidth / aResolution.y;
         }
 
-        if (KGFAccessor.GetObject<TTNetwork>().GetNetworkType() == TTNetwork.eNetworkType.eServer)
+        if (KGFAccessor.GetObject<TTNetwork>().GetNetworkType() == TTNetwork.eNetworkType.eHost)
         {
             itsNetworkClient.SendCanvasChanged( aCanvasWidth, aCanvasAspect);
         }

@@ -83,7 +83,7 @@ public class TTSceneGraphViewportManager : KGFObject
 
         TTDrawCommandNodeCreateViewport aCommand = new TTDrawCommandNodeCreateViewport();
         aCommand.Init(aNodeID, aRecordingNodeID, aAnimationsNodeID, Vector3.zero, 1, Quaternion.identity, 0, 1f, 1f, aCanvasWidth, aCanvasAspect, 0, 0, itsDisplayIDNone);
-        if (itsNetwork.GetNetworkType() == TTNetwork.eNetworkType.eServer)
+        if (itsNetwork.GetNetworkType() == TTNetwork.eNetworkType.eHost)
         {
             itsDataStore.AddDrawCommand(aCommand, false, true);
         }

@@ -1,4 +1,3 @@
-using TT;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -41,7 +41,7 @@ public class TTIAPManager : KGFObject,IStoreListener
 		
 	public bool GetPurchasedPro()
     {
-		return TTGlobals.GetSetting(TTSetting.PurchasedPro, false);
+		return TTGlobals.GetSetting(TTSetting.PurchasedPro, 0);
     }
 
     public void SetPurchasedPro(bool thePurchased)
@@ -99,11 +99,11 @@ public class TTIAPManager : KGFObject,IStoreListener
     {
         if (theRestore)
         {
-			itsMenuManager.OpenMenuYesNo(true, "IAP_RestorationSuccesful", HandleEventMenuYesNo_No);
+			itsMenuManager.OpenMenuYesNo(true, "IAP_RestorationSuccesful", null, HandleEventMenuYesNo_No);
 		}
         else
         {
-			itsMenuManager.OpenMenuYesNo(true, "IAP_RestorationFailed", HandleEventMenuYesNo_No);
+			itsMenuManager.OpenMenuYesNo(true, "IAP_RestorationFailed", null, HandleEventMenuYesNo_No);
 		}
     }
 
@@ -136,7 +136,7 @@ public class TTIAPManager : KGFObject,IStoreListener
 			{
 				SetPurchasedPro(true);
 				TTGlobals.SetSetting(TTSetting.IsPro, true);
-				itsMenuManager.OpenMenuYesNo(true, "IAP_PurchaseSuccessful",HandleEventMenuYesNo_No);
+				itsMenuManager.OpenMenuYesNo(true, "IAP_PurchaseSuccessful",null, HandleEventMenuYesNo_No);
 			}
             else
             {
@@ -154,28 +154,28 @@ public class TTIAPManager : KGFObject,IStoreListener
 		switch (p)
 		{
 			case PurchaseFailureReason.DuplicateTransaction:
-					itsMenuManager.OpenMenuYesNo(true, "IAP_Error_DuplicateTransaction",HandleEventMenuYesNo_No);
+					itsMenuManager.OpenMenuYesNo(true, "IAP_Error_DuplicateTransaction",null, HandleEventMenuYesNo_No);
 				break;
 			case PurchaseFailureReason.ExistingPurchasePending:
-					itsMenuManager.OpenMenuYesNo(true, "IAP_Error_PurchasePending",HandleEventMenuYesNo_No);
+					itsMenuManager.OpenMenuYesNo(true, "IAP_Error_PurchasePending",null, HandleEventMenuYesNo_No);
 				break;
 			case PurchaseFailureReason.PaymentDeclined:
-					itsMenuManager.OpenMenuYesNo(true, "IAP_Error_PurchaseDeclined",HandleEventMenuYesNo_No);
+					itsMenuManager.OpenMenuYesNo(true, "IAP_Error_PurchaseDeclined",null, HandleEventMenuYesNo_No);
 				break;
 			case PurchaseFailureReason.ProductUnavailable:
-					itsMenuManager.OpenMenuYesNo(true, "IAP_Error_ProductUnavailable",HandleEventMenuYesNo_No);
+					itsMenuManager.OpenMenuYesNo(true, "IAP_Error_ProductUnavailable",null, HandleEventMenuYesNo_No);
 				break;
 			case PurchaseFailureReason.PurchasingUnavailable:
-					itsMenuManager.OpenMenuYesNo(true, "IAP_Error_PurchasingUnavailable",HandleEventMenuYesNo_No);
+					itsMenuManager.OpenMenuYesNo(true, "IAP_Error_PurchasingUnavailable",null, HandleEventMenuYesNo_No);
 				break;
 			case PurchaseFailureReason.SignatureInvalid:
-					itsMenuManager.OpenMenuYesNo(true, "IAP_Error_SignatureInvalid",HandleEventMenuYesNo_No);
+					itsMenuManager.OpenMenuYesNo(true, "IAP_Error_SignatureInvalid",null, HandleEventMenuYesNo_No);
 				break;
 			case PurchaseFailureReason.Unknown:
-					itsMenuManager.OpenMenuYesNo(true, "IAP_Error_UnknownError",HandleEventMenuYesNo_No);
+					itsMenuManager.OpenMenuYesNo(true, "IAP_Error_UnknownError",null, HandleEventMenuYesNo_No);
 				break;
 			case PurchaseFailureReason.UserCancelled:
-					itsMenuManager.OpenMenuYesNo(true, "IAP_Error_UserCancelledTransaction",HandleEventMenuYesNo_No);
+					itsMenuManager.OpenMenuYesNo(true, "IAP_Error_UserCancelledTransaction",null, HandleEventMenuYesNo_No);
 				break;
 		}
 
@@ -209,11 +209,11 @@ public class TTIAPManager : KGFObject,IStoreListener
 	private void OnTransactionsRestored(bool success){
         if (success)
         {
-			itsMenuManager.OpenMenuYesNo(true, "IAP_RestorationSuccesful",HandleEventMenuYesNo_No);
+			itsMenuManager.OpenMenuYesNo(true, "IAP_RestorationSuccesful",null, HandleEventMenuYesNo_No);
 		}
         else
         {
-			itsMenuManager.OpenMenuYesNo(true, "IAP_RestorationFailed",HandleEventMenuYesNo_No);
+			itsMenuManager.OpenMenuYesNo(true, "IAP_RestorationFailed",null, HandleEventMenuYesNo_No);
 		}
 	}
 

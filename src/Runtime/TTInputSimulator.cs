@@ -87,7 +87,7 @@ public class TTInputSimulator : KGFObject
 		itsAngle2 %= 360;
 
 		float theDiff = itsBrushSizeCurrent - itsBrushSizeLast;
-		itsColorChooser.ChangeBrushSize(theDiff);
+		itsColorChooser.ChangeBrushSize(theDiff, true);
 
 	}
 

@@ -25,7 +25,7 @@ public class TTTimeManager : KGFObject
         if (Time.time > itsLastSyncTime + itsSyncInterval)
         {
             itsLastSyncTime = Time.time;
-            if(itsNetwork.GetNetworkType() == TTNetwork.eNetworkType.Host)
+            if(itsNetwork.GetNetworkType() == TTNetwork.eNetworkType.eHost)
             {
                 //sync to clients
                 itsNetworkClient.SendTimeSync(itsTime);

@@ -1,4 +1,3 @@
-using KGFAccess;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Conductor;
 using UnityEngine.EventSystems;
 
 public class TTGuiSwipeModeSwitcher : TTGuiGestureHandler

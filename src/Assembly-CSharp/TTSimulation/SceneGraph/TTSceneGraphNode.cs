@@ -108,7 +108,7 @@ public class TTSceneGraphNode
         bool aIsSelected = itsSceneGraph.GetSceneGraphNodesSelected().Contains(this);
         bool anIsNotLocked = !itsSceneGraph.GetNodeIsLocked(this);
         bool anIsLockedActive = itsSceneGraph.GetNodeIsLockedActive(this);
-        if (itsData.GetRecordingAnimationStatus() != enumRecordableAnimationStatus.NONE &&
+        if (itsData.GetRecordingAnimationStatus() != TTData.eRecordingAnimationStatus.eNone &&
             itsSceneGraph.GetSceneGraphNodesActive().Contains(this))
         {
             aInteractionState = InteractionState.SelectedRecording;
@@ -273,7 +273,7 @@ public class TTSceneGraphNode
         float aAnimationSpeedParent = 1.0f;
         if (theOriginalParent != null)
         {
-            TTSceneGraphEmpty aSceneGraphEmpty = itsSceneGraph.GetFirstParentOfType<TTSceneGraphEmpty>(theOriginalParent.GetID());
+            TTSceneGraphEmpty aSceneGraphEmpty = (TTSceneGraphEmpty)itsSceneGraph.GetFirstParentOfType<TTSceneGraphEmpty>(theOriginalParent.GetID());
             if (aSceneGraphEmpty != null)
             {
                 aAnimationSpeedParent = aSceneGraphEmpty.GetAnimationSpeedLocal();

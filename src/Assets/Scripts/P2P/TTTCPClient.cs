@@ -487,7 +487,7 @@ public class TTTCPClient : KGFObject
                 try
                 {
                     var readResult = TTTCPTransmissionProtocol.ReadData(clientSocket, out TTTCPTransmissionProtocol.DataPackage dataPackage, tcpClient.startReceivingData, receivingProgress);
-                    if (readResult == TTTCPTransmissionProtocol.ReadDataCode.Closed)
+                    if (readResult == TTTCPTransmissionProtocol.ReadDataCode.Zero)
                     {
                         lock (tcpClient.serverClosedEvents)
                             tcpClient.serverClosedEvents.Enqueue(true);

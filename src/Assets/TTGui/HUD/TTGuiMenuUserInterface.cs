@@ -38,8 +38,8 @@ public class TTGuiMenuUserInterface : TTGuiControl
 
         HandleDemoModeButton();
 
-        itsButtonShowFPSCounter.itsIsToggled = TTGlobals.GetSetting(TTSetting.ShowFPSCounter, false);
-        itsButtonUseLagacyUI.itsIsToggled = TTGlobals.GetSetting(TTSetting.UseLagacyUI, true); ;
+        itsButtonShowFPSCounter.itsIsToggled = TTGlobals.GetSetting(TTSetting.ShowFPSCounter, 0);
+        itsButtonUseLagacyUI.itsIsToggled = TTGlobals.GetSetting(TTSetting.UseLagacyUI, 1); ;
 
         TTGlobals.SetSetting(TTSetting.UseLagacyUI, itsButtonUseLagacyUI.GetToggled());
         itsData.ReportUseLagacyUiChanged(itsButtonUseLagacyUI.itsIsToggled);
@@ -114,12 +114,12 @@ public class TTGuiMenuUserInterface : TTGuiControl
         base.OnEnable();
 
         // check all toggles
-        itsButtonDemoMode.SetToggled(TTGlobals.GetSetting(TTSetting.DemoMode, false));
-        itsButtonLeftHanded.SetToggled(TTGlobals.GetSetting(TTSetting.LeftHanded, false));
-        itsButtonLearningMode.SetToggled(TTGlobals.GetSetting(TTSetting.LearningMode, false));
-        itsButtonButtonLabels.SetToggled(TTGlobals.GetSetting(TTSetting.ShowButtonLabels, false));
+        itsButtonDemoMode.SetToggled(TTGlobals.GetSetting(TTSetting.DemoMode, 0));
+        itsButtonLeftHanded.SetToggled(TTGlobals.GetSetting(TTSetting.LeftHanded, 0));
+        itsButtonLearningMode.SetToggled(TTGlobals.GetSetting(TTSetting.LearningMode, 0));
+        itsButtonButtonLabels.SetToggled(TTGlobals.GetSetting(TTSetting.ShowButtonLabels, 0));
 
-        itsButtonShowFPSCounter.itsIsToggled = TTGlobals.GetSetting(TTSetting.ShowFPSCounter, false);
-        itsButtonUseLagacyUI.itsIsToggled = TTGlobals.GetSetting(TTSetting.UseLagacyUI, false);
+        itsButtonShowFPSCounter.itsIsToggled = TTGlobals.GetSetting(TTSetting.ShowFPSCounter, 0);
+        itsButtonUseLagacyUI.itsIsToggled = TTGlobals.GetSetting(TTSetting.UseLagacyUI, 0);
     }
 }

@@ -102,7 +102,7 @@ public class TTGuiMenuVideoFramerateSettings : TTGuiControl
 
     void HandleButtonFramerate50(TTGuiButton theButton, PointerEventData theData)
     {
-        if (TTGlobals.GetSetting(TTSetting.PurchasedPro, false) == true)
+        if (TTGlobals.GetSetting(TTSetting.PurchasedPro, 0) == true)
         {
             TTGlobals.SetSettingVideoRecordingFramerate(eVideoFramerate.e50);
             UnselectAllButtons();
@@ -120,7 +120,7 @@ public class TTGuiMenuVideoFramerateSettings : TTGuiControl
 
     void HandleButtonFramerate60(TTGuiButton theButton, PointerEventData theData)
     {
-        if (TTGlobals.GetSetting(TTSetting.PurchasedPro, false) == true)
+        if (TTGlobals.GetSetting(TTSetting.PurchasedPro, 0) == true)
         {
             TTGlobals.SetSettingVideoRecordingFramerate(eVideoFramerate.e60);
             UnselectAllButtons();
@@ -144,7 +144,7 @@ public class TTGuiMenuVideoFramerateSettings : TTGuiControl
     void UpdateProIcons()
     {
 
-        bool aIsPro = TTGlobals.GetSetting(TTSetting.PurchasedPro, false);
+        bool aIsPro = TTGlobals.GetSetting(TTSetting.PurchasedPro, 0);
 
         foreach (GameObject aGameObject in itsIconsPro)
         {

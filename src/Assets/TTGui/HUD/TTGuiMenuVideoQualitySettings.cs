@@ -70,7 +70,7 @@ public class TTGuiMenuVideoQualitySettings : TTGuiControl
 
     void HandleButtonHigh(TTGuiButton theButton, PointerEventData theData)
     {
-        if (TTGlobals.GetSetting(TTSetting.PurchasedPro, false) == true)
+        if (TTGlobals.GetSetting(TTSetting.PurchasedPro, 0) == true)
         {
             TTGlobals.SetSettingVideoRecordingQuality(eVideoQuality.High);
             UnselectAllButtons();
@@ -94,7 +94,7 @@ public class TTGuiMenuVideoQualitySettings : TTGuiControl
     void UpdateProIcons()
     {
 
-        bool aIsPro = TTGlobals.GetSetting(TTSetting.PurchasedPro, false);
+        bool aIsPro = TTGlobals.GetSetting(TTSetting.PurchasedPro, 0);
 
         foreach (GameObject aGameObject in itsIconsPro)
         {

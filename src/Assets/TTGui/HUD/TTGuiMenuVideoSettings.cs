@@ -111,7 +111,7 @@ public class TTGuiMenuVideoSettings : TTGuiControl
             itsButtonMicRecording.SetInteractable(true);
 
             // check last setting
-            bool aRecordingMic = TTGlobals.GetSetting(TTSetting.RecordMicWithVideo, false);
+            bool aRecordingMic = TTGlobals.GetSetting(TTSetting.RecordMicWithVideo, 0);
             itsButtonMicRecording.SetToggled(aRecordingMic);
         }
         else
@@ -124,13 +124,13 @@ public class TTGuiMenuVideoSettings : TTGuiControl
         }
 
         // now initially override the mic button if needed
-        if (TTGlobals.GetSetting(TTSetting.VideoRealtimeRecording, false) == false)
+        if (TTGlobals.GetSetting(TTSetting.VideoRealtimeRecording, 0) == false)
         {
             itsButtonMicRecording.SetToggled(false);
         }
         else
         {
-            itsButtonMicRecording.SetToggled(TTGlobals.GetSetting(TTSetting.RecordMicWithVideo, false));
+            itsButtonMicRecording.SetToggled(TTGlobals.GetSetting(TTSetting.RecordMicWithVideo, 0));
         }
     }
 
@@ -142,10 +142,10 @@ public class TTGuiMenuVideoSettings : TTGuiControl
     {
         base.OnEnable();
 
-        itsButtonMicRecording.SetToggled(TTGlobals.GetSetting(TTSetting.RecordMicWithVideo, false));
-        itsButtonRealtimeRecording.SetToggled(TTGlobals.GetSetting(TTSetting.VideoRealtimeRecording, false));
+        itsButtonMicRecording.SetToggled(TTGlobals.GetSetting(TTSetting.RecordMicWithVideo, 0));
+        itsButtonRealtimeRecording.SetToggled(TTGlobals.GetSetting(TTSetting.VideoRealtimeRecording, 0));
 
-        bool aValue = !TTGlobals.HasSetting(TTSetting.VideoRealtimeRecording) || TTGlobals.GetSetting(TTSetting.VideoRealtimeRecording, false);
+        bool aValue = !TTGlobals.HasSetting(TTSetting.VideoRealtimeRecording) || TTGlobals.GetSetting(TTSetting.VideoRealtimeRecording, 0);
         SetRealtimeVideo(aValue);
     }
 }

@@ -15,7 +15,7 @@ public class TTGuiMenuWelcome : TTGuiControl
     ///////////////////////////////////////
     public override void StartInternal()
     {
-        itsIsActiveOnStart = TTGlobals.GetSetting(TTSetting.ShowWelcomeScreen, true);
+        itsIsActiveOnStart = TTGlobals.GetSetting(TTSetting.ShowWelcomeScreen, 1);
         itsMenuManager = KGFAccessor.GetObject<TTGuiMenuManager>();
         base.StartInternal();
 

@@ -3,7 +3,6 @@ using TMPro;
 using System;
 using UnityEngine.EventSystems;
 using System.Collections.Generic;
-using CyriraGameFramework;
 using UnityEngine.Localization.Components;
 
 public class TTGuiMenuNetwork : TTGuiControl

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using CyriraGameFramework;
 using UnityEngine.Localization;
 using UnityEngine.UI;
 using UnityEngine.Localization.Components;

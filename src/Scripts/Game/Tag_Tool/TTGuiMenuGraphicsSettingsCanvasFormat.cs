@@ -70,13 +70,13 @@ public class TTGuiMenuGraphicsSettingsCanvasFormat : TTGuiControl
 	private void HandleButton1024Released(TTGuiButton theButton, PointerEventData theData)
 	{
 		TTGlobals.SetSettingCanvas(1024, 4.0f/3.0f);
-		TTGlobals.SetCanvasDefaultFormat(CanvasFormat.HD1024);
+		TTGlobals.SetCanvasDefaultFormat(CanvasFormat.f1024x768);
     }
 	
 	private void HandleButtonButton1280Released(TTGuiButton theButton, PointerEventData theData)
 	{
 		TTGlobals.SetSettingCanvas(1280, 16.0f/9.0f);
-		TTGlobals.SetCanvasDefaultFormat(CanvasFormat.HD1280);
+		TTGlobals.SetCanvasDefaultFormat(CanvasFormat.f1280x720);
 	}
 	
 	private void HandleButton1920Released(TTGuiButton theButton, PointerEventData theData)
@@ -90,7 +90,7 @@ public class TTGuiMenuGraphicsSettingsCanvasFormat : TTGuiControl
 		}
 		
 		TTGlobals.SetSettingCanvas(1920, 16.0f/9.0f);
-		TTGlobals.SetCanvasDefaultFormat(CanvasFormat.HD1920);
+		TTGlobals.SetCanvasDefaultFormat(CanvasFormat.f1920x1080);
 	}
 
 	private void HandleButton3840Released(TTGuiButton theButton, PointerEventData theData)
@@ -104,7 +104,7 @@ public class TTGuiMenuGraphicsSettingsCanvasFormat : TTGuiControl
 		}
 		
 		TTGlobals.SetSettingCanvas(3840, 16.0f/9.0f);
-		TTGlobals.SetCanvasDefaultFormat(CanvasFormat.HD3840);
+		TTGlobals.SetCanvasDefaultFormat(CanvasFormat.f3840x2160);
 	}
 	
 	private void HandleButtonCustomReleased(TTGuiButton theButton, PointerEventData theData)

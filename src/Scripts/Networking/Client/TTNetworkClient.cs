@@ -289,7 +289,7 @@ public class TTNetworkClient : KGFObject
 
                 itsFileIO.SaveDeckItemFromNetwork(theSceneName, theFileName, dataTotal, dataDeckItem);
 
-                itsGuiDeckItems.ReloadItems(false);
+                itsGuiDeckItems.OpenDeckItems(KGFAccessor.GetObject<TTDeckList>().GetSelectedDeck(), false);
 
                 itsNetwork.ShowGuiMessage("MSG_ReceivedDeckItemNetwork", false);
             }

@@ -1,8 +1,6 @@
-using Drarovio;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Drarovio.TooTallCanvas;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Runtime.InteropServices;

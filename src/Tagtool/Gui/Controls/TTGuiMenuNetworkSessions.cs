@@ -1,4 +1,3 @@
-using KGD;
 using Photon.Realtime;
 using System.Collections.Generic;
 using UnityEngine;
@@ -249,7 +248,7 @@ public class TTGuiMenuNetworkSessions : TTGuiControl
         if (itsButtons.ContainsKey(obj))
         {
             string ipAdressString = itsButtons[obj];
-            if (itsBuildNumbers[obj] != itsFileIO.GetBuildNumber() && !TTGlobals.GetSetting(TTSetting.IgnoreNetworkVersionCheck, false) && !itsPhotonManager.itsEnablePhoton)
+            if (itsBuildNumbers[obj] != itsFileIO.GetBuildNumber() && !TTGlobals.GetSetting(TTSetting.IgnoreNetworkVersionCheck, 0) && !itsPhotonManager.itsEnablePhoton)
             {
                 TTGuiMessageSystem.AddMessageStatic(new TTGuiMessage()
                 {

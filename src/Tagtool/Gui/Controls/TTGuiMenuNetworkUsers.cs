@@ -1,4 +1,3 @@
-using KGD;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,4 +1,3 @@
-using KGD;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Photon.Pun;
@@ -128,7 +127,7 @@ public class TTGuiMenuPlayer : TTGuiControl
     {
         if (itsNetwork != null)
         {
-            if (itsNetwork.GetNetworkType() == TTNetwork.eNetworkType.eServer)
+            if (itsNetwork.GetNetworkType() == TTNetwork.eNetworkType.eHost)
             {
                 itsButtonSessionName.gameObject.SetActive(false);
                 itsButtonStartSession.gameObject.SetActive(false);

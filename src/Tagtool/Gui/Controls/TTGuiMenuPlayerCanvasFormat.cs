@@ -1,4 +1,3 @@
-using KGD;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -71,7 +70,7 @@ public class TTGuiMenuPlayerCanvasFormat : TTGuiControl
     }
     void HandleButton1920Released(TTGuiButton theButton, PointerEventData theData)
     {
-        if (TTGlobals.GetSetting(TTSetting.PurchasedPro, false))
+        if (TTGlobals.GetSetting(TTSetting.PurchasedPro, 0))
         {
             TTGlobals.SetSettingCanvas(1920, 1920.0f / 1080.0f);
         }
@@ -84,7 +83,7 @@ public class TTGuiMenuPlayerCanvasFormat : TTGuiControl
     }
     void HandleButton3840Released(TTGuiButton theButton, PointerEventData theData)
     {
-        if (TTGlobals.GetSetting(TTSetting.PurchasedPro, false))
+        if (TTGlobals.GetSetting(TTSetting.PurchasedPro, 0))
         {
             TTGlobals.SetSettingCanvas(3840, 3840.0f / 2160.0f);
         }
@@ -97,7 +96,7 @@ public class TTGuiMenuPlayerCanvasFormat : TTGuiControl
     }
     void HandleButtonCustomReleased(TTGuiButton theButton, PointerEventData theData)
     {
-        if (TTGlobals.GetSetting(TTSetting.PurchasedPro, false))
+        if (TTGlobals.GetSetting(TTSetting.PurchasedPro, 0))
         {
             itsPanelInputResolution.Open();
         }
@@ -175,7 +174,7 @@ public class TTGuiMenuPlayerCanvasFormat : TTGuiControl
 
     void UpdateProIcons()
     {
-        bool purchasedPro = TTGlobals.GetSetting(TTSetting.PurchasedPro, false);
+        bool purchasedPro = TTGlobals.GetSetting(TTSetting.PurchasedPro, 0);
         foreach (var icon in itsIconsPro)
         {
             icon.SetActive(!purchasedPro);

@@ -1,4 +1,3 @@
-using KGD;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using CyriraGameFramework;
 using UnityEngine.EventSystems;
 
 public class TTGuiMenuNetworkSessionPreJoin : TTGuiControl

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using TMPro;
-using CyriraGameFramework;
 using UnityEngine.EventSystems;
 
 public class TTGuiMenuNetworkSessionCreate : TTGuiControl
@@ -92,7 +91,7 @@ public class TTGuiMenuNetworkSessionCreate : TTGuiControl
     private void HandleConnectionFailed(string value)
     {
         // checks, whether the photon connection has failed. if so, reset the network button to allow reconnecting
-        if(itsNetwork.GetNetworkType() == TTNetwork.eNetworkType.eServer)
+        if(itsNetwork.GetNetworkType() == TTNetwork.eNetworkType.eHost)
         {
             itsButtonNetworkMenu.SetInteractable(true);
         }
@@ -101,7 +100,7 @@ public class TTGuiMenuNetworkSessionCreate : TTGuiControl
 
     private void EnableNetworkMenuButton(bool isOnlineSession, TTNetwork.eNetworkType networkType)
     {
-        if (networkType == TTNetwork.eNetworkType.eServer)
+        if (networkType == TTNetwork.eNetworkType.eHost)
         {
             itsButtonNetworkMenu.SetInteractable(true);
         }

@@ -586,7 +586,7 @@ public class TTSceneGraph : KGFObject
             aAspect = aResolution / aResolutionPreview.y;
         }
 
-        if (itsNetwork.GetNetworkType() == NetworkType.SERVER)
+        if (itsNetwork.GetNetworkType() == TTNetwork.eNetworkType.eHost)
         {
             itsNetworkClient.SendCanvasChanged(aResolution, aAspect);
             SyncLayerPointCount();
@@ -645,7 +645,7 @@ public class TTSceneGraph : KGFObject
 
     private void HandleEventJoinedSession()
     {
-        if (itsNetwork.GetNetworkType() != NetworkType.SERVER)
+        if (itsNetwork.GetNetworkType() != TTNetwork.eNetworkType.eHost)
         {
             Debug.Log("Delete all scene graph nodes!");
             DeleteAllSceneGraphNodes();

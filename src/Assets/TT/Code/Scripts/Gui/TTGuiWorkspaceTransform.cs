@@ -319,7 +319,7 @@ public class TTGuiWorkspaceTransform : TTGuiGestureHandler
                 AdaptDummyTransforms();
             }
             // record animations after transform
-            itsAnimationManager.RecordAnimations(doComplete: false);
+            itsAnimationManager.RecordAnimations(theForceCreateKeyFrames: false);
         }
     }
 
