@@ -273,7 +273,7 @@ public class TTSceneGraphNode
         float aAnimationSpeedParent = 1.0f;
         if (theOriginalParent != null)
         {
-            TTSceneGraphEmpty aSceneGraphEmpty = itsSceneGraph.GetFirstParentOfType<TTSceneGraphEmpty>(theOriginalParent.GetID());
+            TTSceneGraphEmpty aSceneGraphEmpty = (TTSceneGraphEmpty)itsSceneGraph.GetFirstParentOfType<TTSceneGraphEmpty>(theOriginalParent.GetID());
             if (aSceneGraphEmpty != null)
             {
                 aAnimationSpeedParent = aSceneGraphEmpty.GetAnimationSpeedLocal();
