@@ -39,6 +39,7 @@ public class TTDrawCommandAnimationDelete : TTDrawCommandBase
     {
         DataConverter aConverter = theConverter;
         base.GetBytes(theConverter, theConvertForNetwork);
+        aConverter.Add(_isGroup);
 
         return aConverter.GetBytes();
     }
@@ -67,7 +68,7 @@ public class TTDrawCommandAnimationDelete : TTDrawCommandBase
             aNodeID = new Guid(aStringNodeID);
         }
 
-        TTDrawCommandAnimationDelete result = new TTDrawCommandAnimationDelete();
+        TTDrawCommandAnimationDelete result = new TTDrawCommandAnimationDelete(aConverter.ReadBool());
         result.Init(aNodeID);
         return result;
     }

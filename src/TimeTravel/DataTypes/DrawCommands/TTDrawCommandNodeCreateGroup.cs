@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using UnityEngine;
-using TimeTravel;
 
 // support for cloning overrides
 

@@ -4,7 +4,6 @@ using UnityEngine;
 
 // managed networking
 using Unity.Netcode;
-using TimeTravel;
 
 // support for cloning overrides
 

@@ -432,7 +432,9 @@ public class TTFileIO : KGFObject
 
     public List<TTDrawCommandBase> LoadCommands(TTDeck theDeck, TTDeckItem theDeckItem, int theVersion)
     {
-        var converter = new FileDataConverter(LoadDeckItemCommands(theDeck, theDeckItem));
+        var bytes = LoadDeckItemCommands(theDeck, theDeckItem);
+        if (bytes == null) return null;
+        var converter = new FileDataConverter(bytes);
         var commands = TTDrawCommandBase.BytesToCommands(converter);
         return commands;
     }
