@@ -86,7 +86,7 @@ public class TTUpdate : KGFObject
         }
     }
 
-    private static void UpdateAll<T>(Action<T> theUpdateMethod)
+    private static void UpdateAll<T>(Action<T> theUpdateMethod) where T : class
     {
         foreach (T anObject in KGFAccessor.GetObjects<T>())
         {
