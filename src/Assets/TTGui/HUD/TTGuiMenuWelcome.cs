@@ -8,14 +8,14 @@ public class TTGuiMenuWelcome : TTGuiControl
 
     public TTGuiButton itsButtonStart;
     public TTGuiButton itsButtonClose;
-    public ScrollSnapRect itsSnapRect;
+    public TTGuiScrollSnapping itsSnapRect;
 
     ///////////////////////////////////////
     /// KGF Monobehavior
     ///////////////////////////////////////
     public override void StartInternal()
     {
-        itsIsActiveOnStart = TTGlobals.GetSetting(TTSetting.ShowWelcomeScreen, true);
+        itsIsActiveOnStart = TTGlobals.GetSetting(TTSetting.ShowWelcomeScreen, 1);
         itsMenuManager = KGFAccessor.GetObject<TTGuiMenuManager>();
         base.StartInternal();
 
