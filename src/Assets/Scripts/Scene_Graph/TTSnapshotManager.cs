@@ -98,13 +98,15 @@ public class TTSnapshotManager : KGFObject
         aTextureColor.Apply();
         RenderTexture.active = null;
 
-        Color[] aPixels = aTextureColor.GetPixels();
-        for (int i = 0; i < aPixels.Length; i++)
+        for (int y = 0; y < itsSnapshotResolution; y++)
         {
-            float aGray = aPixels[i].r * 0.299f + aPixels[i].g * 0.587f + aPixels[i].b * 0.114f;
-            aPixels[i] = new Color(aGray, aGray, aGray, aPixels[i].a);
+            for (int x = 0; x < itsSnapshotResolution; x++)
+            {
+                Color aPixel = aTextureColor.GetPixel(x, y);
+                float aGray = aPixel.r * 0.299f + aPixel.g * 0.587f + aPixel.b * 0.114f;
+                aTextureGrayscale.SetPixel(x, y, new Color(aGray, aGray, aGray, aPixel.a));
+            }
         }
-        aTextureGrayscale.SetPixels(aPixels);
         aTextureGrayscale.Apply();
 
         if (EventSnapshotFinished != null)
