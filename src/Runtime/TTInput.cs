@@ -187,7 +187,7 @@ public class TTInput : KGFObject
 		{
 			if (itsData.GetGuiMode() == TTData.eGuiMode.ePaint)
 			{
-				TTGuiFlash.GenerateFlash();
+				TTGuiFlash.GenerateFlash(null);
 				itsWorkspaceDraw.AllPointersUp();
 				itsLayerArea.CreateNewLayer();
 				itsWorkspaceDraw.AllPointersDown();

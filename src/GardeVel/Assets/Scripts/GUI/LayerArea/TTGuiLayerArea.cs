@@ -593,7 +593,7 @@ public class TTGuiLayerArea : TTGuiButton
 
         ResotreAnimationStates();
 
-        TTGuiFlash.GenerateFlash();
+        TTGuiFlash.GenerateFlash(null);
 
         itsData.SetGuiMode(TTData.eGuiMode.ePaint);
 
@@ -725,7 +725,7 @@ public class TTGuiLayerArea : TTGuiButton
         byte[] bytes = theTextureColor.EncodeToPNG();
         System.IO.File.WriteAllBytes(filePath, bytes);
 
-        TTGuiFlash.GenerateFlash();
+        TTGuiFlash.GenerateFlash(null);
         TTGuiMessageSystem aMsgSystem = KGFAccessor.GetObject<TTGuiMessageSystem>();
 
         TTGuiMessage aMsg = new TTGuiMessage();

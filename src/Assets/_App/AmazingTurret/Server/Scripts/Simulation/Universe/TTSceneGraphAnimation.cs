@@ -442,8 +442,8 @@ public class TTSceneGraphAnimation : TTSceneGraphNode
         float aScale = Mathf.Lerp(aKeyFrameA.itsScale, aKeyFrameB.itsScale, aLerp);
         float aDepth = Mathf.Lerp(aKeyFrameA.itsDepth, aKeyFrameB.itsDepth, aLerp);
         float aAlpha = Mathf.Lerp(aKeyFrameA.itsAlpha, aKeyFrameB.itsAlpha, aLerp);
-        TTAnimationKeyFrame aKeyFrame = new TTAnimationKeyFrame(theAnimationTime, aPosition, aRotation, aScale, aDepth, aAlpha);
-        return aKeyFrame;
+        TTAnimationKeyFrame anInterpolatedKeyFrame = new TTAnimationKeyFrame(theAnimationTime, aPosition, aRotation, aScale, aDepth, aAlpha);
+        return anInterpolatedKeyFrame;
     }
 
     private bool CheckForFlip(Quaternion theRotationKeyFrame1, Quaternion theRotationKeyFrame2)
