@@ -21,9 +21,15 @@ public static class LocalizationManager
     }
 
     /// <summary>
-    /// the key of theRegion's name in the table: the names as the region menu shows them ("USA, East")
+    /// the key of theRegion's name in the table, as the region menu's buttons key it
+    /// (TTGuiButton.SetLocalizationKey): "M_" and the name the menu shows ("M_USA, East")
     /// </summary>
     public static string MapServerRegionToKey(ServerRegion theRegion)
+    {
+        return "M_" + GetServerRegionName(theRegion);
+    }
+
+    private static string GetServerRegionName(ServerRegion theRegion)
     {
         switch (theRegion)
         {
