@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using KGFAccess;
 using TMPro;
 using System.Linq;
 
@@ -485,7 +484,7 @@ public class TTGuiControl : TTGuiGestureHandler, IKGFGetText
 
     protected virtual void HandleEventSettingsChanged(object arg1, TTSetting arg2)
     {
-        if (arg2 == TTSetting.eHandWanted)
+        if (arg2 == TTSetting.LeftHanded)
         {
             UpdateFlipState();
         }
