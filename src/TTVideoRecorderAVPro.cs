@@ -1,0 +1,141 @@
+using System;
+using UnityEngine;
+using RenderHeads.Media.AVProMovieCapture;
+
+// Records the canvas into a video file with AVPro Movie Capture.
+// Recording follows TTData's recording start and stop; codec, frame rate, realtime mode, microphone and
+// output folder come from the settings. A recording stops by itself at the fixed recording length (when
+// that is used) and at the maximum recording time.
+
+public class TTVideoRecorderAVPro : KGFObject
+{
+	// Public
+
+	// the capture component of AVPro Movie Capture that encodes the source texture
+	public CaptureFromTexture itsMovieCapture;
+
+	// longest recording in seconds, without and with Tagtool Pro
+	public float itsMaxRecordingTimeBasic = 60f;
+	public float itsMaxRecordingTimePro = 3600f;
+
+	public Action OnRecordingStart;
+	public Action OnRecordingEnd;
+
+	// Private
+
+	private TTData itsData;
+
+	// codec names (as AVPro Movie Capture lists them) of the codec numbers 0 .. 4
+	private static readonly string[] itsVideoCodecNames = { "H264", "HEVC", "MJPEG", "ProRes 422", "ProRes 4444" };
+
+	void Start()
+	{
+		itsData = KGFAccessor.GetObject<TTData>();
+		itsData.EventRecordingStart += HandleEventRecordingStart;
+		itsData.EventRecordingStop += HandleEventRecordingStop;
+	}
+
+	void Update()
+	{
+		if (GetIsRecording() && itsMovieCapture.CaptureTime >= GetRecordingLength())
+		{
+			itsData.SetRecordingStop();
+		}
+	}
+
+	/// <summary>
+	/// Chooses the video codec: 0 = H264, 1 = HEVC, 2 = MJPEG, 3 = ProRes 422, 4 = ProRes 4444.
+	/// </summary>
+	public void SetVideoCodec(int theCodec)
+	{
+		Codec aCodec = null;
+		if (theCodec >= 0 && theCodec < itsVideoCodecNames.Length)
+		{
+			aCodec = CodecManager.FindCodec(CodecType.Video, itsVideoCodecNames[theCodec]);
+		}
+		itsMovieCapture.NativeForceVideoCodecIndex = aCodec != null ? aCodec.Index : -1;
+	}
+
+	/// <summary>
+	/// Chooses the video codec by name (Windows codecs like Hap or Lagarith): the first found in the priority list is used.
+	/// </summary>
+	public void SetVideoCodecPriority(string theCodecName)
+	{
+		itsMovieCapture.NativeForceVideoCodecIndex = -1;
+		itsMovieCapture.VideoCodecPriorityWindows = new string[] { theCodecName };
+	}
+
+	public void SetSourceTexture(RenderTexture theTexture)
+	{
+		itsMovieCapture.SetSourceTexture(theTexture);
+	}
+
+	public bool GetIsRecording()
+	{
+		return itsMovieCapture.IsCapturing();
+	}
+
+	/// <summary>
+	/// The longest recording in seconds.
+	/// </summary>
+	public float GetMaxRecordingTime()
+	{
+		return TTGlobals.GetIsPro() ? itsMaxRecordingTimePro : itsMaxRecordingTimeBasic;
+	}
+
+	public void StartRecording()
+	{
+		if (GetIsRecording())
+		{
+			return;
+		}
+
+		bool aRealtime = TTGlobals.GetSetting(TTSetting.VideoRealtimeRecording);
+		itsMovieCapture.IsRealTime = aRealtime;
+		itsMovieCapture.FrameRate = (float)TTGlobals.GetSettingVideoRecordingFramerate();
+		itsMovieCapture.AudioCaptureSource = aRealtime && TTGlobals.GetSetting(TTSetting.RecordMicWithVideo) ? AudioCaptureSource.Microphone : AudioCaptureSource.None;
+		itsMovieCapture.OutputFolderPath = TTGlobals.GetSettingSaveMediaLocation();
+
+		if (itsMovieCapture.StartCapture() && OnRecordingStart != null)
+		{
+			OnRecordingStart();
+		}
+	}
+
+	public void StopRecording()
+	{
+		if (!GetIsRecording())
+		{
+			return;
+		}
+
+		itsMovieCapture.StopCapture();
+		if (OnRecordingEnd != null)
+		{
+			OnRecordingEnd();
+		}
+	}
+
+	/// <summary>
+	/// Length at which the current recording stops: the fixed recording length if used, at most the maximum.
+	/// </summary>
+	private float GetRecordingLength()
+	{
+		float aMaxRecordingTime = GetMaxRecordingTime();
+		if (TTGlobals.GetSetting(TTSetting.UseFixedRecordingLength))
+		{
+			return Mathf.Min(TTGlobals.GetSettingFixedRecordingLength(), aMaxRecordingTime);
+		}
+		return aMaxRecordingTime;
+	}
+
+	private void HandleEventRecordingStart()
+	{
+		StartRecording();
+	}
+
+	private void HandleEventRecordingStop()
+	{
+		StopRecording();
+	}
+}
