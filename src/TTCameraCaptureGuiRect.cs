@@ -30,8 +30,8 @@ public class TTCameraCaptureGuiRect : MonoBehaviour
 		theRectTransform.GetWorldCorners(aCorners);
 		Vector2 aBottomLeft = RectTransformUtility.WorldToScreenPoint(null, aCorners[0]);
 		Vector2 aTopRight = RectTransformUtility.WorldToScreenPoint(null, aCorners[2]);
-		int aWidth = Mathf.Max(1, Mathf.RoundToInt(aTopRight.x - aBottomLeft.x));
-		int aHeight = Mathf.Max(1, Mathf.RoundToInt(aTopRight.y - aBottomLeft.y));
+		int aWidth = Math.Max(1, Mathf.RoundToInt(aTopRight.x - aBottomLeft.x));
+		int aHeight = Math.Max(1, Mathf.RoundToInt(aTopRight.y - aBottomLeft.y));
 
 		itsCapturedTexture = new Texture2D(aWidth, aHeight, TextureFormat.ARGB32, false);
 		itsCapturedTexture.wrapMode = TextureWrapMode.Clamp;

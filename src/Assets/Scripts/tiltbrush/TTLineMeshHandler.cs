@@ -69,7 +69,7 @@ public class TTLineMeshHandler
 	/// <param name="thePoints">the interpolated points with their vertices</param>
 	public void RebuildLineSubMeshes(List<TTLinePoint> thePoints)
 	{
-		int aSegmentCount = Mathf.Max(0, thePoints.Count - 1);
+		int aSegmentCount = Math.Max(0, thePoints.Count - 1);
 
 		while (itsSubmeshes.Count > aSegmentCount)
 		{
