@@ -1,3 +1,4 @@
+using TTNetworkProtocol = TTNetwork.NetworkMessageType;
 using KGF.Network;
 using System;
 using System.Collections;
@@ -160,7 +161,7 @@ public class TTNetworkClient : KGFObject
         itsTCPClient.RegisterHandler(TTNetworkProtocol.S2AC_NodeLockActive, OnReceivedNodeLockActive);
         itsTCPClient.RegisterHandler(TTNetworkProtocol.S2AC_NodeBake, OnReceivedNodeBake);
         itsTCPClient.RegisterHandler(TTNetworkProtocol.S2AC_TimeSync, OnReceivedTimeSync);
-        itsTCPClient.RegisterHandler(TTNetworkProtocol.S2AC_AnimationTimesSync, OnReceivedAnimationTimesSync);
+        itsTCPClient.RegisterHandler(TTNetworkProtocol.S2AC_AnimationsTimeSync, OnReceivedAnimationTimesSync);
         itsTCPClient.RegisterHandler(TTNetworkProtocol.S2AC_AnimationPlayPause, OnReceivedAnimationPlayPause);
         itsTCPClient.RegisterHandler(TTNetworkProtocol.S2AC_AnimationStrengthLinear, OnReceivedAnimationStrength);
         itsTCPClient.RegisterHandler(TTNetworkProtocol.S2AC_AnimationManualControl, OnReceivedAnimationManualControl);
@@ -169,10 +170,10 @@ public class TTNetworkClient : KGFObject
         itsTCPClient.RegisterHandler(TTNetworkProtocol.S2AC_AimTrailDestroy, OnReceivedAimTrailDestroy);
         itsTCPClient.RegisterHandler(TTNetworkProtocol.S2AC_LayerSetPointCount, OnReceivedLayerSetPointCount);
         itsTCPClient.RegisterHandler(TTNetworkProtocol.S2AC_CanvasChanged, OnReceivedCanvasChanged);
-        itsTCPClient.RegisterHandler(TTNetworkProtocol.S2AC_SendClientList, OnReceivedClientList);
-        itsTCPClient.RegisterHandler(TTNetworkProtocol.S2AC_SendBigData, OnReceivedBigData);
-        itsTCPClient.RegisterHandler(TTNetworkProtocol.S2AC_2AC_SendBigData, OnReceivedBigData);
-        itsTCPClient.RegisterHandler(TTNetworkProtocol.S2C_SendMessageReceived, OnReceivedMessageReveived);
+        itsTCPClient.RegisterHandler(TTNetworkProtocol.S2C_ReplyClientList, OnReceivedClientList);
+        itsTCPClient.RegisterHandler(TTNetworkProtocol.S2AC_SendBigDataToAll, OnReceivedBigData);
+        itsTCPClient.RegisterHandler(TTNetworkProtocol.S2AC_SendBigDataToOne, OnReceivedBigData);
+        itsTCPClient.RegisterHandler(TTNetworkProtocol.S2C_MessageReceived, OnReceivedMessageReveived);
         itsTCPClient.RegisterHandler(TTNetworkProtocol.C2S_ClientNameChanged, OnClientNameChanged);
     }
 
@@ -194,18 +195,18 @@ public class TTNetworkClient : KGFObject
         itsPhotonManager.RegisterHandlerForClient(TTNetworkProtocol.C2S_NodeBake, OnReceivedNodeBake);
         itsPhotonManager.RegisterHandlerForClient(TTNetworkProtocol.C2S_TimeSync, OnReceivedTimeSync);
         itsPhotonManager.RegisterHandlerForClient(TTNetworkProtocol.C2S_AnimationTimesSync, OnReceivedAnimationTimesSync);
-        itsPhotonManager.RegisterHandlerForClient(TTNetworkProtocol.C2S_AnimationPlayPause, OnReceivedAnimationPlayPause);
+        itsPhotonManager.RegisterHandlerForClient(TTNetworkProtocol.C2S_AnimationsPlayPause, OnReceivedAnimationPlayPause);
         itsPhotonManager.RegisterHandlerForClient(TTNetworkProtocol.C2S_AnimationStrengthLinear, OnReceivedAnimationStrength);
         itsPhotonManager.RegisterHandlerForClient(TTNetworkProtocol.C2S_AnimationManualControl, OnReceivedAnimationManualControl);
         itsPhotonManager.RegisterHandlerForClient(TTNetworkProtocol.C2S_BackgroundColor, OnReceivedBackgroundColor);
         itsPhotonManager.RegisterHandlerForClient(TTNetworkProtocol.C2S_AimTrailCreate, OnReceivedAimTrailCreate);
         itsPhotonManager.RegisterHandlerForClient(TTNetworkProtocol.C2S_AimTrailDestroy, OnReceivedAimTrailDestroy);
         itsPhotonManager.RegisterHandlerForClient(TTNetworkProtocol.C2S_LayerSetPointCount, OnReceivedLayerSetPointCount);
-        itsPhotonManager.RegisterHandlerForClient(TTNetworkProtocol.C2S_SendBigData, OnReceivedBigData);
+        itsPhotonManager.RegisterHandlerForClient(TTNetworkProtocol.C2S_SendBigDataToAll, OnReceivedBigData);
         itsPhotonManager.RegisterHandlerForClient(TTNetworkProtocol.C2S_CanvasChanged, OnReceivedCanvasChanged);
-        itsPhotonManager.RegisterHandlerForClient(TTNetworkProtocol.C2C_SendBigData, OnReceivedBigData);
-        itsPhotonManager.RegisterHandlerForClient(TTNetworkProtocol.S2AC_2AC_SendBigData, OnReceivedBigData);
-        itsPhotonManager.RegisterHandlerForClient(TTNetworkProtocol.S2AC_SendClientList, OnReceivedClientList);
+        itsPhotonManager.RegisterHandlerForClient(TTNetworkProtocol.C2S_SendBigDataToOne, OnReceivedBigData);
+        itsPhotonManager.RegisterHandlerForClient(TTNetworkProtocol.S2AC_SendBigDataToOne, OnReceivedBigData);
+        itsPhotonManager.RegisterHandlerForClient(TTNetworkProtocol.S2C_ReplyClientList, OnReceivedClientList);
         itsPhotonManager.RegisterHandlerForClient(TTNetworkProtocol.C2S_ClientNameChanged, OnClientNameChanged);
     }
 
@@ -585,7 +586,7 @@ public class TTNetworkClient : KGFObject
                 else if (theMessage.itsTypes[i] == TTNetworkProtocol.C2S_AddDrawCommandLineInit) OnReceivedDrawCommandLineInit(theBytes);
                 else if (theMessage.itsTypes[i] == TTNetworkProtocol.C2S_NodeSyncTransform) OnReceivedNodeSyncTransform(theBytes);
                 else if (theMessage.itsTypes[i] == TTNetworkProtocol.C2S_NodeSyncAnimationSpeed) OnReceivedNodeSyncAnimationSpeed(theBytes);
-                else if (theMessage.itsTypes[i] == TTNetworkProtocol.C2S_AnimationOffset) OnReceivedAnimationOffset(theBytes);
+                else if (theMessage.itsTypes[i] == TTNetworkProtocol.C2S_AnimationsOffset) OnReceivedAnimationOffset(theBytes);
                 else if (theMessage.itsTypes[i] == TTNetworkProtocol.C2S_NodeSyncAlpha) OnReceivedNodeSyncAlpha(theBytes);
                 else if (theMessage.itsTypes[i] == TTNetworkProtocol.C2S_NodeSyncDepth) OnReceivedNodeSyncDepth(theBytes);
                 else if (theMessage.itsTypes[i] == TTNetworkProtocol.C2S_AddDrawCommandAnimationAdd) OnReceivedDrawCommandAnimationAdd(theBytes);
@@ -1108,18 +1109,18 @@ public class TTNetworkClient : KGFObject
 
         if (theBigData.itsSendToAllTargets)
         {
-            SendMessage(TTNetworkProtocol.C2S_SendBigData, theBigData.GetBytes(theDataConverter), "Sent C2S_SendBigData to all clients ", "cs", theMessageGuid, Guid.Empty);
+            SendMessage(TTNetworkProtocol.C2S_SendBigDataToAll, theBigData.GetBytes(theDataConverter), "Sent C2S_SendBigData to all clients ", "cs", theMessageGuid, Guid.Empty);
         }
         else
         {
             if (itsPhotonManager.itsEnablePhoton)
             {
                 Guid theReceiverGuid = Guid.Parse(theBigData.itsIPReceiver);
-                SendMessage(TTNetworkProtocol.C2C_SendBigData, theBigData.GetBytes(theDataConverter), "Sent C2C_SendBigData to: " + theBigData.itsIPReceiver, "cs", theMessageGuid, theReceiverGuid);
+                SendMessage(TTNetworkProtocol.C2S_SendBigDataToOne, theBigData.GetBytes(theDataConverter), "Sent C2C_SendBigData to: " + theBigData.itsIPReceiver, "cs", theMessageGuid, theReceiverGuid);
             }
             else
             {
-                SendMessage(TTNetworkProtocol.C2C_SendBigData, theBigData.GetBytes(theDataConverter), "Sent C2C_SendBigData to: " + theBigData.itsIPReceiver, "cs", theMessageGuid, Guid.Empty);
+                SendMessage(TTNetworkProtocol.C2S_SendBigDataToOne, theBigData.GetBytes(theDataConverter), "Sent C2C_SendBigData to: " + theBigData.itsIPReceiver, "cs", theMessageGuid, Guid.Empty);
             }
         }
     }
@@ -1497,7 +1498,7 @@ public class TTNetworkClient : KGFObject
         theMessage.itsPlayPauseValues = thePlaying;
 
         NetworkDataConverter theDataConverter = new NetworkDataConverter();
-        SendMessage(TTNetworkProtocol.C2S_AnimationPlayPause, theMessage.GetBytes(theDataConverter), "Sent C2S_AnimationTimesSync ", "cs");
+        SendMessage(TTNetworkProtocol.C2S_AnimationsPlayPause, theMessage.GetBytes(theDataConverter), "Sent C2S_AnimationTimesSync ", "cs");
     }
 
     public void SendAnimationOffset(List<TTSceneGraphAnimations> theAnimationNodes)
@@ -1517,7 +1518,7 @@ public class TTNetworkClient : KGFObject
         theMessage.itsOffsets = theOffsets;
 
         NetworkDataConverter theDataConverter = new NetworkDataConverter();
-        BlockCommands(TTNetworkProtocol.C2S_AnimationOffset, theMessage.GetBytes(theDataConverter));
+        BlockCommands(TTNetworkProtocol.C2S_AnimationsOffset, theMessage.GetBytes(theDataConverter));
     }
 
     public void SendLinearAnimationStrength(TTSceneGraphAnimations theAnimationsNode)
