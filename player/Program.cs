@@ -42,7 +42,8 @@ namespace Player
         // Sets the stand-in up from the options, builds the scene and runs its first frames.
         public static void Start(Options theOptions)
         {
-            Directory.CreateDirectory(theOptions.itsDataFolder);
+            // the documents folder (Environment.SpecialFolder.MyDocuments) is the data folder's Documents
+            Directory.CreateDirectory(Path.Combine(theOptions.itsDataFolder, "Documents"));
             Environment.SetEnvironmentVariable("HOME", theOptions.itsDataFolder);
             StandIn.DataFolder = theOptions.itsDataFolder;
             StandIn.StreamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");

@@ -1,0 +1,317 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
+using UnityEngine;
+
+namespace Player
+{
+    // Reads a script's code for the components it asks for with GetComponent<T>(): on its own object
+    // (this, this.gameObject, this.transform), on a child it finds by name (transform.Find("Icon")),
+    // or on the object of one of its fields, also through a copy of it (Instantiate(itsPrefab)). What the
+    // code asks for is what the scene holds there.
+    public class OwnComponents
+    {
+        public readonly List<Type> itsOwn = new List<Type>();
+        public readonly Dictionary<string, List<Type>> itsChildren = new Dictionary<string, List<Type>>();
+        public readonly Dictionary<string, List<Type>> itsFields = new Dictionary<string, List<Type>>();
+        // the serialized arrays that the code reads at a fixed index, with the length that needs
+        public readonly Dictionary<string, int> itsArrayLengths = new Dictionary<string, int>();
+        // the fields whose objects the code reads a child of by a fixed index (GetChild(0)), with the count that needs
+        public readonly Dictionary<string, int> itsChildCounts = new Dictionary<string, int>();
+
+        static readonly Dictionary<short, OpCode> itsOpCodes = new Dictionary<short, OpCode>();
+        static readonly Dictionary<Type, OwnComponents> itsCache = new Dictionary<Type, OwnComponents>();
+
+        static OwnComponents()
+        {
+            foreach (FieldInfo aField in typeof(OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static))
+            {
+                OpCode anOpCode = (OpCode)aField.GetValue(null);
+                itsOpCodes[anOpCode.Value] = anOpCode;
+            }
+        }
+
+        public static OwnComponents Get(Type theType)
+        {
+            OwnComponents aResult;
+            if (itsCache.TryGetValue(theType, out aResult))
+            {
+                return aResult;
+            }
+            aResult = new OwnComponents();
+            // twice: the first pass learns which fields hold the object's own transform
+            for (int aPass = 0; aPass < 2; aPass++)
+            {
+                for (Type aType = theType; aType != null && aType.Assembly == theType.Assembly; aType = aType.BaseType)
+                {
+                    foreach (MethodBase aMethod in aType.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        aResult.Scan(aMethod);
+                    }
+                }
+            }
+            itsCache[theType] = aResult;
+            return aResult;
+        }
+
+        // Where a value on the stack comes from: "" this object, "field:NAME", "child:NAME".
+        void Scan(MethodBase theMethod)
+        {
+            byte[] anIL = theMethod.GetMethodBody()?.GetILAsByteArray();
+            if (anIL == null)
+            {
+                return;
+            }
+            Dictionary<int, string> aLocals = new Dictionary<int, string>();
+            List<string> aSinceBoundary = new List<string>();
+            string aCurrent = null;
+            string aString = null;
+            string anArray = null;
+            int anArrayIndex = -1;
+            int anInt = -1;
+            int i = 0;
+            while (i < anIL.Length)
+            {
+                short aValue = anIL[i] == 0xFE ? (short)(0xFE00 | anIL[i + 1]) : anIL[i];
+                i += anIL[i] == 0xFE ? 2 : 1;
+                OpCode anOpCode;
+                if (!itsOpCodes.TryGetValue(aValue, out anOpCode))
+                {
+                    return;
+                }
+                int anOperand = 0;
+                switch (anOpCode.OperandType)
+                {
+                    case OperandType.ShortInlineVar:
+                        anOperand = anIL[i];
+                        break;
+                    case OperandType.InlineVar:
+                        anOperand = BitConverter.ToUInt16(anIL, i);
+                        break;
+                    case OperandType.InlineField:
+                    case OperandType.InlineMethod:
+                    case OperandType.InlineString:
+                        anOperand = BitConverter.ToInt32(anIL, i);
+                        break;
+                }
+                string aName = anOpCode.Name;
+                int aPreviousInt = anInt;
+                anInt = aName == "ldc.i4.s" ? anIL[i] : aName.StartsWith("ldc.i4.") && aName.Length == 8 && char.IsDigit(aName[7]) ? aName[7] - '0' : -1;
+                if (anArray != null && anArrayIndex < 0 && aName.StartsWith("ldc.i4"))
+                {
+                    anArrayIndex = aName == "ldc.i4.s" || aName == "ldc.i4" ? anIL[i] : aName.Length > 7 && char.IsDigit(aName[7]) ? aName[7] - '0' : -1;
+                }
+                else if (anArray != null && anArrayIndex >= 0 && aName.StartsWith("ldelem"))
+                {
+                    int aLength;
+                    itsArrayLengths.TryGetValue(anArray, out aLength);
+                    itsArrayLengths[anArray] = Math.Max(aLength, anArrayIndex + 1);
+                    anArray = null;
+                }
+                else
+                {
+                    anArray = null;
+                }
+                if (anOpCode == OpCodes.Ldarg_0)
+                {
+                    aCurrent = "";
+                    aSinceBoundary.Add(aCurrent);
+                }
+                else if (anOpCode == OpCodes.Ldfld && aCurrent == "")
+                {
+                    FieldInfo aField = ResolveField(theMethod, anOperand);
+                    aCurrent = aField != null && typeof(UnityEngine.Object).IsAssignableFrom(aField.FieldType) ? itsOwnFields.Contains(aField.Name) ? "" : "field:" + aField.Name : null;
+                    if (aField != null && aField.FieldType.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(aField.FieldType.GetElementType()))
+                    {
+                        anArray = aField.Name;
+                        anArrayIndex = -1;
+                    }
+                    aSinceBoundary.Add(aCurrent);
+                }
+                else if (aName.StartsWith("ldloc"))
+                {
+                    int anIndex = aName.Length > 6 && char.IsDigit(aName[6]) ? aName[6] - '0' : anOperand;
+                    aLocals.TryGetValue(anIndex, out aCurrent);
+                    aSinceBoundary.Add(aCurrent);
+                }
+                else if (aName.StartsWith("stloc"))
+                {
+                    int anIndex = aName.Length > 6 && char.IsDigit(aName[6]) ? aName[6] - '0' : anOperand;
+                    aLocals[anIndex] = aCurrent;
+                    aSinceBoundary.Clear();
+                }
+                else if (anOpCode == OpCodes.Stfld)
+                {
+                    FieldInfo aField = ResolveField(theMethod, anOperand);
+                    if (aField != null && aCurrent != null && aCurrent.StartsWith("copy:"))
+                    {
+                        Alias(aField.Name, aCurrent.Substring(5));
+                    }
+                    else if (aField != null && aCurrent == "" && (aField.FieldType == typeof(Transform) || aField.FieldType == typeof(RectTransform)))
+                    {
+                        itsOwnFields.Add(aField.Name);
+                    }
+                    aSinceBoundary.Clear();
+                }
+                else if (anOpCode == OpCodes.Ldstr)
+                {
+                    aString = ResolveString(theMethod, anOperand);
+                }
+                else if (anOpCode.OperandType == OperandType.InlineMethod)
+                {
+                    MethodInfo aCalled = ResolveMethod(theMethod, anOperand) as MethodInfo;
+                    string aCalledName = aCalled?.Name;
+                    if (aCalledName == "get_gameObject" || aCalledName == "get_transform")
+                    {
+                    }
+                    else if (aCalledName == "Find" && aCalled.DeclaringType == typeof(Transform) && aCurrent == "" && aString != null)
+                    {
+                        aCurrent = "child:" + aString;
+                    }
+                    else if (aCalledName == "GetChild" && aCurrent != null && aCurrent.StartsWith("field:") && aPreviousInt >= 0)
+                    {
+                        string aField = aCurrent.Substring(6);
+                        int aCount;
+                        itsChildCounts.TryGetValue(aField, out aCount);
+                        itsChildCounts[aField] = Math.Max(aCount, aPreviousInt + 1);
+                        aCurrent = null;
+                    }
+                    else if (aCalledName == "Instantiate")
+                    {
+                        string aSource = aSinceBoundary.FirstOrDefault(aValueSince => aValueSince != null && aValueSince.StartsWith("field:"));
+                        aCurrent = aSource != null ? "copy:" + aSource.Substring(6) : null;
+                    }
+                    else if (aCalledName == "GetComponent" && aCalled.IsGenericMethod && aCurrent != null)
+                    {
+                        aCurrent = aCurrent.StartsWith("copy:") ? "field:" + aCurrent.Substring(5) : aCurrent;
+                        Add(aCurrent, aCalled.GetGenericArguments()[0]);
+                    }
+                    else
+                    {
+                        aCurrent = null;
+                        if (aCalled == null || aCalled.ReturnType == typeof(void))
+                        {
+                            aSinceBoundary.Clear();
+                        }
+                    }
+                }
+                else if (anOpCode == OpCodes.Pop || anOpCode.FlowControl == FlowControl.Branch || anOpCode.FlowControl == FlowControl.Cond_Branch || anOpCode.FlowControl == FlowControl.Return)
+                {
+                    aCurrent = null;
+                    aSinceBoundary.Clear();
+                }
+                i += GetOperandSize(anOpCode.OperandType, anIL, i);
+            }
+        }
+
+        void Alias(string theField, string theSource)
+        {
+            List<Type> aTypes;
+            if (itsFields.TryGetValue(theField, out aTypes))
+            {
+                foreach (Type aType in aTypes)
+                {
+                    Add("field:" + theSource, aType);
+                }
+            }
+            itsAliases[theField] = theSource;
+        }
+
+        readonly Dictionary<string, string> itsAliases = new Dictionary<string, string>();
+        readonly HashSet<string> itsOwnFields = new HashSet<string>();
+
+        void Add(string theSource, Type theType)
+        {
+            List<Type> aTypes;
+            if (theSource == "")
+            {
+                aTypes = itsOwn;
+            }
+            else if (theSource.StartsWith("child:"))
+            {
+                string aChild = theSource.Substring(6);
+                if (!itsChildren.TryGetValue(aChild, out aTypes))
+                {
+                    itsChildren[aChild] = aTypes = new List<Type>();
+                }
+            }
+            else
+            {
+                string aField = theSource.Substring(6);
+                string anAlias;
+                if (itsAliases.TryGetValue(aField, out anAlias))
+                {
+                    aField = anAlias;
+                }
+                if (!itsFields.TryGetValue(aField, out aTypes))
+                {
+                    itsFields[aField] = aTypes = new List<Type>();
+                }
+            }
+            if (!aTypes.Contains(theType))
+            {
+                aTypes.Add(theType);
+            }
+        }
+
+        static MethodBase ResolveMethod(MethodBase theMethod, int theToken)
+        {
+            try
+            {
+                return theMethod.Module.ResolveMethod(theToken);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        static FieldInfo ResolveField(MethodBase theMethod, int theToken)
+        {
+            try
+            {
+                return theMethod.Module.ResolveField(theToken);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        static string ResolveString(MethodBase theMethod, int theToken)
+        {
+            try
+            {
+                return theMethod.Module.ResolveString(theToken);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        static int GetOperandSize(OperandType theType, byte[] theIL, int theIndex)
+        {
+            switch (theType)
+            {
+                case OperandType.InlineNone:
+                    return 0;
+                case OperandType.ShortInlineBrTarget:
+                case OperandType.ShortInlineI:
+                case OperandType.ShortInlineVar:
+                    return 1;
+                case OperandType.InlineVar:
+                    return 2;
+                case OperandType.InlineI8:
+                case OperandType.InlineR:
+                    return 8;
+                case OperandType.InlineSwitch:
+                    return 4 + 4 * BitConverter.ToInt32(theIL, theIndex);
+                default:
+                    return 4;
+            }
+        }
+    }
+}
