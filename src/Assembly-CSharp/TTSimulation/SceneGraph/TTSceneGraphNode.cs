@@ -886,7 +886,7 @@ public class TTSceneGraphNode
         return aRes;
     }
 
-    private Bounds TransformBounds(Transform transform, Bounds localBounds)
+    protected Bounds TransformBounds(Transform transform, Bounds localBounds)
     {
         Vector3 center = transform.TransformPoint(localBounds.center);
 

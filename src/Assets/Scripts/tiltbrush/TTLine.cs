@@ -580,7 +580,7 @@ public class TTSceneGraphLine : TTSceneGraphNode
 	{
 		if (!GetIsEraser())
 		{
-			return Util.TransformBounds(GetTransform(), itsMeshHandler.GetBounds());
+			return TransformBounds(GetTransform(), itsMeshHandler.GetBounds());
 		}
 
 		return null;

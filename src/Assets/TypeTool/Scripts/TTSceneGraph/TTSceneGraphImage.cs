@@ -157,7 +157,7 @@ public class TTSceneGraphImage : TTSceneGraphNode
 
     public override Bounds? CalculateBounds()
     {
-        return Util.TransformBounds(GetTransform(), itsMesh.bounds);
+        return TransformBounds(GetTransform(), itsMesh.bounds);
     }
 
     public void SetMaterialColor(Color theColor)

@@ -103,7 +103,7 @@ public class TTSceneGraphMesh : TTSceneGraphNode
         if (!itsIsEraser)
         {
             // TransformBounds always produces axis-aligned bounds, which is all we can do here.
-            return Util.TransformBounds(GetTransform(), itsMesh.bounds);
+            return TransformBounds(GetTransform(), itsMesh.bounds);
         }
         return null;
     }
