@@ -101,13 +101,13 @@ namespace UnityEngine
             GetHalfSize(position.z, out aHalfWidth, out aHalfHeight);
             var aLocal = new Vector3(((position.x - aRect.x) / aRect.width * 2f - 1f) * aHalfWidth,
                                      ((position.y - aRect.y) / aRect.height * 2f - 1f) * aHalfHeight, position.z);
-            return transform.position + TransformMath.Rotate(transform.rotation, aLocal);
+            return transform.position + (transform.rotation * aLocal);
         }
 
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             Rect aRect = pixelRect;
-            Vector3 aLocal = TransformMath.Rotate(TransformMath.Inverse(transform.rotation), position - transform.position);
+            Vector3 aLocal = (TransformMath.Inverse(transform.rotation) * position - transform.position);
             float aHalfWidth, aHalfHeight;
             GetHalfSize(aLocal.z, out aHalfWidth, out aHalfHeight);
             return new Vector3(aRect.x + (aLocal.x / aHalfWidth + 1f) * 0.5f * aRect.width,

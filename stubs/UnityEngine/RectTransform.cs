@@ -213,13 +213,13 @@ namespace UnityEngine
                 anOrigin = cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, cam.nearClipPlane));
                 aDirection = cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, cam.farClipPlane)) - anOrigin;
             }
-            Vector3 aNormal = TransformMath.Rotate(rect.rotation, new Vector3(0f, 0f, -1f));
-            float aDenominator = TransformMath.Dot(aDirection, aNormal);
+            Vector3 aNormal = (rect.rotation * new Vector3(0f, 0f, -1f));
+            float aDenominator = Vector3.Dot(aDirection, aNormal);
             if (Math.Abs(aDenominator) < 1e-9f)
             {
                 return false;
             }
-            float aDistance = TransformMath.Dot(rect.position - anOrigin, aNormal) / aDenominator;
+            float aDistance = Vector3.Dot(rect.position - anOrigin, aNormal) / aDenominator;
             if (aDistance < 0f)
             {
                 return false;

@@ -184,8 +184,8 @@ namespace UnityEngine
 
         public Quaternion rotation
         {
-            get { return itsParent is null ? itsLocalRotation : TransformMath.Multiply(itsParent.rotation, itsLocalRotation); }
-            set { itsLocalRotation = itsParent is null ? value : TransformMath.Multiply(TransformMath.Inverse(itsParent.rotation), value); }
+            get { return itsParent is null ? itsLocalRotation : (itsParent.rotation * itsLocalRotation); }
+            set { itsLocalRotation = itsParent is null ? value : (TransformMath.Inverse(itsParent.rotation) * value); }
         }
 
         public Vector3 eulerAngles
@@ -200,9 +200,9 @@ namespace UnityEngine
             get { return itsParent is null ? itsLocalScale : TransformMath.Scale(itsParent.lossyScale, itsLocalScale); }
         }
 
-        public Vector3 right { get { return TransformMath.Rotate(rotation, new Vector3(1f, 0f, 0f)); } }
-        public Vector3 up { get { return TransformMath.Rotate(rotation, new Vector3(0f, 1f, 0f)); } }
-        public Vector3 forward { get { return TransformMath.Rotate(rotation, new Vector3(0f, 0f, 1f)); } }
+        public Vector3 right { get { return (rotation * new Vector3(1f, 0f, 0f)); } }
+        public Vector3 up { get { return (rotation * new Vector3(0f, 1f, 0f)); } }
+        public Vector3 forward { get { return (rotation * new Vector3(0f, 0f, 1f)); } }
 
         public Matrix4x4 localToWorldMatrix
         {
@@ -231,11 +231,11 @@ namespace UnityEngine
             Quaternion aRotation = Quaternion.Euler(eulers);
             if (relativeTo == Space.Self)
             {
-                itsLocalRotation = TransformMath.Multiply(itsLocalRotation, aRotation);
+                itsLocalRotation = (itsLocalRotation * aRotation);
             }
             else
             {
-                rotation = TransformMath.Multiply(aRotation, rotation);
+                rotation = (aRotation * rotation);
             }
         }
         public void Rotate(float xAngle, float yAngle, float zAngle) { Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self); }
@@ -244,71 +244,53 @@ namespace UnityEngine
         public void Rotate(Vector3 axis, float angle, Space relativeTo)
         {
             Vector3 aWorldAxis = relativeTo == Space.Self ? TransformDirection(axis) : axis;
-            rotation = TransformMath.Multiply(TransformMath.AngleAxis(angle, aWorldAxis), rotation);
+            rotation = (TransformMath.AngleAxis(angle, aWorldAxis) * rotation);
         }
 
         // conversions
 
         public Vector3 TransformPoint(Vector3 position)
         {
-            Vector3 aPoint = localPosition + TransformMath.Rotate(itsLocalRotation, TransformMath.Scale(itsLocalScale, position));
+            Vector3 aPoint = localPosition + (itsLocalRotation * TransformMath.Scale(itsLocalScale, position));
             return itsParent is null ? aPoint : itsParent.TransformPoint(aPoint);
         }
         public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
 
         public Vector3 TransformVector(Vector3 vector)
         {
-            Vector3 aVector = TransformMath.Rotate(itsLocalRotation, TransformMath.Scale(itsLocalScale, vector));
+            Vector3 aVector = (itsLocalRotation * TransformMath.Scale(itsLocalScale, vector));
             return itsParent is null ? aVector : itsParent.TransformVector(aVector);
         }
         public Vector3 TransformVector(float x, float y, float z) { return TransformVector(new Vector3(x, y, z)); }
 
-        public Vector3 TransformDirection(Vector3 direction) { return TransformMath.Rotate(rotation, direction); }
+        public Vector3 TransformDirection(Vector3 direction) { return (rotation * direction); }
         public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
 
         public Vector3 InverseTransformPoint(Vector3 position)
         {
             Vector3 aPoint = itsParent is null ? position : itsParent.InverseTransformPoint(position);
-            return TransformMath.InverseScale(TransformMath.Rotate(TransformMath.Inverse(itsLocalRotation), aPoint - localPosition), itsLocalScale);
+            return TransformMath.InverseScale((TransformMath.Inverse(itsLocalRotation) * aPoint - localPosition), itsLocalScale);
         }
         public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
 
         public Vector3 InverseTransformVector(Vector3 vector)
         {
             Vector3 aVector = itsParent is null ? vector : itsParent.InverseTransformVector(vector);
-            return TransformMath.InverseScale(TransformMath.Rotate(TransformMath.Inverse(itsLocalRotation), aVector), itsLocalScale);
+            return TransformMath.InverseScale((TransformMath.Inverse(itsLocalRotation) * aVector), itsLocalScale);
         }
         public Vector3 InverseTransformVector(float x, float y, float z) { return InverseTransformVector(new Vector3(x, y, z)); }
 
-        public Vector3 InverseTransformDirection(Vector3 direction) { return TransformMath.Rotate(TransformMath.Inverse(rotation), direction); }
+        public Vector3 InverseTransformDirection(Vector3 direction) { return (TransformMath.Inverse(rotation) * direction); }
         public Vector3 InverseTransformDirection(float x, float y, float z) { return InverseTransformDirection(new Vector3(x, y, z)); }
     }
 
     // Quaternion and vector arithmetic the transforms need, on the components.
     internal static class TransformMath
     {
-        public static Quaternion Multiply(Quaternion a, Quaternion b)
-        {
-            return new Quaternion(a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
-                                  a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
-                                  a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x,
-                                  a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
-        }
-
         public static Quaternion Inverse(Quaternion q)
         {
             float aNorm = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
             return aNorm == 0f ? q : new Quaternion(-q.x / aNorm, -q.y / aNorm, -q.z / aNorm, q.w / aNorm);
-        }
-
-        public static Vector3 Rotate(Quaternion q, Vector3 v)
-        {
-            float x = q.x * 2f, y = q.y * 2f, z = q.z * 2f;
-            float xx = q.x * x, yy = q.y * y, zz = q.z * z, xy = q.x * y, xz = q.x * z, yz = q.y * z;
-            float wx = q.w * x, wy = q.w * y, wz = q.w * z;
-            return new Vector3((1f - (yy + zz)) * v.x + (xy - wz) * v.y + (xz + wy) * v.z,
-                               (xy + wz) * v.x + (1f - (xx + zz)) * v.y + (yz - wx) * v.z,
-                               (xz - wy) * v.x + (yz + wx) * v.y + (1f - (xx + yy)) * v.z);
         }
 
         public static Quaternion AngleAxis(float theAngle, Vector3 theAxis)
@@ -330,6 +312,5 @@ namespace UnityEngine
             return new Vector3(s.x == 0f ? 0f : v.x / s.x, s.y == 0f ? 0f : v.y / s.y, s.z == 0f ? 0f : v.z / s.z);
         }
 
-        public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
     }
 }
