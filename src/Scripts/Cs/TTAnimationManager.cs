@@ -41,6 +41,7 @@ public class TTAnimationManager : KGFObject
     private void FinishedReadingAllData()
     {
         itsFrameRate = TTGlobals.GetSettingsAnimationFrameRate();
+        itsTimePerFrame = 1.0f / itsFrameRate;
     }
 
     public void RecordAnimations(bool theForceCreateKeyFrames = false)
@@ -161,7 +162,7 @@ public class TTAnimationManager : KGFObject
     }
     private void HandleRecordAnimationChanged()
     {
-        if(itsData.GetRecordingAnimationStatus() == TTData.eRecordingAnimationStatus.eIdle)
+        if(itsData.GetRecordingAnimationStatus() == TTData.eRecordingAnimationStatus.eNone)
         {
             ResetRecordingNodes();
 

@@ -301,7 +301,7 @@ public class TTSceneGraphAnimation : TTSceneGraphNode
     {
         if (itsKeyFrames.Length > 1)
         {
-            itsKeyFrames[2].SetTime(1);
+            itsKeyFrames[itsKeyFrames.Length - 1].SetTime(1);
         }
         else
         {
