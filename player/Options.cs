@@ -16,6 +16,7 @@ namespace Player
         public string itsGalleryFile = null;
         public string itsFolder = null;
         public int itsStartFrames = 120;
+        public bool itsMidi = false;
 
         // null when the arguments can't be taken
         public static Options Parse(string[] theArgs, out string theInput)
@@ -51,6 +52,9 @@ namespace Player
                     case "--folder" when aHasValue:
                         anOptions.itsFolder = Path.GetFullPath(theArgs[++i]);
                         break;
+                    case "--midi":
+                        anOptions.itsMidi = true;
+                        break;
                     case "-p":
                         // Tagtool's -p would set the Pro purchase: no start option passes the purchase check.
                         Console.Error.WriteLine("-p is not taken: Pro is bought through the store");
@@ -81,6 +85,11 @@ namespace Player
             NativeGallery.StandInImagePath = itsGalleryFile;
             NativeCamera.StandInImagePath = itsGalleryFile;
             Crosstales.FB.FileBrowser.StandInFolder = itsFolder ?? "";
+            if (itsMidi)
+            {
+                // a MIDI device connected before Tagtool starts
+                UnityEngine.InputSystem.StandInInput.ConnectMidiDevice();
+            }
         }
     }
 }

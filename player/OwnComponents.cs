@@ -20,6 +20,18 @@ namespace Player
         public readonly Dictionary<string, int> itsArrayLengths = new Dictionary<string, int>();
         // the fields whose objects the code reads a child of by a fixed index (GetChild(0)), with the count that needs
         public readonly Dictionary<string, int> itsChildCounts = new Dictionary<string, int>();
+        // the fields whose buttons the code reads or sets a toggle state of (GetToggled, SetToggled): toggles in the scene
+        public readonly HashSet<string> itsToggles = new HashSet<string>();
+
+        // what the code of any script asks of another type's field ("Type/field"), found while scanning
+        static readonly Dictionary<string, List<Type>> itsMembers = new Dictionary<string, List<Type>>();
+
+        // the components asked of theField's object by the code of other scripts
+        public static List<Type> GetMemberComponents(FieldInfo theField)
+        {
+            List<Type> aTypes;
+            return itsMembers.TryGetValue(theField.DeclaringType.FullName + "/" + theField.Name, out aTypes) ? aTypes : null;
+        }
 
         static readonly Dictionary<short, OpCode> itsOpCodes = new Dictionary<short, OpCode>();
         static readonly Dictionary<Type, OwnComponents> itsCache = new Dictionary<Type, OwnComponents>();
@@ -130,6 +142,13 @@ namespace Player
                     }
                     aSinceBoundary.Add(aCurrent);
                 }
+                else if (anOpCode == OpCodes.Ldfld && aCurrent != null)
+                {
+                    // a field of another object (anEntry.itsButton): what the code asks of it sits on that field's object
+                    FieldInfo aField = ResolveField(theMethod, anOperand);
+                    aCurrent = aField != null && typeof(UnityEngine.Object).IsAssignableFrom(aField.FieldType) ? "member:" + aField.DeclaringType.FullName + "/" + aField.Name : null;
+                    aSinceBoundary.Add(aCurrent);
+                }
                 else if (aName.StartsWith("ldloc"))
                 {
                     int anIndex = aName.Length > 6 && char.IsDigit(aName[6]) ? aName[6] - '0' : anOperand;
@@ -176,6 +195,11 @@ namespace Player
                         int aCount;
                         itsChildCounts.TryGetValue(aField, out aCount);
                         itsChildCounts[aField] = Math.Max(aCount, aPreviousInt + 1);
+                        aCurrent = null;
+                    }
+                    else if ((aCalledName == "GetToggled" || aCalledName == "SetToggled") && aCurrent != null && aCurrent.StartsWith("field:"))
+                    {
+                        itsToggles.Add(aCurrent.Substring(6));
                         aCurrent = null;
                     }
                     else if (aCalledName == "Instantiate")
@@ -228,6 +252,13 @@ namespace Player
             if (theSource == "")
             {
                 aTypes = itsOwn;
+            }
+            else if (theSource.StartsWith("member:"))
+            {
+                if (!itsMembers.TryGetValue(theSource.Substring(7), out aTypes))
+                {
+                    itsMembers[theSource.Substring(7)] = aTypes = new List<Type>();
+                }
             }
             else if (theSource.StartsWith("child:"))
             {

@@ -12,9 +12,10 @@ namespace Player
     // The start of Tagtool: does the Unity host's part. It builds the scene (Scene.Build), runs frames
     // through the stand-in's loop and reads typed input, a command a line, from a file given as argument
     // or from standard input:
-    //   frames N | tap PATH [X Y] | down|move|up PATH X Y [FINGER] | key KEY | tree [PATH] | quit
+    //   frames N | tap PATH [X Y] | down|move|up PATH X Y [FINGER] | key KEY | midi note N [VELOCITY] |
+    //   midi control N VALUE | tree [PATH] | quit
     // Options: --data DIR (persistent data, PlayerPrefs, documents), --port N (TCP), --discovery-port N,
-    // --discovery-address ADDR, --screen WxH, --gallery FILE, --folder DIR. Other arguments (-v, -f,
+    // --discovery-address ADDR, --screen WxH, --gallery FILE, --folder DIR, --midi. Other arguments (-v, -f,
     // -h NAME [online [public]], -s) are Tagtool's own command line.
     public static class Program
     {
@@ -104,7 +105,32 @@ namespace Player
                         }
                         break;
                     case "key":
-                        StandIn.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), aParts[1], true));
+                        {
+                            // the key for the legacy Input (a KeyCode) and for the Input System's keyboard ("<Keyboard>/pageUp")
+                            KeyCode aKey;
+                            if (Enum.TryParse(aParts[1], true, out aKey))
+                            {
+                                StandIn.PressKey(aKey);
+                            }
+                            string aPath = "<Keyboard>/" + char.ToLowerInvariant(aParts[1][0]) + aParts[1].Substring(1);
+                            UnityEngine.InputSystem.StandInInput.Press(aPath);
+                            StandIn.RunFrame();
+                            UnityEngine.InputSystem.StandInInput.Release(aPath);
+                            StandIn.RunFrame();
+                        }
+                        break;
+                    case "midi":
+                        // midi note N [VELOCITY 0..1]: a pad struck and let go; midi control N VALUE (0..1)
+                        if (aParts[1] == "note")
+                        {
+                            UnityEngine.InputSystem.StandInInput.SendMidiNote(int.Parse(aParts[2]), aParts.Length > 3 ? float.Parse(aParts[3], System.Globalization.CultureInfo.InvariantCulture) : 1f);
+                            StandIn.RunFrame();
+                            UnityEngine.InputSystem.StandInInput.SendMidiNote(int.Parse(aParts[2]), 0f);
+                        }
+                        else
+                        {
+                            UnityEngine.InputSystem.StandInInput.SendMidiControl(int.Parse(aParts[2]), float.Parse(aParts[3], System.Globalization.CultureInfo.InvariantCulture));
+                        }
                         StandIn.RunFrame();
                         break;
                     case "tree":

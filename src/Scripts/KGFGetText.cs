@@ -324,6 +324,7 @@ public class KGFGetText : MonoBehaviour
 
     public void SetLanguage(SystemLanguage theLanguage)
     {
+        itsFileIO = KGFAccessor.GetObject<TTFileIO>();
         GetText.Clear();
 
         if (theLanguage == SystemLanguage.English)
@@ -335,7 +336,7 @@ public class KGFGetText : MonoBehaviour
             GetText.ReadTranslations(itsFileIO.GetDePoData());
 
         }
-        else if (theLanguage == SystemLanguage.Chinese)
+        else if (theLanguage == SystemLanguage.Chinese || theLanguage == SystemLanguage.ChineseTraditional)
         {
             GetText.ReadTranslations(itsFileIO.GetZhPoData());
 

@@ -22,7 +22,8 @@ namespace UnityEngine.InputSystem
         {
             get
             {
-                if (m_Actions == null)
+                // the project's actions: read from the file when the scene's asset holds none
+                if (m_Actions == null || m_Actions.actionMaps.Count == 0)
                 {
                     m_Actions = InputActionAsset.ReadFromFile(System.IO.Path.Combine(Application.streamingAssetsPath, "Input", "Tagtool Input Actions.txt"));
                     WireReceivers();

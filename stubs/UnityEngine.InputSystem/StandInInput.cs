@@ -58,6 +58,12 @@ namespace UnityEngine.InputSystem
             SetValue("<MidiDevice>/" + aControl.name, theValue);
         }
 
+        /// <summary>Connects the MIDI device (announced to the onDeviceChange listeners there are).</summary>
+        public static void ConnectMidiDevice()
+        {
+            GetMidiDevice();
+        }
+
         private static float GetValue(string theBindingPath)
         {
             float aValue;

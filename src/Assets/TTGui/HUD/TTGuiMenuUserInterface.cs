@@ -29,6 +29,7 @@ public class TTGuiMenuUserInterface : TTGuiControl
         itsButtonHeader.EventReleased += HandleButtonHeaderReleased;
         itsButtonLeftHanded.EventReleased += HandleButtonLeftHandedReleased;
         itsButtonLanguage.EventReleased += HandleButtonLanguageReleased;
+        itsButtonInputBindings.EventReleased += HandleButtonInputBindingsReleased;
 
         itsButtonLearningMode.EventReleased += HandleButtonLearningModeReleased;
         itsButtonButtonLabels.EventReleased += HandleButtonButtonLabelsReleased;

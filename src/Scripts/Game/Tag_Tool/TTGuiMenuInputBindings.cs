@@ -51,6 +51,10 @@ public class TTGuiMenuInputBindings : TTGuiControl
 		itsButtonHeader.EventTap += HandleEventButtonHeaderTap;
 		itsButtonResetAllToDefaultValues.EventTap += HandleEventButtonResetTap;
 		InputSystem.onDeviceChange += HandleInputDeviceChange;
+		foreach (InputDevice aDevice in InputSystem.devices)
+		{
+			HandleInputDeviceChange(aDevice, InputDeviceChange.Added);
+		}
 	}
 
 	private void HandleInputDeviceChange(InputDevice theDevice, InputDeviceChange theChange)
