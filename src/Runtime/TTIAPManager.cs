@@ -31,6 +31,7 @@ public class TTIAPManager : KGFObject,IStoreListener
 
 		itsSpriteManager = KGFAccessor.GetObject<TTGuiSpriteManager>();
 		itsMenuManager = KGFAccessor.GetObject<TTGuiMenuManager>();
+		UnityPurchasing.Initialize(this, ConfigurationBuilder.Instance(StandardPurchasingModule.Instance()).AddProduct(itsProductID_TagtoolPro, ProductType.NonConsumable));
 
 		if (itsPurchasedPro)
 		{
