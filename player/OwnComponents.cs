@@ -22,6 +22,8 @@ namespace Player
         public readonly Dictionary<string, int> itsChildCounts = new Dictionary<string, int>();
         // the fields whose buttons the code reads or sets a toggle state of (GetToggled, SetToggled): toggles in the scene
         public readonly HashSet<string> itsToggles = new HashSet<string>();
+        // the fields whose objects the code puts the object itself under (transform.SetParent(itsPanel.transform))
+        public readonly HashSet<string> itsParents = new HashSet<string>();
 
         // what the code of any script asks of another type's field ("Type/field"), found while scanning
         static readonly Dictionary<string, List<Type>> itsMembers = new Dictionary<string, List<Type>>();
@@ -140,14 +142,14 @@ namespace Player
                         anArray = aField.Name;
                         anArrayIndex = -1;
                     }
-                    aSinceBoundary.Add(aCurrent);
+                    ReplaceLast(aSinceBoundary, aCurrent);
                 }
                 else if (anOpCode == OpCodes.Ldfld && aCurrent != null)
                 {
                     // a field of another object (anEntry.itsButton): what the code asks of it sits on that field's object
                     FieldInfo aField = ResolveField(theMethod, anOperand);
                     aCurrent = aField != null && typeof(UnityEngine.Object).IsAssignableFrom(aField.FieldType) ? "member:" + aField.DeclaringType.FullName + "/" + aField.Name : null;
-                    aSinceBoundary.Add(aCurrent);
+                    ReplaceLast(aSinceBoundary, aCurrent);
                 }
                 else if (aName.StartsWith("ldloc"))
                 {
@@ -168,7 +170,7 @@ namespace Player
                     {
                         Alias(aField.Name, aCurrent.Substring(5));
                     }
-                    else if (aField != null && aCurrent == "" && (aField.FieldType == typeof(Transform) || aField.FieldType == typeof(RectTransform)))
+                    else if (aField != null && aCurrent == "" && (aField.FieldType == typeof(Transform) || aField.FieldType == typeof(RectTransform) || aField.FieldType == typeof(GameObject)))
                     {
                         itsOwnFields.Add(aField.Name);
                     }
@@ -202,6 +204,11 @@ namespace Player
                         itsToggles.Add(aCurrent.Substring(6));
                         aCurrent = null;
                     }
+                    else if (aCalledName == "SetParent" && aSinceBoundary.Count > 1 && aSinceBoundary[aSinceBoundary.Count - 2] == "" && aCurrent != null && aCurrent.StartsWith("field:"))
+                    {
+                        itsParents.Add(aCurrent.Substring(6));
+                        aCurrent = null;
+                    }
                     else if (aCalledName == "Instantiate")
                     {
                         string aSource = aSinceBoundary.FirstOrDefault(aValueSince => aValueSince != null && aValueSince.StartsWith("field:"));
@@ -227,6 +234,19 @@ namespace Player
                     aSinceBoundary.Clear();
                 }
                 i += GetOperandSize(anOpCode.OperandType, anIL, i);
+            }
+        }
+
+        // a field load takes the place of the object it was loaded from
+        static void ReplaceLast(List<string> theValues, string theValue)
+        {
+            if (theValues.Count > 0)
+            {
+                theValues[theValues.Count - 1] = theValue;
+            }
+            else
+            {
+                theValues.Add(theValue);
             }
         }
 

@@ -106,7 +106,7 @@ public class MenuTests
             string anOutput = aPlayer.Run("frames 10\ntap TTGUI/TTGuiMenuManager/itsPanelMenuWelcome/itsButtonClose\n"
                 + "tap TTGUI/TTGuiPanelMeta/itsButtonMainMenu\ntap TTGUI/TTGuiMenuManager/itsPanelMenuMain/itsButtonHeader\ntree TTGUI/TTGuiMenuManager/itsPanelMenuBuy\n"
                 + "tap TTGUI/itsButtonClickAnywhere\ntap TTGUI/TTGuiPanelMeta/itsButtonNetwork\ntap TTGUI/TTGuiMenuManager/itsPanelMenuNetwork/itsButtonStartSession\nframes 30\n"
-                + "tree TTGUI/TTGuiMenuManager/itsPanelMenuNetworkSessionCreate\ntree TTGUI/TTGuiMessageSystem\n");
+                + "tree TTGUI/TTGuiMenuManager/itsPanelMenuNetworkSessionCreate\ntree TTGuiMessageSystem\n");
             Assert.Contains("itsPanelMenuBuy (", anOutput);
             Assert.Contains("itsPanelMenuNetworkSessionCreate [off]", anOutput);
             Assert.Contains("\"This is a Tagtool Pro feature.\"", anOutput);
