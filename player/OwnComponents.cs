@@ -71,6 +71,7 @@ namespace Player
             string anArray = null;
             int anArrayIndex = -1;
             int anInt = -1;
+            Type anInChildren = null;
             int i = 0;
             while (i < anIL.Length)
             {
@@ -166,6 +167,18 @@ namespace Player
                     if (aCalledName == "get_gameObject" || aCalledName == "get_transform")
                     {
                     }
+                    else if (anInChildren != null && aCalled != null && !aCalled.IsStatic && aCalled.DeclaringType.IsAssignableFrom(anInChildren))
+                    {
+                        // a component found among its children and used at once, not kept to be looked at: a child holds it
+                        Add("child:" + anInChildren.Name, anInChildren);
+                        anInChildren = null;
+                        aCurrent = null;
+                    }
+                    else if (aCalledName == "GetComponentInChildren" && aCalled.IsGenericMethod && aCurrent == "")
+                    {
+                        anInChildren = aCalled.GetGenericArguments()[0];
+                        aCurrent = null;
+                    }
                     else if (aCalledName == "Find" && aCalled.DeclaringType == typeof(Transform) && aCurrent == "" && aString != null)
                     {
                         aCurrent = "child:" + aString;
@@ -201,6 +214,10 @@ namespace Player
                 {
                     aCurrent = null;
                     aSinceBoundary.Clear();
+                }
+                if (aName.StartsWith("st") || anOpCode == OpCodes.Pop || anOpCode.FlowControl != FlowControl.Next && anOpCode.FlowControl != FlowControl.Call)
+                {
+                    anInChildren = null;
                 }
                 i += GetOperandSize(anOpCode.OperandType, anIL, i);
             }

@@ -36,6 +36,10 @@ namespace UnityEngine
     {
         private List<Keyframe> itsKeys = new List<Keyframe>();
 
+        public AnimationCurve()
+        {
+        }
+
         public AnimationCurve(params Keyframe[] keys)
         {
             this.keys = keys;
