@@ -279,7 +279,7 @@ public class TTGuiDeckItems : TTGuiButton
 
     private bool GetElementInsideScrollview(PointerEventData theData)
     {
-        float theHeight = itsDeckItemTemplate.GetRectTransform().rect.width;
+        float theHeight = itsDeckItemTemplate.GetComponent<RectTransform>().rect.width;
 
         Vector2 upper = theData.position;
         Vector2 lower = theData.position;
@@ -366,7 +366,7 @@ public class TTGuiDeckItems : TTGuiButton
 
     private float GetInsertLineInset(float thePosition)
     {
-        float theHeight = itsDeckItemTemplate.GetRectTransform().rect.height;
+        float theHeight = itsDeckItemTemplate.GetComponent<RectTransform>().rect.height;
         int  theItemCount = itsDeckItems.Count;
         float theInset = 0;
         itsDeckItemToInsertBefore = null;
