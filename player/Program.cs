@@ -12,7 +12,7 @@ namespace Player
     // The start of Tagtool: does the Unity host's part. It builds the scene (Scene.Build), runs frames
     // through the stand-in's loop and reads typed input, a command a line, from a file given as argument
     // or from standard input:
-    //   frames N | tap PATH [X Y] | down|move|up PATH X Y [FINGER] | key KEY | tree [PATH] | quit
+    //   frames N | tap PATH [X Y] | down|move|up PATH X Y [FINGER] | key KEY | type PATH TEXT | tree [PATH] | quit
     // Options: --data DIR (persistent data, PlayerPrefs, documents), --port N (TCP), --discovery-port N,
     // --discovery-address ADDR, --screen WxH, --gallery FILE, --folder DIR. Other arguments (-v, -f,
     // -h NAME [online [public]], -s) are Tagtool's own command line.
@@ -105,6 +105,11 @@ namespace Player
                         break;
                     case "key":
                         StandIn.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), aParts[1], true));
+                        StandIn.RunFrame();
+                        break;
+                    case "type":
+                        // the text typed into an input field, as its own text setter takes it
+                        Find(aParts[1]).GetComponent<UnityEngine.UI.InputField>().text = theLine.Trim().Substring(aParts[0].Length).Trim().Substring(aParts[1].Length).Trim();
                         StandIn.RunFrame();
                         break;
                     case "tree":

@@ -74,6 +74,7 @@ public class TTDeckList : KGFObject
     public void SetMyDeck(TTDeck theDeck)
     {
         itsMyDeck = theDeck;
+        itsMyDeck.ActionSelect -= HandleDeckSelect;
         itsMyDeck.ActionSelect += HandleDeckSelect;
     }
 
