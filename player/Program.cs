@@ -13,7 +13,7 @@ namespace Player
     // through the stand-in's loop and reads typed input, a command a line, from a file given as argument
     // or from standard input:
     //   frames N | tap PATH [X Y] | down|move|up PATH X Y [FINGER] | key KEY | midi note N [VELOCITY] |
-    //   midi control N VALUE | tree [PATH] | quit
+    //   midi control N VALUE | type PATH TEXT | tree [PATH] | quit
     // Options: --data DIR (persistent data, PlayerPrefs, documents), --port N (TCP), --discovery-port N,
     // --discovery-address ADDR, --screen WxH, --gallery FILE, --folder DIR, --midi. Other arguments (-v, -f,
     // -h NAME [online [public]], -s) are Tagtool's own command line.
@@ -131,6 +131,11 @@ namespace Player
                         {
                             UnityEngine.InputSystem.StandInInput.SendMidiControl(int.Parse(aParts[2]), float.Parse(aParts[3], System.Globalization.CultureInfo.InvariantCulture));
                         }
+                        StandIn.RunFrame();
+                        break;
+                    case "type":
+                        // the text typed into an input field, as its own text setter takes it
+                        Find(aParts[1]).GetComponent<UnityEngine.UI.InputField>().text = theLine.Trim().Substring(aParts[0].Length).Trim().Substring(aParts[1].Length).Trim();
                         StandIn.RunFrame();
                         break;
                     case "tree":
