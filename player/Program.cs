@@ -196,7 +196,8 @@ namespace Player
             return (aCorners[0] + aCorners[2]) / 2f;
         }
 
-        // The screen: names, active state, positions, and the text of Text and TMP_Text. An inactive
+        // The screen: names, active state, positions, a scale other than one, a UI graphic's colour other
+        // than white, and the text of Text and TMP_Text. An inactive
         // object is shown without its children.
         public static void PrintTree(Transform theRoot, TextWriter theOut)
         {
@@ -219,6 +220,17 @@ namespace Player
             aLine.Append(aGameObject.activeSelf ? "" : " [off]");
             Vector3 aPosition = theTransform.position;
             aLine.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, " ({0:0.##}, {1:0.##}, {2:0.##})", aPosition.x, aPosition.y, aPosition.z);
+            Vector3 aScale = theTransform.localScale;
+            if (aScale != Vector3.one)
+            {
+                aLine.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, " scale ({0:0.###}, {1:0.###}, {2:0.###})", aScale.x, aScale.y, aScale.z);
+            }
+            UnityEngine.UI.Graphic aGraphic = aGameObject.GetComponent<UnityEngine.UI.Graphic>();
+            if (aGraphic != null && aGraphic.color != Color.white)
+            {
+                Color aColor = aGraphic.color;
+                aLine.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, " color ({0:0.###}, {1:0.###}, {2:0.###}, {3:0.###})", aColor.r, aColor.g, aColor.b, aColor.a);
+            }
             string aText = GetText(aGameObject);
             if (aText != null)
             {

@@ -15,9 +15,9 @@ namespace UnityEngine
     {
         private float itsScaleFactor = 1.0f;
 
-        public RenderMode renderMode = RenderMode.ScreenSpaceOverlay;
-        public Camera worldCamera;
-        public float planeDistance = 100.0f;
+        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
+        public Camera worldCamera { get; set; }
+        public float planeDistance { get; set; } = 100.0f;
 
         public float scaleFactor
         {
