@@ -124,7 +124,7 @@ namespace Player
             return !StandIn.QuitRequested;
         }
 
-        // An object by its path from a root ("TTGUI/TTGuiMenuManager/itsPanelMenuMain"), or by a name
+        // An object by its path from a root ("TTGUI/TTGuiMenuManager/itsPanelMenuMain"; "#N" is the Nth child), or by a name
         // that only one active object carries.
         public static GameObject Find(string thePath)
         {
@@ -138,7 +138,7 @@ namespace Player
                 Transform aTransform = aRoot.transform;
                 for (int i = 1; i < aNames.Length && aTransform != null; i++)
                 {
-                    aTransform = aTransform.Find(aNames[i]);
+                    aTransform = aNames[i].StartsWith("#") ? aTransform.GetChild(int.Parse(aNames[i].Substring(1))) : aTransform.Find(aNames[i]);
                 }
                 if (aTransform != null)
                 {
@@ -197,7 +197,7 @@ namespace Player
         }
 
         // The screen: names, active state, positions, a scale other than one, a UI graphic's colour other
-        // than white, and the text of Text and TMP_Text. An inactive
+        // than white, a camera's background colour, and the text of Text and TMP_Text. An inactive
         // object is shown without its children.
         public static void PrintTree(Transform theRoot, TextWriter theOut)
         {
@@ -230,6 +230,12 @@ namespace Player
             {
                 Color aColor = aGraphic.color;
                 aLine.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, " color ({0:0.###}, {1:0.###}, {2:0.###}, {3:0.###})", aColor.r, aColor.g, aColor.b, aColor.a);
+            }
+            Camera aCamera = aGameObject.GetComponent<Camera>();
+            if (aCamera != null)
+            {
+                Color aColor = aCamera.backgroundColor;
+                aLine.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, " background ({0:0.###}, {1:0.###}, {2:0.###}, {3:0.###})", aColor.r, aColor.g, aColor.b, aColor.a);
             }
             string aText = GetText(aGameObject);
             if (aText != null)

@@ -300,10 +300,10 @@ public class TTInput : KGFObject
 		{
 			if(theMultiSlider)
 			{
-				itsSliderLayerTransparencyMulti.SetValue(theAlpha);
+				itsSliderLayerTransparencyMulti.SetValue(theAlpha, true);
 			}
 			else{
-				itsSliderLayerTransparency.SetValue(theAlpha);
+				itsSliderLayerTransparency.SetValue(theAlpha, true);
 			}
 		}
     }

@@ -22,7 +22,8 @@ namespace UnityEngine.InputSystem
         {
             get
             {
-                if (m_Actions == null)
+                // the scene's PlayerInput holds the project's actions; a blank asset (no maps) stands for it too
+                if (m_Actions == null || m_Actions.actionMaps.Count == 0)
                 {
                     m_Actions = InputActionAsset.ReadFromFile(System.IO.Path.Combine(Application.streamingAssetsPath, "Input", "Tagtool Input Actions.txt"));
                     WireReceivers();
@@ -167,7 +168,9 @@ namespace UnityEngine.InputSystem
 
         private static Type FindType(string theName)
         {
-            foreach (Assembly anAssembly in AppDomain.CurrentDomain.GetAssemblies())
+            // the assemblies loaded beside this one (a test may load the player in a context of its own)
+            System.Runtime.Loader.AssemblyLoadContext aContext = System.Runtime.Loader.AssemblyLoadContext.GetLoadContext(typeof(PlayerInput).Assembly);
+            foreach (Assembly anAssembly in aContext != null ? aContext.Assemblies : AppDomain.CurrentDomain.GetAssemblies())
             {
                 Type aType = anAssembly.GetType(theName, false);
                 if (aType != null)

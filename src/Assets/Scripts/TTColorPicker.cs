@@ -128,6 +128,7 @@ public class TTColorPicker : KGFObject
             itsColorPickerCamera.nearClipPlane = aMainCamera.nearClipPlane;
             itsColorPickerCamera.farClipPlane = aMainCamera.farClipPlane;
             itsColorPickerCamera.aspect = 1f;
+            itsColorPickerCamera.targetTexture = itsResultRenderTexture;
             itsColorPickerCamera.enabled = false;
         }
     }

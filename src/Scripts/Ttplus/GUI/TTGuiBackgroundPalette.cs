@@ -112,7 +112,7 @@ public class TTGuiBackgroundPalette : MonoBehaviour
 
                 aButtonIndex++;
 
-                if(aButtonIndex == 33) //HACK. Sorry -,-
+                if(aButtonIndex == 1) //HACK. Sorry -,-
                 {
                     itsButtonToSelectAtStart = aButton;
                 }
