@@ -150,12 +150,12 @@ namespace Player
             }
             catch (Exception anException)
             {
-                theOut.WriteLine("error: " + theLine + ": " + anException.Message);
+                theOut.WriteLine("error: " + theLine + ": " + (anException.GetBaseException()));
             }
             return !StandIn.QuitRequested;
         }
 
-        // An object by its path from a root ("TTGUI/TTGuiMenuManager/itsPanelMenuMain"), or by a name
+        // An object by its path from a root ("TTGUI/TTGuiMenuManager/itsPanelMenuMain"; "#N" is the Nth child), or by a name
         // that only one active object carries.
         public static GameObject Find(string thePath)
         {
@@ -169,7 +169,7 @@ namespace Player
                 Transform aTransform = aRoot.transform;
                 for (int i = 1; i < aNames.Length && aTransform != null; i++)
                 {
-                    aTransform = aTransform.Find(aNames[i]);
+                    aTransform = aNames[i].StartsWith("#") ? aTransform.GetChild(int.Parse(aNames[i].Substring(1))) : aTransform.Find(aNames[i]);
                 }
                 if (aTransform != null)
                 {
@@ -227,7 +227,8 @@ namespace Player
             return (aCorners[0] + aCorners[2]) / 2f;
         }
 
-        // The screen: names, active state, positions, and the text of Text and TMP_Text. An inactive
+        // The screen: names, active state, positions, a scale other than one, a UI graphic's colour other
+        // than white, a camera's background colour, and the text of Text and TMP_Text. An inactive
         // object is shown without its children.
         public static void PrintTree(Transform theRoot, TextWriter theOut)
         {
@@ -250,6 +251,23 @@ namespace Player
             aLine.Append(aGameObject.activeSelf ? "" : " [off]");
             Vector3 aPosition = theTransform.position;
             aLine.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, " ({0:0.##}, {1:0.##}, {2:0.##})", aPosition.x, aPosition.y, aPosition.z);
+            Vector3 aScale = theTransform.localScale;
+            if (aScale != Vector3.one)
+            {
+                aLine.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, " scale ({0:0.###}, {1:0.###}, {2:0.###})", aScale.x, aScale.y, aScale.z);
+            }
+            UnityEngine.UI.Graphic aGraphic = aGameObject.GetComponent<UnityEngine.UI.Graphic>();
+            if (aGraphic != null && aGraphic.color != Color.white)
+            {
+                Color aColor = aGraphic.color;
+                aLine.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, " color ({0:0.###}, {1:0.###}, {2:0.###}, {3:0.###})", aColor.r, aColor.g, aColor.b, aColor.a);
+            }
+            Camera aCamera = aGameObject.GetComponent<Camera>();
+            if (aCamera != null)
+            {
+                Color aColor = aCamera.backgroundColor;
+                aLine.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, " background ({0:0.###}, {1:0.###}, {2:0.###}, {3:0.###})", aColor.r, aColor.g, aColor.b, aColor.a);
+            }
             string aText = GetText(aGameObject);
             if (aText != null)
             {

@@ -168,7 +168,9 @@ namespace UnityEngine.InputSystem
 
         private static Type FindType(string theName)
         {
-            foreach (Assembly anAssembly in AppDomain.CurrentDomain.GetAssemblies())
+            // the assemblies loaded beside this one (a test may load the player in a context of its own)
+            System.Runtime.Loader.AssemblyLoadContext aContext = System.Runtime.Loader.AssemblyLoadContext.GetLoadContext(typeof(PlayerInput).Assembly);
+            foreach (Assembly anAssembly in aContext != null ? aContext.Assemblies : AppDomain.CurrentDomain.GetAssemblies())
             {
                 Type aType = anAssembly.GetType(theName, false);
                 if (aType != null)
