@@ -10,7 +10,8 @@ namespace Player
     // Reads a script's code for the components it asks for with GetComponent<T>(): on its own object
     // (this, this.gameObject, this.transform), on a child it finds by name (transform.Find("Icon")),
     // or on the object of one of its fields, also through a copy of it (Instantiate(itsPrefab)). What the
-    // code asks for is what the scene holds there.
+    // code asks for is what the scene holds there, but for what it adds to its own object itself
+// (gameObject.AddComponent<T>()).
     public class OwnComponents
     {
         public readonly List<Type> itsOwn = new List<Type>();
@@ -52,6 +53,8 @@ namespace Player
                     }
                 }
             }
+            // what the script adds to its own object itself is not there before
+            aResult.itsOwn.RemoveAll(aResult.itsAddedOwn.Contains);
             itsCache[theType] = aResult;
             return aResult;
         }
@@ -183,6 +186,11 @@ namespace Player
                         string aSource = aSinceBoundary.FirstOrDefault(aValueSince => aValueSince != null && aValueSince.StartsWith("field:"));
                         aCurrent = aSource != null ? "copy:" + aSource.Substring(6) : null;
                     }
+                    else if (aCalledName == "AddComponent" && aCalled.IsGenericMethod && aCurrent == "")
+                    {
+                        itsAddedOwn.Add(aCalled.GetGenericArguments()[0]);
+                        aCurrent = null;
+                    }
                     else if (aCalledName == "GetComponent" && aCalled.IsGenericMethod && aCurrent != null)
                     {
                         aCurrent = aCurrent.StartsWith("copy:") ? "field:" + aCurrent.Substring(5) : aCurrent;
@@ -221,6 +229,7 @@ namespace Player
 
         readonly Dictionary<string, string> itsAliases = new Dictionary<string, string>();
         readonly HashSet<string> itsOwnFields = new HashSet<string>();
+        readonly HashSet<Type> itsAddedOwn = new HashSet<Type>();
 
         void Add(string theSource, Type theType)
         {

@@ -48,9 +48,9 @@ public class TTSceneGraphCameraManager : KGFObject
         TTGlobals.EventSettingsChanged += HandleEventSettingsChanged;
         itsAASetting = FindObjectOfType<TTAASetting>();
 
-       UpdateViewportRenderTexture();
        itsCameraStream = KGFAccessor.GetObject<TTCameraStream>();
        itsVideoRecorder = KGFAccessor.GetObject<TTVideoRecorderAVPro>();
+       UpdateViewportRenderTexture();
        itsNetworkClient.EventReceivedMessageBackgroundColor += HandleEventBackgroundColorChanged;
     }
     private void HandleEventBackgroundColorChanged( TTNetworkMessageColor theMessage)

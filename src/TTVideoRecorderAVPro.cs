@@ -5,7 +5,7 @@ using RenderHeads.Media.AVProMovieCapture;
 // Records the canvas into a video file with AVPro Movie Capture.
 // Recording follows TTData's recording start and stop; codec, frame rate, realtime mode, microphone and
 // output folder come from the settings. A recording stops by itself at the fixed recording length (when
-// that is used) and at the maximum recording time.
+// that is used).
 
 public class TTVideoRecorderAVPro : KGFObject
 {
@@ -24,6 +24,7 @@ public class TTVideoRecorderAVPro : KGFObject
 	// Private
 
 	private TTData itsData;
+	private TTSceneGraphCameraManager itsSceneGraphCameraManager;
 
 	// codec names (as AVPro Movie Capture lists them) of the codec numbers 0 .. 4
 	private static readonly string[] itsVideoCodecNames = { "H264", "HEVC", "MJPEG", "ProRes 422", "ProRes 4444" };
@@ -31,13 +32,14 @@ public class TTVideoRecorderAVPro : KGFObject
 	void Start()
 	{
 		itsData = KGFAccessor.GetObject<TTData>();
+		itsSceneGraphCameraManager = KGFAccessor.GetObject<TTSceneGraphCameraManager>();
 		itsData.EventRecordingStart += HandleEventRecordingStart;
 		itsData.EventRecordingStop += HandleEventRecordingStop;
 	}
 
 	void Update()
 	{
-		if (GetIsRecording() && itsMovieCapture.CaptureTime >= GetRecordingLength())
+		if (GetIsRecording() && TTGlobals.GetSetting(TTSetting.UseFixedRecordingLength) && itsMovieCapture.CaptureTime >= TTGlobals.GetSettingFixedRecordingLength())
 		{
 			itsData.SetRecordingStop();
 		}
@@ -95,6 +97,8 @@ public class TTVideoRecorderAVPro : KGFObject
 		itsMovieCapture.FrameRate = (float)TTGlobals.GetSettingVideoRecordingFramerate();
 		itsMovieCapture.AudioCaptureSource = aRealtime && TTGlobals.GetSetting(TTSetting.RecordMicWithVideo) ? AudioCaptureSource.Microphone : AudioCaptureSource.None;
 		itsMovieCapture.OutputFolderPath = TTGlobals.GetSettingSaveMediaLocation();
+		// the viewport camera renders the canvas into the source texture while recording
+		itsSceneGraphCameraManager.ActivateViewportCamera();
 
 		if (itsMovieCapture.StartCapture() && OnRecordingStart != null)
 		{
@@ -110,23 +114,11 @@ public class TTVideoRecorderAVPro : KGFObject
 		}
 
 		itsMovieCapture.StopCapture();
+		itsSceneGraphCameraManager.SetViewportCameraActive(false);
 		if (OnRecordingEnd != null)
 		{
 			OnRecordingEnd();
 		}
-	}
-
-	/// <summary>
-	/// Length at which the current recording stops: the fixed recording length if used, at most the maximum.
-	/// </summary>
-	private float GetRecordingLength()
-	{
-		float aMaxRecordingTime = GetMaxRecordingTime();
-		if (TTGlobals.GetSetting(TTSetting.UseFixedRecordingLength))
-		{
-			return Mathf.Min(TTGlobals.GetSettingFixedRecordingLength(), aMaxRecordingTime);
-		}
-		return aMaxRecordingTime;
 	}
 
 	private void HandleEventRecordingStart()

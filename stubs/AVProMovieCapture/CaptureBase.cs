@@ -1,6 +1,7 @@
 // Stand-in for RenderHeads AVPro Movie Capture (RenderHeads.Media.AVProMovieCapture): capture components
-// that hold their settings and their capturing state and count the frames; nothing is encoded or written
-// (rendering output is plain in the stand-in). The codec list is a setting (NativePlugin.VideoCodecNames).
+// that hold their settings and their capturing state and count the frames; nothing is encoded (rendering
+// output is plain in the stand-in): the file a capture writes holds a line naming what it was made with.
+// Start and stop are logged. The codec list is a setting (NativePlugin.VideoCodecNames).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -151,10 +152,15 @@ namespace RenderHeads.Media.AVProMovieCapture
             }
             string aName = FilenamePrefix + (AppendFilenameTimestamp ? "-" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") : "") + "." + FilenameExtension;
             LastFilePath = Path.Combine(OutputFolderPath ?? "", aName);
+            if (!string.IsNullOrEmpty(OutputFolderPath))
+            {
+                Directory.CreateDirectory(OutputFolderPath);
+            }
             itsNumFrames = 0;
             itsCaptureTime = 0f;
             itsIsPaused = false;
             itsIsCapturing = true;
+            Debug.Log("AVPro Movie Capture: capturing to " + LastFilePath + " (" + GetDescription() + ")");
             return true;
         }
 
@@ -166,10 +172,24 @@ namespace RenderHeads.Media.AVProMovieCapture
             }
             itsIsCapturing = false;
             itsIsPaused = false;
+            string aDescription = GetDescription() + ", " + itsNumFrames + " frames, " + itsCaptureTime.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) + " s";
+            File.WriteAllText(LastFilePath, aDescription + "\n");
+            Debug.Log("AVPro Movie Capture: wrote " + LastFilePath + " (" + aDescription + ")");
             if (CompletedFileWritingAction != null)
             {
                 CompletedFileWritingAction(new FileWritingHandler(LastFilePath));
             }
+        }
+
+        string GetDescription()
+        {
+            Codec aCodec = SelectedVideoCodec;
+            return "codec " + (aCodec != null ? aCodec.Name : "none") + ", " + FrameRate.ToString(System.Globalization.CultureInfo.InvariantCulture) + " fps, " + (IsRealTime ? "realtime" : "offline") + ", audio " + AudioCaptureSource + GetSourceDescription();
+        }
+
+        protected virtual string GetSourceDescription()
+        {
+            return "";
         }
 
         public void PauseCapture()
@@ -214,6 +234,11 @@ namespace RenderHeads.Media.AVProMovieCapture
         public Texture GetSourceTexture()
         {
             return itsSourceTexture;
+        }
+
+        protected override string GetSourceDescription()
+        {
+            return itsSourceTexture != null ? ", source " + itsSourceTexture.name + " " + itsSourceTexture.width + "x" + itsSourceTexture.height : ", no source";
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for Keijiro's KlakSyphon (Klak.Syphon.SyphonServer) and KlakNDI (Klak.Ndi.NdiSender,
 // NdiResources, CaptureMethod): components that hold their settings; nothing is shared (rendering output
-// is plain in the stand-in).
+// is plain in the stand-in). A server or sender logs when it starts publishing and when it is removed, as
+// the other applications that receive it would see it.
 using UnityEngine;
 
 namespace Klak.Syphon
@@ -9,6 +10,16 @@ namespace Klak.Syphon
     {
         public bool alphaSupport;
         public Texture sourceTexture;
+
+        void Start()
+        {
+            Debug.Log("Syphon server " + name + " publishes " + (sourceTexture != null ? sourceTexture.name + " " + sourceTexture.width + "x" + sourceTexture.height : "nothing"));
+        }
+
+        void OnDestroy()
+        {
+            Debug.Log("Syphon server " + name + " stopped");
+        }
     }
 }
 
@@ -38,6 +49,16 @@ namespace Klak.Ndi
         public void SetResources(NdiResources resources)
         {
             itsResources = resources;
+        }
+
+        void Start()
+        {
+            Debug.Log("NDI sender " + ndiName + " publishes " + (sourceTexture != null ? sourceTexture.name + " " + sourceTexture.width + "x" + sourceTexture.height : "nothing"));
+        }
+
+        void OnDestroy()
+        {
+            Debug.Log("NDI sender " + ndiName + " stopped");
         }
     }
 }
