@@ -12,7 +12,7 @@ namespace Player
     // The start of Tagtool: does the Unity host's part. It builds the scene (Scene.Build), runs frames
     // through the stand-in's loop and reads typed input, a command a line, from a file given as argument
     // or from standard input:
-    //   frames N | tap PATH [X Y] | down|move|up PATH X Y [FINGER] | key KEY | tree [PATH] | quit
+    //   frames N | tap PATH [X Y] | down|move|up PATH X Y [FINGER] | key KEY | type TEXT | tree [PATH] | quit
     // Options: --data DIR (persistent data, PlayerPrefs, documents), --port N (TCP), --discovery-port N,
     // --discovery-address ADDR, --screen WxH, --gallery FILE, --folder DIR. Other arguments (-v, -f,
     // -h NAME [online [public]], -s) are Tagtool's own command line.
@@ -105,6 +105,10 @@ namespace Player
                         break;
                     case "key":
                         StandIn.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), aParts[1], true));
+                        StandIn.RunFrame();
+                        break;
+                    case "type":
+                        StandIn.TypeText(theLine.Substring(theLine.IndexOf("type") + 5).Replace("\\n", "\n").Replace("\\b", "\b"));
                         StandIn.RunFrame();
                         break;
                     case "tree":

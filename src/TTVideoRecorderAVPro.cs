@@ -28,6 +28,8 @@ public class TTVideoRecorderAVPro : KGFObject
 
 	// codec names (as AVPro Movie Capture lists them) of the codec numbers 0 .. 4
 	private static readonly string[] itsVideoCodecNames = { "H264", "HEVC", "MJPEG", "ProRes 422", "ProRes 4444" };
+	// the same codecs as the codec menu saves them (TTGlobals.SetSettingVideoCodec)
+	private static readonly string[] itsVideoCodecSettings = { "H264", "HEVC", "MJPEG Compressor", "ProRes422", "ProRes4444" };
 
 	void Start()
 	{
@@ -35,6 +37,17 @@ public class TTVideoRecorderAVPro : KGFObject
 		itsSceneGraphCameraManager = KGFAccessor.GetObject<TTSceneGraphCameraManager>();
 		itsData.EventRecordingStart += HandleEventRecordingStart;
 		itsData.EventRecordingStop += HandleEventRecordingStop;
+
+		// the codec chosen in an earlier session, before the codec menu is opened
+		int aCodec = Array.IndexOf(itsVideoCodecSettings, TTGlobals.GetSettingVideoCodec());
+		if (aCodec >= 0)
+		{
+			SetVideoCodec(aCodec);
+		}
+		else
+		{
+			SetVideoCodecPriority(TTGlobals.GetSettingVideoCodec());
+		}
 	}
 
 	void Update()

@@ -212,7 +212,7 @@ public class TTGuiVideoCodecController : TTGuiControl {
 		} else if (setting == "MJPEG Compressor") {
 			HandleLoadedButton(itsButtonOS_MJPEG);
 			itsAvProManager.SetVideoCodec(2);
-		} else if (setting == "Lagarith") {
+		} else if (setting == "Lagarith Lossless Codec") {
 			HandleLoadedButton(itsButtonWindows_Lagarith);
 			itsAvProManager.SetVideoCodecPriority("Lagarith Lossless Codec");
 		} else if (setting == "ProRes422") {
