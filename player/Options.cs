@@ -13,6 +13,8 @@ namespace Player
         public string itsDiscoveryAddress = "127.0.0.1";
         public int itsScreenWidth = 1920;
         public int itsScreenHeight = 1080;
+        public int itsDisplayWidth = 1920;
+        public int itsDisplayHeight = 1080;
         public string itsGalleryFile = null;
         public string itsFolder = null;
         public int itsStartFrames = 120;
@@ -44,6 +46,11 @@ namespace Player
                         string[] aSize = theArgs[++i].Split('x');
                         anOptions.itsScreenWidth = int.Parse(aSize[0]);
                         anOptions.itsScreenHeight = int.Parse(aSize[1]);
+                        break;
+                    case "--display" when aHasValue:
+                        string[] aDisplaySize = theArgs[++i].Split('x');
+                        anOptions.itsDisplayWidth = int.Parse(aDisplaySize[0]);
+                        anOptions.itsDisplayHeight = int.Parse(aDisplaySize[1]);
                         break;
                     case "--gallery" when aHasValue:
                         anOptions.itsGalleryFile = Path.GetFullPath(theArgs[++i]);

@@ -51,6 +51,17 @@ namespace Player
                     {
                         aResult.Scan(aMethod);
                     }
+                    // coroutines and lambdas: their code sits in generated classes that reach the script through <>4__this
+                    foreach (Type aNested in aType.GetNestedTypes(BindingFlags.NonPublic))
+                    {
+                        if (aNested.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute)))
+                        {
+                            foreach (MethodBase aMethod in aNested.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                            {
+                                aResult.Scan(aMethod);
+                            }
+                        }
+                    }
                 }
             }
             // what the script adds to its own object itself is not there before
@@ -125,7 +136,7 @@ namespace Player
                 else if (anOpCode == OpCodes.Ldfld && aCurrent == "")
                 {
                     FieldInfo aField = ResolveField(theMethod, anOperand);
-                    aCurrent = aField != null && typeof(UnityEngine.Object).IsAssignableFrom(aField.FieldType) ? itsOwnFields.Contains(aField.Name) ? "" : "field:" + aField.Name : null;
+                    aCurrent = aField != null && typeof(UnityEngine.Object).IsAssignableFrom(aField.FieldType) ? itsOwnFields.Contains(aField.Name) || aField.Name == "<>4__this" ? "" : "field:" + aField.Name : null;
                     if (aField != null && aField.FieldType.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(aField.FieldType.GetElementType()))
                     {
                         anArray = aField.Name;

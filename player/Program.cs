@@ -12,9 +12,9 @@ namespace Player
     // The start of Tagtool: does the Unity host's part. It builds the scene (Scene.Build), runs frames
     // through the stand-in's loop and reads typed input, a command a line, from a file given as argument
     // or from standard input:
-    //   frames N | tap PATH [X Y] | down|move|up PATH X Y [FINGER] | key KEY | type TEXT | tree [PATH] | quit
+    //   frames N | tap PATH [X Y] | down|move|up PATH X Y [FINGER] | key KEY | type TEXT | displays N | tree [PATH] | quit
     // Options: --data DIR (persistent data, PlayerPrefs, documents), --port N (TCP), --discovery-port N,
-    // --discovery-address ADDR, --screen WxH, --gallery FILE, --folder DIR. Other arguments (-v, -f,
+    // --discovery-address ADDR, --screen WxH, --display WxH (external displays), --gallery FILE, --folder DIR. Other arguments (-v, -f,
     // -h NAME [online [public]], -s) are Tagtool's own command line.
     public static class Program
     {
@@ -49,6 +49,8 @@ namespace Player
             StandIn.StreamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
             StandIn.ScreenWidth = theOptions.itsScreenWidth;
             StandIn.ScreenHeight = theOptions.itsScreenHeight;
+            StandIn.ExternalDisplayWidth = theOptions.itsDisplayWidth;
+            StandIn.ExternalDisplayHeight = theOptions.itsDisplayHeight;
             theOptions.Apply();
             Scene.Build();
             Component aNetwork = Scene.GetSingleton("TTNetwork");
@@ -109,6 +111,10 @@ namespace Player
                         break;
                     case "type":
                         StandIn.TypeText(theLine.Substring(theLine.IndexOf("type") + 5).Replace("\\n", "\n").Replace("\\b", "\b"));
+                        StandIn.RunFrame();
+                        break;
+                    case "displays":
+                        StandIn.DisplayCount = int.Parse(aParts[1]);
                         StandIn.RunFrame();
                         break;
                     case "tree":
