@@ -21,6 +21,8 @@ namespace Player
         public readonly Dictionary<string, int> itsArrayLengths = new Dictionary<string, int>();
         // the fields whose objects the code reads a child of by a fixed index (GetChild(0)), with the count that needs
         public readonly Dictionary<string, int> itsChildCounts = new Dictionary<string, int>();
+        // the fields whose buttons the code reads or sets a toggle state of (GetToggled, SetToggled): toggles in the scene
+        public readonly HashSet<string> itsToggles = new HashSet<string>();
 
         static readonly Dictionary<short, OpCode> itsOpCodes = new Dictionary<short, OpCode>();
         static readonly Dictionary<Type, OwnComponents> itsCache = new Dictionary<Type, OwnComponents>();
@@ -190,6 +192,11 @@ namespace Player
                         int aCount;
                         itsChildCounts.TryGetValue(aField, out aCount);
                         itsChildCounts[aField] = Math.Max(aCount, aPreviousInt + 1);
+                        aCurrent = null;
+                    }
+                    else if ((aCalledName == "GetToggled" || aCalledName == "SetToggled") && aCurrent != null && aCurrent.StartsWith("field:"))
+                    {
+                        itsToggles.Add(aCurrent.Substring(6));
                         aCurrent = null;
                     }
                     else if (aCalledName == "Instantiate")
