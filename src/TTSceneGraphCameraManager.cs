@@ -92,7 +92,7 @@ public class TTSceneGraphCameraManager : KGFObject
         if (itsAASetting.GetAAType() == AAType.MSAA)
         {
             var antiAliasing = 0;
-            antiAliasing = 4;
+            antiAliasing = itsAASetting.GetMSAAQualityAsInt();
             CreateViewportRenderTexture(aWidth, aHeight, antiAliasing);
         }
         else
