@@ -14,7 +14,8 @@ public class TTVideoRecorderAVPro : KGFObject
 	// the capture component of AVPro Movie Capture that encodes the source texture
 	public CaptureFromTexture itsMovieCapture;
 
-	// longest recording in seconds, without and with Tagtool Pro
+	// longest fixed recording length in seconds, without and with Tagtool Pro (the fixed-length input keeps
+	// to it and names the one it met); the scene's values: no caller implies the numbers
 	public float itsMaxRecordingTimeBasic = 60f;
 	public float itsMaxRecordingTimePro = 3600f;
 
@@ -91,7 +92,7 @@ public class TTVideoRecorderAVPro : KGFObject
 	}
 
 	/// <summary>
-	/// The longest recording in seconds.
+	/// The longest fixed recording length in seconds.
 	/// </summary>
 	public float GetMaxRecordingTime()
 	{
