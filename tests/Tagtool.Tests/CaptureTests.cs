@@ -180,7 +180,7 @@ public class CaptureInProcessTests
         thePlayer.Run("frames 3");
     }
 
-    [Fact(Skip = "nothing in src starts the store (UnityPurchasing.Initialize has no caller), so a purchase cannot complete yet: job H9")]
+    [Fact]
     public void F4_TheCustomCanvasSizeChecksItsInputAndIsTakenWithPro()
     {
         using (IsolatedPlayer aPlayer = new IsolatedPlayer())
@@ -201,7 +201,7 @@ public class CaptureInProcessTests
         }
     }
 
-    [Fact(Skip = "nothing in src starts the store (UnityPurchasing.Initialize has no caller), so a purchase cannot complete yet: job H9")]
+    [Fact]
     public void F1_WithProTheFixedLengthMayBeLonger()
     {
         using (IsolatedPlayer aPlayer = new IsolatedPlayer())
