@@ -194,7 +194,7 @@ public class CaptureInProcessTests
                 + "tap " + aPanel + "itsInputFieldWidth\ntype \\b\\b20000\\n\n" + anApply + "\n"
                 + "tap " + aPanel + "itsInputFieldWidth\ntype \\b\\b\\b\\b\\b1600\\n\ntap " + aPanel + "itsInputFieldHeight\ntype \\b\\b\\b\\b900\\n\n" + anApply + "\n"
                 + "tree " + itsMenu + "itsPanelMenuGraphicsSettingsCanvasFormat");
-            Assert.Matches(@"Please enter a resolution\.(.*\n)*The resolution is too low\.(.*\n)*The resolution is too high\.", anOutput);
+            Assert.Matches(@"Please enter a resolution\.[\s\S]*The resolution is too low\.[\s\S]*The resolution is too high\.", anOutput);
             Assert.Contains("_customButtonLabel (960, 540, 0) \" (1600x900)\"", anOutput);
             object aTexture = aPlayer.Call("UnityEngine.Shader", "GetGlobalTexture", "_ViewportRT");
             Assert.Equal("1600x900", aTexture.GetType().GetProperty("width").GetValue(aTexture) + "x" + aTexture.GetType().GetProperty("height").GetValue(aTexture));
