@@ -23,6 +23,8 @@ namespace Player
         public readonly Dictionary<string, int> itsChildCounts = new Dictionary<string, int>();
         // the fields whose buttons the code reads or sets a toggle state of (GetToggled, SetToggled): toggles in the scene
         public readonly HashSet<string> itsToggles = new HashSet<string>();
+        // the fields whose objects the code puts the object itself under (transform.SetParent(itsPanel.transform))
+        public readonly HashSet<string> itsParents = new HashSet<string>();
 
         // what the code of any script asks of another type's field ("Type/field"), found while scanning
         static readonly Dictionary<string, List<Type>> itsMembers = new Dictionary<string, List<Type>>();
@@ -97,6 +99,7 @@ namespace Player
             string anArray = null;
             int anArrayIndex = -1;
             int anInt = -1;
+            Type anInChildren = null;
             int i = 0;
             while (i < anIL.Length)
             {
@@ -154,14 +157,14 @@ namespace Player
                         anArray = aField.Name;
                         anArrayIndex = -1;
                     }
-                    aSinceBoundary.Add(aCurrent);
+                    ReplaceLast(aSinceBoundary, aCurrent);
                 }
                 else if (anOpCode == OpCodes.Ldfld && aCurrent != null)
                 {
                     // a field of another object (anEntry.itsButton): what the code asks of it sits on that field's object
                     FieldInfo aField = ResolveField(theMethod, anOperand);
                     aCurrent = aField != null && typeof(UnityEngine.Object).IsAssignableFrom(aField.FieldType) ? "member:" + aField.DeclaringType.FullName + "/" + aField.Name : null;
-                    aSinceBoundary.Add(aCurrent);
+                    ReplaceLast(aSinceBoundary, aCurrent);
                 }
                 else if (aName.StartsWith("ldloc"))
                 {
@@ -182,7 +185,7 @@ namespace Player
                     {
                         Alias(aField.Name, aCurrent.Substring(5));
                     }
-                    else if (aField != null && aCurrent == "" && (aField.FieldType == typeof(Transform) || aField.FieldType == typeof(RectTransform)))
+                    else if (aField != null && aCurrent == "" && (aField.FieldType == typeof(Transform) || aField.FieldType == typeof(RectTransform) || aField.FieldType == typeof(GameObject)))
                     {
                         itsOwnFields.Add(aField.Name);
                     }
@@ -199,6 +202,18 @@ namespace Player
                     if (aCalledName == "get_gameObject" || aCalledName == "get_transform")
                     {
                     }
+                    else if (anInChildren != null && aCalled != null && !aCalled.IsStatic && aCalled.DeclaringType.IsAssignableFrom(anInChildren))
+                    {
+                        // a component found among its children and used at once, not kept to be looked at: a child holds it
+                        Add("child:" + anInChildren.Name, anInChildren);
+                        anInChildren = null;
+                        aCurrent = null;
+                    }
+                    else if (aCalledName == "GetComponentInChildren" && aCalled.IsGenericMethod && aCurrent == "")
+                    {
+                        anInChildren = aCalled.GetGenericArguments()[0];
+                        aCurrent = null;
+                    }
                     else if (aCalledName == "Find" && aCalled.DeclaringType == typeof(Transform) && aCurrent == "" && aString != null)
                     {
                         aCurrent = "child:" + aString;
@@ -214,6 +229,11 @@ namespace Player
                     else if ((aCalledName == "GetToggled" || aCalledName == "SetToggled") && aCurrent != null && aCurrent.StartsWith("field:"))
                     {
                         itsToggles.Add(aCurrent.Substring(6));
+                        aCurrent = null;
+                    }
+                    else if (aCalledName == "SetParent" && aSinceBoundary.Count > 1 && aSinceBoundary[aSinceBoundary.Count - 2] == "" && aCurrent != null && aCurrent.StartsWith("field:"))
+                    {
+                        itsParents.Add(aCurrent.Substring(6));
                         aCurrent = null;
                     }
                     else if (aCalledName == "Instantiate")
@@ -245,7 +265,24 @@ namespace Player
                     aCurrent = null;
                     aSinceBoundary.Clear();
                 }
+                if (aName.StartsWith("st") || anOpCode == OpCodes.Pop || anOpCode.FlowControl != FlowControl.Next && anOpCode.FlowControl != FlowControl.Call)
+                {
+                    anInChildren = null;
+                }
                 i += GetOperandSize(anOpCode.OperandType, anIL, i);
+            }
+        }
+
+        // a field load takes the place of the object it was loaded from
+        static void ReplaceLast(List<string> theValues, string theValue)
+        {
+            if (theValues.Count > 0)
+            {
+                theValues[theValues.Count - 1] = theValue;
+            }
+            else
+            {
+                theValues.Add(theValue);
             }
         }
 

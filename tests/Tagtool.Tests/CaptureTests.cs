@@ -56,7 +56,7 @@ public class CaptureTests
         using (PlayerRun aPlayer = new PlayerRun())
         {
             string anOutput = aPlayer.Run(itsOpenVideoSettings
-                + "tap " + itsMenu + "itsPanelMenuVideoSettings/itsButtonVideoFramerate\ntap " + itsMenu + "itsPanelMenuVideoFramerate/itsButtonFramerate60\nframes 3\ntree " + itsMenu + "itsPanelMenuVideoFramerate\ntree TTGUI/TTGuiMessageSystem\n"
+                + "tap " + itsMenu + "itsPanelMenuVideoSettings/itsButtonVideoFramerate\ntap " + itsMenu + "itsPanelMenuVideoFramerate/itsButtonFramerate60\nframes 3\ntree " + itsMenu + "itsPanelMenuVideoFramerate\ntree TTGuiMessageSystem\n"
                 + itsOpenVideoSettings + "tap " + itsMenu + "itsPanelMenuVideoSettings/itsButtonVideoQuality\ntap " + itsMenu + "itsPanelMenuVideoQuality/itsButtonHigh\n"
                 + itsOpenVideoSettings + "tap " + itsMenu + "itsPanelMenuVideoSettings/itsButtonVideoFramerate\ntap " + itsMenu + "itsPanelMenuVideoFramerate/itsButtonFramerate50\n"
                 + itsRecord);
@@ -71,14 +71,14 @@ public class CaptureTests
 
     const string itsOpenLength = itsOpenVideoSettings + "tap " + itsMenu + "itsPanelMenuVideoSettings/itsButtonVideoLength\ntap " + itsMenu + "itsPanelVideoLength/_itsButtonUseFixedLength\n";
     const string itsEnterLength = "tap " + itsMenu + "itsPanelVideoLength/_itsButtonEnterFixedLength\n";
-    const string itsApplyLength = "tap " + itsMenu + "itsPanelVideoLengthInput/_itsButtonApply\nframes 3\ntree " + itsMenu + "itsPanelVideoLength\ntree TTGUI/TTGuiMessageSystem\n";
+    const string itsApplyLength = "tap " + itsMenu + "itsPanelVideoLengthInput/_itsButtonApply\nframes 3\ntree " + itsMenu + "itsPanelVideoLength\ntree TTGuiMessageSystem\n";
 
     [Fact]
     public void F1_AFixedLengthStopsTheRecordingByItself()
     {
         using (PlayerRun aPlayer = new PlayerRun())
         {
-            string anOutput = aPlayer.Run(itsOpenLength + itsEnterLength + "type \\b0\\n\ntap " + itsMenu + "itsPanelVideoLengthInput/_itsInputFieldSeconds\ntype \\b3\\n\n" + itsApplyLength
+            string anOutput = aPlayer.Run(itsOpenLength + itsEnterLength + "type " + itsMenu + "itsPanelVideoLengthInput/_itsInputFieldMinutes 0\ntype " + itsMenu + "itsPanelVideoLengthInput/_itsInputFieldSeconds 3\n" + itsApplyLength
                 + "tap itsButtonStartRecording\nframes 240\n");
             Assert.Contains("_itsLengthText (960, 540, 0) \"Length:   0m 3s\"", anOutput);
             Assert.Matches(@", 18\d frames, 3\.\d+ s", ReadVideo(Path.Combine(aPlayer.itsDataFolder, "Cache")));
@@ -86,13 +86,13 @@ public class CaptureTests
     }
 
     [Theory]
-    [InlineData("\\b5", "1m 0s", "This length is longer than Tagtool allows.")]
-    [InlineData("\\b0", "0m 1s", "The recording must be at least 1 second long.")]
+    [InlineData("5", "1m 0s", "This length is longer than Tagtool allows.")]
+    [InlineData("0", "0m 1s", "The recording must be at least 1 second long.")]
     public void F1_TheFixedLengthInputKeepsToTheMaximumWithoutProAndToOneSecond(string theMinutes, string theLength, string theMessage)
     {
         using (PlayerRun aPlayer = new PlayerRun())
         {
-            string anOutput = aPlayer.Run(itsOpenLength + itsEnterLength + "type " + theMinutes + "\\n\n" + itsApplyLength);
+            string anOutput = aPlayer.Run(itsOpenLength + itsEnterLength + "type " + itsMenu + "itsPanelVideoLengthInput/_itsInputFieldMinutes " + theMinutes + "\n" + itsApplyLength);
             Assert.Contains("\"Length:   " + theLength + "\"", anOutput);
             Assert.Contains(theMessage, anOutput);
         }
@@ -142,7 +142,7 @@ public class CaptureTests
         {
             string aFormat = itsMenu + "itsPanelMenuGraphicsSettingsCanvasFormat/";
             string anOutput = aPlayer.Run("frames 30\ntap itsButtonMainMenu\ntap " + itsMenu + "itsPanelMenuMain/itsButtonStartNdi\nframes 3\ntap " + itsMenu + "itsPanelMenuMain/itsButtonCanvasFormat\n"
-                + "tap " + aFormat + "itsButton1024\nframes 20\ntap " + aFormat + "itsButton1920\nframes 20\ntree TTGUI/TTGuiMessageSystem\n");
+                + "tap " + aFormat + "itsButton1024\nframes 20\ntap " + aFormat + "itsButton1920\nframes 20\ntree TTGuiMessageSystem\n");
             Assert.Matches(@"publishes ViewportRT 1280x720\n(.*\n)*NDI sender tagtool stopped\n(.*\n)*NDI sender tagtool publishes ViewportRT 1024x768", anOutput);
             Assert.DoesNotContain("1920x1080", anOutput);
             Assert.Contains("\"This is a Tagtool Pro feature.\"", anOutput);
@@ -187,12 +187,12 @@ public class CaptureInProcessTests
         {
             BuyPro(aPlayer);
             string aPanel = itsMenu + "itsPanelMenuCustomCanvasResolution/";
-            string anApply = "tap " + aPanel + "itsButtonApply\nframes 3\ntree TTGUI/TTGuiMessageSystem\nframes 300";
+            string anApply = "tap " + aPanel + "itsButtonApply\nframes 3\ntree TTGuiMessageSystem\nframes 300";
             string anOutput = aPlayer.Run("tap itsButtonMainMenu\ntap " + itsMenu + "itsPanelMenuMain/itsButtonCanvasFormat\ntap " + itsMenu + "itsPanelMenuGraphicsSettingsCanvasFormat/itsButtonCustom\n"
-                + "tap " + aPanel + "itsInputFieldWidth\ntype \\b\\b\\b\\b\\n\n" + anApply + "\n"
-                + "tap " + aPanel + "itsInputFieldWidth\ntype 50\\n\n" + anApply + "\n"
-                + "tap " + aPanel + "itsInputFieldWidth\ntype \\b\\b20000\\n\n" + anApply + "\n"
-                + "tap " + aPanel + "itsInputFieldWidth\ntype \\b\\b\\b\\b\\b1600\\n\ntap " + aPanel + "itsInputFieldHeight\ntype \\b\\b\\b\\b900\\n\n" + anApply + "\n"
+                + "type " + aPanel + "itsInputFieldWidth\n" + anApply + "\n"
+                + "type " + aPanel + "itsInputFieldWidth 50\n" + anApply + "\n"
+                + "type " + aPanel + "itsInputFieldWidth 20000\n" + anApply + "\n"
+                + "type " + aPanel + "itsInputFieldWidth 1600\ntype " + aPanel + "itsInputFieldHeight 900\n" + anApply + "\n"
                 + "tree " + itsMenu + "itsPanelMenuGraphicsSettingsCanvasFormat");
             Assert.Matches(@"Please enter a resolution\.[\s\S]*The resolution is too low\.[\s\S]*The resolution is too high\.", anOutput);
             Assert.Contains("_customButtonLabel (960, 540, 0) \" (1600x900)\"", anOutput);
@@ -209,7 +209,7 @@ public class CaptureInProcessTests
             BuyPro(aPlayer);
             string anOutput = aPlayer.Run("tap itsButtonMainMenu\ntap " + itsMenu + "itsPanelMenuMain/itsButtonDesktopSettings\ntap " + itsMenu + "itsPanelMenuCaptureSettings/itsButtonVideoSettigs\n"
                 + "tap " + itsMenu + "itsPanelMenuVideoSettings/itsButtonVideoLength\ntap " + itsMenu + "itsPanelVideoLength/_itsButtonUseFixedLength\ntap " + itsMenu + "itsPanelVideoLength/_itsButtonEnterFixedLength\n"
-                + "type \\b5\\n\ntap " + itsMenu + "itsPanelVideoLengthInput/_itsButtonApply\ntree " + itsMenu + "itsPanelVideoLength");
+                + "type " + itsMenu + "itsPanelVideoLengthInput/_itsInputFieldMinutes 5\ntap " + itsMenu + "itsPanelVideoLengthInput/_itsButtonApply\ntree " + itsMenu + "itsPanelVideoLength");
             Assert.Contains("\"Length:   5m 0s\"", anOutput);
         }
     }
