@@ -11,7 +11,7 @@ namespace Player
     // (this, this.gameObject, this.transform), on a child it finds by name (transform.Find("Icon")),
     // or on the object of one of its fields, also through a copy of it (Instantiate(itsPrefab)). What the
     // code asks for is what the scene holds there, but for what it adds to its own object itself
-// (gameObject.AddComponent<T>()).
+    // (gameObject.AddComponent<T>()).
     public class OwnComponents
     {
         public readonly List<Type> itsOwn = new List<Type>();
