@@ -13,9 +13,9 @@ namespace Player
     // through the stand-in's loop and reads typed input, a command a line, from a file given as argument
     // or from standard input:
     //   frames N | tap PATH [X Y] | down|move|up PATH X Y [FINGER] | key KEY | midi note N [VELOCITY] |
-    //   midi control N VALUE | type PATH TEXT | tree [PATH] | quit
+    //   midi control N VALUE | type PATH TEXT | displays N | tree [PATH] | quit
     // Options: --data DIR (persistent data, PlayerPrefs, documents), --port N (TCP), --discovery-port N,
-    // --discovery-address ADDR, --screen WxH, --gallery FILE, --folder DIR, --midi. Other arguments (-v, -f,
+    // --discovery-address ADDR, --screen WxH, --display WxH (external displays), --gallery FILE, --folder DIR, --midi. Other arguments (-v, -f,
     // -h NAME [online [public]], -s) are Tagtool's own command line.
     public static class Program
     {
@@ -50,6 +50,8 @@ namespace Player
             StandIn.StreamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
             StandIn.ScreenWidth = theOptions.itsScreenWidth;
             StandIn.ScreenHeight = theOptions.itsScreenHeight;
+            StandIn.ExternalDisplayWidth = theOptions.itsDisplayWidth;
+            StandIn.ExternalDisplayHeight = theOptions.itsDisplayHeight;
             theOptions.Apply();
             Scene.Build();
             Component aNetwork = Scene.GetSingleton("TTNetwork");
@@ -136,6 +138,10 @@ namespace Player
                     case "type":
                         // the text typed into an input field, as its own text setter takes it
                         Find(aParts[1]).GetComponent<UnityEngine.UI.InputField>().text = theLine.Trim().Substring(aParts[0].Length).Trim().Substring(aParts[1].Length).Trim();
+                        StandIn.RunFrame();
+                        break;
+                    case "displays":
+                        StandIn.DisplayCount = int.Parse(aParts[1]);
                         StandIn.RunFrame();
                         break;
                     case "tree":

@@ -48,9 +48,9 @@ public class TTSceneGraphCameraManager : KGFObject
         TTGlobals.EventSettingsChanged += HandleEventSettingsChanged;
         itsAASetting = FindObjectOfType<TTAASetting>();
 
-       UpdateViewportRenderTexture();
        itsCameraStream = KGFAccessor.GetObject<TTCameraStream>();
        itsVideoRecorder = KGFAccessor.GetObject<TTVideoRecorderAVPro>();
+       UpdateViewportRenderTexture();
        itsNetworkClient.EventReceivedMessageBackgroundColor += HandleEventBackgroundColorChanged;
     }
     private void HandleEventBackgroundColorChanged( TTNetworkMessageColor theMessage)
@@ -92,7 +92,7 @@ public class TTSceneGraphCameraManager : KGFObject
         if (itsAASetting.GetAAType() == AAType.MSAA)
         {
             var antiAliasing = 0;
-            antiAliasing = 4;
+            antiAliasing = itsAASetting.GetMSAAQualityAsInt();
             CreateViewportRenderTexture(aWidth, aHeight, antiAliasing);
         }
         else

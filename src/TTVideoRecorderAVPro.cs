@@ -5,7 +5,7 @@ using RenderHeads.Media.AVProMovieCapture;
 // Records the canvas into a video file with AVPro Movie Capture.
 // Recording follows TTData's recording start and stop; codec, frame rate, realtime mode, microphone and
 // output folder come from the settings. A recording stops by itself at the fixed recording length (when
-// that is used) and at the maximum recording time.
+// that is used).
 
 public class TTVideoRecorderAVPro : KGFObject
 {
@@ -14,7 +14,8 @@ public class TTVideoRecorderAVPro : KGFObject
 	// the capture component of AVPro Movie Capture that encodes the source texture
 	public CaptureFromTexture itsMovieCapture;
 
-	// longest recording in seconds, without and with Tagtool Pro
+	// longest fixed recording length in seconds, without and with Tagtool Pro (the fixed-length input keeps
+	// to it and names the one it met); the scene's values: no caller implies the numbers
 	public float itsMaxRecordingTimeBasic = 60f;
 	public float itsMaxRecordingTimePro = 3600f;
 
@@ -24,20 +25,35 @@ public class TTVideoRecorderAVPro : KGFObject
 	// Private
 
 	private TTData itsData;
+	private TTSceneGraphCameraManager itsSceneGraphCameraManager;
 
 	// codec names (as AVPro Movie Capture lists them) of the codec numbers 0 .. 4
 	private static readonly string[] itsVideoCodecNames = { "H264", "HEVC", "MJPEG", "ProRes 422", "ProRes 4444" };
+	// the same codecs as the codec menu saves them (TTGlobals.SetSettingVideoCodec)
+	private static readonly string[] itsVideoCodecSettings = { "H264", "HEVC", "MJPEG Compressor", "ProRes422", "ProRes4444" };
 
 	void Start()
 	{
 		itsData = KGFAccessor.GetObject<TTData>();
+		itsSceneGraphCameraManager = KGFAccessor.GetObject<TTSceneGraphCameraManager>();
 		itsData.EventRecordingStart += HandleEventRecordingStart;
 		itsData.EventRecordingStop += HandleEventRecordingStop;
+
+		// the codec chosen in an earlier session, before the codec menu is opened
+		int aCodec = Array.IndexOf(itsVideoCodecSettings, TTGlobals.GetSettingVideoCodec());
+		if (aCodec >= 0)
+		{
+			SetVideoCodec(aCodec);
+		}
+		else
+		{
+			SetVideoCodecPriority(TTGlobals.GetSettingVideoCodec());
+		}
 	}
 
 	void Update()
 	{
-		if (GetIsRecording() && itsMovieCapture.CaptureTime >= GetRecordingLength())
+		if (GetIsRecording() && TTGlobals.GetSetting(TTSetting.UseFixedRecordingLength) && itsMovieCapture.CaptureTime >= TTGlobals.GetSettingFixedRecordingLength())
 		{
 			itsData.SetRecordingStop();
 		}
@@ -76,7 +92,7 @@ public class TTVideoRecorderAVPro : KGFObject
 	}
 
 	/// <summary>
-	/// The longest recording in seconds.
+	/// The longest fixed recording length in seconds.
 	/// </summary>
 	public float GetMaxRecordingTime()
 	{
@@ -95,6 +111,8 @@ public class TTVideoRecorderAVPro : KGFObject
 		itsMovieCapture.FrameRate = (float)TTGlobals.GetSettingVideoRecordingFramerate();
 		itsMovieCapture.AudioCaptureSource = aRealtime && TTGlobals.GetSetting(TTSetting.RecordMicWithVideo) ? AudioCaptureSource.Microphone : AudioCaptureSource.None;
 		itsMovieCapture.OutputFolderPath = TTGlobals.GetSettingSaveMediaLocation();
+		// the viewport camera renders the canvas into the source texture while recording
+		itsSceneGraphCameraManager.ActivateViewportCamera();
 
 		if (itsMovieCapture.StartCapture() && OnRecordingStart != null)
 		{
@@ -110,23 +128,11 @@ public class TTVideoRecorderAVPro : KGFObject
 		}
 
 		itsMovieCapture.StopCapture();
+		itsSceneGraphCameraManager.SetViewportCameraActive(false);
 		if (OnRecordingEnd != null)
 		{
 			OnRecordingEnd();
 		}
-	}
-
-	/// <summary>
-	/// Length at which the current recording stops: the fixed recording length if used, at most the maximum.
-	/// </summary>
-	private float GetRecordingLength()
-	{
-		float aMaxRecordingTime = GetMaxRecordingTime();
-		if (TTGlobals.GetSetting(TTSetting.UseFixedRecordingLength))
-		{
-			return Mathf.Min(TTGlobals.GetSettingFixedRecordingLength(), aMaxRecordingTime);
-		}
-		return aMaxRecordingTime;
 	}
 
 	private void HandleEventRecordingStart()
