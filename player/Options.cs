@@ -15,6 +15,8 @@ namespace Player
         public int itsScreenHeight = 1080;
         public string itsGalleryFile = null;
         public string itsFolder = null;
+        public string itsPhotonFolder = null;
+        public bool itsOffline = false;
         public int itsStartFrames = 120;
 
         // null when the arguments can't be taken
@@ -51,6 +53,12 @@ namespace Player
                     case "--folder" when aHasValue:
                         anOptions.itsFolder = Path.GetFullPath(theArgs[++i]);
                         break;
+                    case "--photon-folder" when aHasValue:
+                        anOptions.itsPhotonFolder = Path.GetFullPath(theArgs[++i]);
+                        break;
+                    case "--offline":
+                        anOptions.itsOffline = true;
+                        break;
                     case "-p":
                         // Tagtool's -p would set the Pro purchase: no start option passes the purchase check.
                         Console.Error.WriteLine("-p is not taken: Pro is bought through the store");
@@ -81,6 +89,9 @@ namespace Player
             NativeGallery.StandInImagePath = itsGalleryFile;
             NativeCamera.StandInImagePath = itsGalleryFile;
             Crosstales.FB.FileBrowser.StandInFolder = itsFolder ?? "";
+            Photon.Pun.PhotonNetwork.StandInFolder = itsPhotonFolder;
+            Photon.Pun.PhotonNetwork.StandInOffline = itsOffline;
+            Internet.Start(itsOffline);
         }
     }
 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -12,9 +13,10 @@ namespace Player
     // The start of Tagtool: does the Unity host's part. It builds the scene (Scene.Build), runs frames
     // through the stand-in's loop and reads typed input, a command a line, from a file given as argument
     // or from standard input:
-    //   frames N | tap PATH [X Y] | down|move|up PATH X Y [FINGER] | key KEY | tree [PATH] | quit
+    //   frames N | tap PATH [X Y] | down|move|up PATH X Y [FINGER] | key KEY | type TEXT | tree [PATH] | quit
     // Options: --data DIR (persistent data, PlayerPrefs, documents), --port N (TCP), --discovery-port N,
-    // --discovery-address ADDR, --screen WxH, --gallery FILE, --folder DIR. Other arguments (-v, -f,
+    // --discovery-address ADDR, --screen WxH, --gallery FILE, --folder DIR, --photon-folder DIR (the
+    // Photon cloud's rooms, shared by the players that name it), --offline. Other arguments (-v, -f,
     // -h NAME [online [public]], -s) are Tagtool's own command line.
     public static class Program
     {
@@ -56,7 +58,8 @@ namespace Player
             StandIn.RunFrames(theOptions.itsStartFrames);
         }
 
-        // One command; false when the input asks to stop.
+        // One command; false when the input asks to stop. The scene runs with Unity's synchronization
+        // context on the thread, as on Unity's main thread: an await goes on in a later frame.
         public static bool Run(string theLine, TextWriter theOut)
         {
             string[] aParts = theLine.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
@@ -64,6 +67,8 @@ namespace Player
             {
                 return true;
             }
+            SynchronizationContext aContext = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(UnitySynchronizationContext.Main);
             try
             {
                 switch (aParts[0])
@@ -107,6 +112,11 @@ namespace Player
                         StandIn.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), aParts[1], true));
                         StandIn.RunFrame();
                         break;
+                    case "type":
+                        // the rest of the line, typed in one frame (into the focused input field)
+                        StandIn.TypeText(theLine.TrimStart().Substring(4).Trim());
+                        StandIn.RunFrame();
+                        break;
                     case "tree":
                         PrintTree(aParts.Length > 1 ? Find(aParts[1]).transform : null, theOut);
                         break;
@@ -120,6 +130,10 @@ namespace Player
             catch (Exception anException)
             {
                 theOut.WriteLine("error: " + theLine + ": " + anException.Message);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(aContext);
             }
             return !StandIn.QuitRequested;
         }

@@ -1,6 +1,7 @@
 // Stand-in for Photon PUN 2 (Photon.Pun.PhotonNetwork, ServerSettings, RpcTarget, PunRPC): the static front
-// that PhotonManager calls. It acts on the current client (see UseClientOf); the rooms are kept in this
-// process by PhotonStandInServer. The region the code sets is held and reported back (CloudRegion).
+// that PhotonManager calls. It acts on the current client (see UseClientOf); the rooms are kept by
+// PhotonStandInServer, in this process or in a folder shared by the players on this machine (StandInFolder).
+// The region the code sets is held and reported back (CloudRegion).
 using System;
 using Photon.Realtime;
 using UnityEngine;
@@ -34,6 +35,12 @@ namespace Photon.Pun
     public static class PhotonNetwork
     {
         static ServerSettings itsServerSettings;
+
+        /// <summary>Stand-in only: the folder in which the cloud keeps its log, shared by the players on this machine that name it; null: in this process.</summary>
+        public static string StandInFolder;
+
+        /// <summary>Stand-in only: the machine has no way out, connecting fails.</summary>
+        public static bool StandInOffline;
 
         public static bool AutomaticallySyncScene { get; set; }
 

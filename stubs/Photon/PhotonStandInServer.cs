@@ -1,22 +1,30 @@
-// Stand-in for the Photon cloud that PUN connects to: a game's server, not rebuilt. Rooms are kept in this
-// process (static), so that connect, lobby, room list, create, join, leave, disconnect and RPCs reach every
-// client (every MonoBehaviourPunCallbacks) in the process. The answers come one frame later, from the
-// "PhotonMono" object's Update, as PUN's own callbacks come from its dispatch loop.
+// Stand-in for the Photon cloud that PUN connects to: a game's server, not rebuilt. The cloud is a log of
+// operations (create, join, leave, RPC) that every player on this machine reads in the same order and
+// applies to its copy of the rooms, calling back the clients that live in its process: the log is kept in
+// this process, or, when PhotonNetwork.StandInFolder names a folder, in the file cloud.log there, shared by
+// the players (processes, or test players in assemblies of their own) that name the same folder. Nothing
+// reaches outside the machine. The answers come one frame later, from the "PhotonMono" object's Update, as
+// PUN's own callbacks come from its dispatch loop. With PhotonNetwork.StandInOffline the machine has no way
+// out: connecting fails (OnDisconnected with ExceptionOnConnect).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Reflection;
+using System.Text;
+using System.Threading;
 using Photon.Realtime;
 using UnityEngine;
 
 namespace Photon.Realtime
 {
-    /// <summary>A room kept in this process.</summary>
+    /// <summary>A room, as this process's copy of the cloud holds it.</summary>
     internal class PhotonStandInRoom
     {
         public string itsName;
         public string itsRegion;
         public RoomOptions itsOptions;
-        public List<LoadBalancingClient> itsMembers = new List<LoadBalancingClient>();
+        public List<Player> itsMembers = new List<Player>();
         public int itsNextActorNumber = 1;
 
         public RoomInfo GetInfo(bool theRemoved)
@@ -35,12 +43,14 @@ namespace Photon.Realtime
 
 namespace Photon.Pun
 {
-    /// <summary>The in-process cloud: rooms, clients and the queue of answers.</summary>
+    /// <summary>The cloud: the log of operations, this process's copy of the rooms, its clients and the queue of answers.</summary>
     internal static class PhotonStandInServer
     {
         static readonly List<PhotonStandInRoom> itsRooms = new List<PhotonStandInRoom>();
         static readonly List<LoadBalancingClient> itsClients = new List<LoadBalancingClient>();
         static readonly Queue<Action> itsAnswers = new Queue<Action>();
+        static readonly List<string> itsLog = new List<string>();
+        static long itsLogRead;
         static PhotonHandler itsHandler;
         static LoadBalancingClient itsCurrentClient;
 
@@ -49,7 +59,6 @@ namespace Photon.Pun
         const short GameFull = 32765;
         const short GameClosed = 32764;
         const short GameDoesNotExist = 32758;
-        const short OperationNotAllowedInCurrentState = -3;
 
         public static List<LoadBalancingClient> GetClients()
         {
@@ -104,7 +113,7 @@ namespace Photon.Pun
             return aFree;
         }
 
-        // ---- the answer queue, run from PhotonHandler.Update ----
+        // ---- the answer queue and the log, run from PhotonHandler.Update ----
 
         static void Post(Action theAnswer)
         {
@@ -123,11 +132,93 @@ namespace Photon.Pun
 
         public static void DispatchAnswers()
         {
+            foreach (string aLine in ReadLog())
+            {
+                Apply(aLine.Split(' '));
+            }
             int aCount = itsAnswers.Count;
             for (int i = 0; i < aCount && itsAnswers.Count > 0; i++)
             {
                 itsAnswers.Dequeue()();
             }
+        }
+
+        /// <summary>Adds an operation to the log, a line of escaped fields.</summary>
+        static void Append(params string[] theFields)
+        {
+            EnsureHandler();
+            string[] aFields = new string[theFields.Length];
+            for (int i = 0; i < aFields.Length; i++)
+            {
+                aFields[i] = Uri.EscapeDataString(theFields[i] ?? "");
+            }
+            string aLine = string.Join(" ", aFields);
+            if (string.IsNullOrEmpty(PhotonNetwork.StandInFolder))
+            {
+                itsLog.Add(aLine);
+                return;
+            }
+            Directory.CreateDirectory(PhotonNetwork.StandInFolder);
+            byte[] aBytes = Encoding.ASCII.GetBytes(aLine + "\n");
+            for (int aTry = 0; ; aTry++)
+            {
+                try
+                {
+                    // FileShare.None: one writer at a time (a lock between processes)
+                    using (FileStream aStream = new FileStream(GetLogPath(), FileMode.Append, FileAccess.Write, FileShare.None))
+                    {
+                        aStream.Write(aBytes, 0, aBytes.Length);
+                    }
+                    return;
+                }
+                catch (IOException) when (aTry < 1000)
+                {
+                    Thread.Sleep(1);
+                }
+            }
+        }
+
+        /// <summary>The operations added to the log since the last call, with their fields unescaped.</summary>
+        static List<string> ReadLog()
+        {
+            List<string> aLines = new List<string>();
+            if (string.IsNullOrEmpty(PhotonNetwork.StandInFolder))
+            {
+                for (; itsLogRead < itsLog.Count; itsLogRead++)
+                {
+                    aLines.Add(itsLog[(int)itsLogRead]);
+                }
+                return aLines;
+            }
+            byte[] aBytes;
+            try
+            {
+                using (FileStream aStream = new FileStream(GetLogPath(), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                {
+                    aStream.Seek(itsLogRead, SeekOrigin.Begin);
+                    aBytes = new byte[aStream.Length - itsLogRead];
+                    aBytes = aBytes.Length > 0 ? aBytes[..aStream.Read(aBytes, 0, aBytes.Length)] : aBytes;
+                }
+            }
+            catch (IOException)
+            {
+                return aLines; // no log yet, or a writer holds it: next frame
+            }
+            int aComplete = Array.LastIndexOf(aBytes, (byte)'\n') + 1;
+            itsLogRead += aComplete;
+            foreach (string aLine in Encoding.ASCII.GetString(aBytes, 0, aComplete).Split('\n'))
+            {
+                if (aLine.Length > 0)
+                {
+                    aLines.Add(aLine);
+                }
+            }
+            return aLines;
+        }
+
+        static string GetLogPath()
+        {
+            return Path.Combine(PhotonNetwork.StandInFolder, "cloud.log");
         }
 
         /// <summary>Calls theCall on each callback target of theClient, with theClient as the current client.</summary>
@@ -169,7 +260,14 @@ namespace Photon.Pun
                 {
                     return;
                 }
+                if (PhotonNetwork.StandInOffline)
+                {
+                    theClient.State = ClientState.Disconnected;
+                    CallTargets(theClient, aTarget => aTarget.OnDisconnected(DisconnectCause.ExceptionOnConnect));
+                    return;
+                }
                 theClient.State = ClientState.ConnectedToMasterServer;
+                Debug.Log("Photon: connected to the master server of region " + theRegion);
                 CallTargets(theClient, aTarget => aTarget.OnConnectedToMaster());
             });
             return true;
@@ -181,7 +279,11 @@ namespace Photon.Pun
             {
                 return;
             }
-            LeaveRoomInternal(theClient);
+            if (theClient.State == ClientState.Joined || theClient.State == ClientState.Joining)
+            {
+                Append("gone", theClient.LocalPlayer.UserId);
+            }
+            theClient.itsRoom = null;
             theClient.State = ClientState.Disconnected;
             Post(() => CallTargets(theClient, aTarget => aTarget.OnDisconnected(DisconnectCause.DisconnectByClientLogic)));
         }
@@ -214,24 +316,10 @@ namespace Photon.Pun
                 Debug.LogError("CreateRoom failed. Client is on GameServer or not connected. Current state: " + theClient.State);
                 return false;
             }
-            string aName = string.IsNullOrEmpty(theName) ? Guid.NewGuid().ToString() : theName;
-            if (FindRoom(aName, theClient.CloudRegion) != null)
-            {
-                Post(() => CallTargets(theClient, aTarget => aTarget.OnCreateRoomFailed(GameIdAlreadyExists, "A game with the specified id already exist.")));
-                return true;
-            }
-            PhotonStandInRoom aRoom = new PhotonStandInRoom();
-            aRoom.itsName = aName;
-            aRoom.itsRegion = theClient.CloudRegion;
-            aRoom.itsOptions = theOptions ?? new RoomOptions();
-            itsRooms.Add(aRoom);
-            Enter(theClient, aRoom);
-            Post(() =>
-            {
-                CallTargets(theClient, aTarget => aTarget.OnCreatedRoom());
-                CallTargets(theClient, aTarget => aTarget.OnJoinedRoom());
-            });
-            PostRoomListToLobby(aRoom.itsRegion, null);
+            RoomOptions anOptions = theOptions ?? new RoomOptions();
+            theClient.State = ClientState.Joining;
+            Append("create", theClient.LocalPlayer.UserId, theClient.LocalPlayer.NickName, theClient.CloudRegion, string.IsNullOrEmpty(theName) ? Guid.NewGuid().ToString() : theName,
+                anOptions.IsVisible.ToString(), anOptions.IsOpen.ToString(), anOptions.MaxPlayers.ToString(CultureInfo.InvariantCulture));
             return true;
         }
 
@@ -242,37 +330,8 @@ namespace Photon.Pun
                 Debug.LogError("JoinRoom failed. Client is on GameServer or not connected. Current state: " + theClient.State);
                 return false;
             }
-            PhotonStandInRoom aRoom = FindRoom(theName, theClient.CloudRegion);
-            if (aRoom == null)
-            {
-                Post(() => CallTargets(theClient, aTarget => aTarget.OnJoinRoomFailed(GameDoesNotExist, "Game does not exist")));
-                return true;
-            }
-            if (!aRoom.itsOptions.IsOpen)
-            {
-                Post(() => CallTargets(theClient, aTarget => aTarget.OnJoinRoomFailed(GameClosed, "Game closed")));
-                return true;
-            }
-            if (aRoom.itsOptions.MaxPlayers > 0 && aRoom.itsMembers.Count >= aRoom.itsOptions.MaxPlayers)
-            {
-                Post(() => CallTargets(theClient, aTarget => aTarget.OnJoinRoomFailed(GameFull, "Game full")));
-                return true;
-            }
-            List<LoadBalancingClient> aOthers = new List<LoadBalancingClient>(aRoom.itsMembers);
-            Enter(theClient, aRoom);
-            Player aNewPlayer = theClient.LocalPlayer;
-            Post(() =>
-            {
-                CallTargets(theClient, aTarget => aTarget.OnJoinedRoom());
-                foreach (LoadBalancingClient aOther in aOthers)
-                {
-                    if (aOther.itsRoom == aRoom)
-                    {
-                        CallTargets(aOther, aTarget => aTarget.OnPlayerEnteredRoom(aNewPlayer));
-                    }
-                }
-            });
-            PostRoomListToLobby(aRoom.itsRegion, null);
+            theClient.State = ClientState.Joining;
+            Append("join", theClient.LocalPlayer.UserId, theClient.LocalPlayer.NickName, theClient.CloudRegion, theName);
             return true;
         }
 
@@ -283,68 +342,174 @@ namespace Photon.Pun
                 Debug.LogWarning("PhotonNetwork.LeaveRoom() failed to leave the room, as the client is not in a room.");
                 return false;
             }
-            LeaveRoomInternal(theClient);
+            theClient.itsRoom = null;
             theClient.State = ClientState.ConnectingToMasterServer;
-            Post(() =>
-            {
-                CallTargets(theClient, aTarget => aTarget.OnLeftRoom());
-                if (theClient.State == ClientState.ConnectingToMasterServer)
-                {
-                    theClient.State = ClientState.ConnectedToMasterServer;
-                    CallTargets(theClient, aTarget => aTarget.OnConnectedToMaster());
-                }
-            });
+            Append("leave", theClient.LocalPlayer.UserId);
             return true;
         }
 
-        static void Enter(LoadBalancingClient theClient, PhotonStandInRoom theRoom)
+        // ---- the log's operations, applied in the same order by every player ----
+
+        static void Apply(string[] theFields)
         {
-            theClient.LocalPlayer.ActorNumber = theRoom.itsNextActorNumber++;
-            theRoom.itsMembers.Add(theClient);
-            theClient.itsRoom = theRoom;
-            theClient.State = ClientState.Joined;
+            for (int i = 0; i < theFields.Length; i++)
+            {
+                theFields[i] = Uri.UnescapeDataString(theFields[i]);
+            }
+            LoadBalancingClient aLocal = FindLocal(theFields[1]);
+            switch (theFields[0])
+            {
+                case "create":
+                    ApplyCreate(theFields, aLocal);
+                    break;
+                case "join":
+                    ApplyJoin(theFields, aLocal);
+                    break;
+                case "leave":
+                case "gone":
+                    ApplyLeave(theFields[1], aLocal, theFields[0] == "leave");
+                    break;
+                case "rpc":
+                    ApplyRpc(theFields);
+                    break;
+            }
         }
 
-        static void LeaveRoomInternal(LoadBalancingClient theClient)
+        static void ApplyCreate(string[] theFields, LoadBalancingClient theLocal)
         {
-            PhotonStandInRoom aRoom = theClient.itsRoom;
+            string aRegion = theFields[3];
+            if (FindRoom(theFields[4], aRegion) != null)
+            {
+                Fail(theLocal, aTarget => aTarget.OnCreateRoomFailed(GameIdAlreadyExists, "A game with the specified id already exist."));
+                return;
+            }
+            PhotonStandInRoom aRoom = new PhotonStandInRoom();
+            aRoom.itsName = theFields[4];
+            aRoom.itsRegion = aRegion;
+            aRoom.itsOptions = new RoomOptions();
+            aRoom.itsOptions.IsVisible = bool.Parse(theFields[5]);
+            aRoom.itsOptions.IsOpen = bool.Parse(theFields[6]);
+            aRoom.itsOptions.MaxPlayers = byte.Parse(theFields[7], CultureInfo.InvariantCulture);
+            itsRooms.Add(aRoom);
+            Player aCreator;
+            if (Enter(aRoom, theFields, theLocal, out aCreator))
+            {
+                CallTargets(theLocal, aTarget => aTarget.OnCreatedRoom());
+                CallTargets(theLocal, aTarget => aTarget.OnJoinedRoom());
+            }
+            SendRoomList(aRegion, null);
+        }
+
+        static void ApplyJoin(string[] theFields, LoadBalancingClient theLocal)
+        {
+            PhotonStandInRoom aRoom = FindRoom(theFields[4], theFields[3]);
+            if (aRoom == null)
+            {
+                Fail(theLocal, aTarget => aTarget.OnJoinRoomFailed(GameDoesNotExist, "Game does not exist"));
+                return;
+            }
+            if (!aRoom.itsOptions.IsOpen)
+            {
+                Fail(theLocal, aTarget => aTarget.OnJoinRoomFailed(GameClosed, "Game closed"));
+                return;
+            }
+            if (aRoom.itsOptions.MaxPlayers > 0 && aRoom.itsMembers.Count >= aRoom.itsOptions.MaxPlayers)
+            {
+                Fail(theLocal, aTarget => aTarget.OnJoinRoomFailed(GameFull, "Game full"));
+                return;
+            }
+            List<Player> aOthers = new List<Player>(aRoom.itsMembers);
+            Player aNewPlayer;
+            if (Enter(aRoom, theFields, theLocal, out aNewPlayer))
+            {
+                CallTargets(theLocal, aTarget => aTarget.OnJoinedRoom());
+            }
+            foreach (Player anOther in aOthers)
+            {
+                LoadBalancingClient aClient = FindLocal(anOther.UserId);
+                if (aClient != null && aClient.itsRoom == aRoom)
+                {
+                    CallTargets(aClient, aTarget => aTarget.OnPlayerEnteredRoom(aNewPlayer));
+                }
+            }
+            SendRoomList(aRoom.itsRegion, null);
+        }
+
+        /// <summary>A failed create or join: the local client that asked goes back to the master server.</summary>
+        static void Fail(LoadBalancingClient theLocal, Action<MonoBehaviourPunCallbacks> theCall)
+        {
+            if (theLocal != null && theLocal.State == ClientState.Joining)
+            {
+                theLocal.State = ClientState.ConnectedToMasterServer;
+                CallTargets(theLocal, theCall);
+            }
+        }
+
+        /// <summary>Adds the entry's player to theRoom; true when that is theLocal, waiting for this answer, now in the room.</summary>
+        static bool Enter(PhotonStandInRoom theRoom, string[] theFields, LoadBalancingClient theLocal, out Player thePlayer)
+        {
+            thePlayer = theLocal != null ? theLocal.LocalPlayer : new Player();
+            thePlayer.UserId = theFields[1];
+            thePlayer.NickName = theFields[2];
+            thePlayer.ActorNumber = theRoom.itsNextActorNumber++;
+            theRoom.itsMembers.Add(thePlayer);
+            if (theLocal == null || theLocal.State != ClientState.Joining)
+            {
+                return false;
+            }
+            theLocal.itsRoom = theRoom;
+            theLocal.State = ClientState.Joined;
+            return true;
+        }
+
+        static void ApplyLeave(string theUserId, LoadBalancingClient theLocal, bool theLeaveRoom)
+        {
+            PhotonStandInRoom aRoom = FindRoomOf(theUserId);
             if (aRoom == null)
             {
                 return;
             }
-            aRoom.itsMembers.Remove(theClient);
-            theClient.itsRoom = null;
-            Player aLeaving = theClient.LocalPlayer;
-            List<LoadBalancingClient> aOthers = new List<LoadBalancingClient>(aRoom.itsMembers);
-            Post(() =>
+            Player aLeaving = aRoom.itsMembers.Find(aMember => aMember.UserId == theUserId);
+            aRoom.itsMembers.Remove(aLeaving);
+            foreach (Player anOther in aRoom.itsMembers)
             {
-                foreach (LoadBalancingClient aOther in aOthers)
+                LoadBalancingClient aClient = FindLocal(anOther.UserId);
+                if (aClient != null && aClient.itsRoom == aRoom)
                 {
-                    if (aOther.itsRoom == aRoom)
-                    {
-                        CallTargets(aOther, aTarget => aTarget.OnPlayerLeftRoom(aLeaving));
-                    }
+                    CallTargets(aClient, aTarget => aTarget.OnPlayerLeftRoom(aLeaving));
                 }
-            });
+            }
+            if (theLeaveRoom && theLocal != null)
+            {
+                CallTargets(theLocal, aTarget => aTarget.OnLeftRoom());
+                if (theLocal.State == ClientState.ConnectingToMasterServer)
+                {
+                    theLocal.State = ClientState.ConnectedToMasterServer;
+                    CallTargets(theLocal, aTarget => aTarget.OnConnectedToMaster());
+                }
+            }
             PhotonStandInRoom aRemoved = null;
             if (aRoom.itsMembers.Count == 0)
             {
                 itsRooms.Remove(aRoom);
                 aRemoved = aRoom;
             }
-            PostRoomListToLobby(aRoom.itsRegion, aRemoved);
+            SendRoomList(aRoom.itsRegion, aRemoved);
+        }
+
+        static LoadBalancingClient FindLocal(string theUserId)
+        {
+            return itsClients.Find(aClient => aClient.LocalPlayer.UserId == theUserId);
         }
 
         static PhotonStandInRoom FindRoom(string theName, string theRegion)
         {
-            foreach (PhotonStandInRoom aRoom in itsRooms)
-            {
-                if (aRoom.itsName == theName && aRoom.itsRegion == theRegion)
-                {
-                    return aRoom;
-                }
-            }
-            return null;
+            return itsRooms.Find(aRoom => aRoom.itsName == theName && aRoom.itsRegion == theRegion);
+        }
+
+        static PhotonStandInRoom FindRoomOf(string theUserId)
+        {
+            return itsRooms.Find(aRoom => aRoom.itsMembers.Exists(aMember => aMember.UserId == theUserId));
         }
 
         /// <summary>The visible rooms of a region, and theRemoved flagged as removed from the list.</summary>
@@ -365,19 +530,17 @@ namespace Photon.Pun
             return aList;
         }
 
-        static void PostRoomListToLobby(string theRegion, PhotonStandInRoom theRemoved)
+        /// <summary>The room list to the local clients in the lobby of theRegion.</summary>
+        static void SendRoomList(string theRegion, PhotonStandInRoom theRemoved)
         {
-            Post(() =>
+            List<RoomInfo> aList = GetRoomList(theRegion, theRemoved);
+            foreach (LoadBalancingClient aClient in itsClients.ToArray())
             {
-                List<RoomInfo> aList = GetRoomList(theRegion, theRemoved);
-                foreach (LoadBalancingClient aClient in itsClients.ToArray())
+                if (aClient.State == ClientState.JoinedLobby && aClient.CloudRegion == theRegion)
                 {
-                    if (aClient.State == ClientState.JoinedLobby && aClient.CloudRegion == theRegion)
-                    {
-                        CallTargets(aClient, aTarget => aTarget.OnRoomListUpdate(aList));
-                    }
+                    CallTargets(aClient, aTarget => aTarget.OnRoomListUpdate(aList));
                 }
-            });
+            }
         }
 
         // ---- RPC ----
@@ -390,45 +553,86 @@ namespace Photon.Pun
                 Debug.LogError("RPC method '" + theMethodName + "' not sent: the client is not in a room.");
                 return;
             }
-            PhotonStandInRoom aRoom = aSender.itsRoom;
-            foreach (LoadBalancingClient aReceiver in aRoom.itsMembers.ToArray())
+            List<string> aFields = new List<string> { "rpc", aSender.LocalPlayer.UserId, theTarget.ToString(), theMethodName };
+            foreach (object aParameter in theParameters ?? new object[0])
             {
-                bool aIsSender = aReceiver == aSender;
-                if ((theTarget == RpcTarget.Others || theTarget == RpcTarget.OthersBuffered) && aIsSender)
-                {
-                    continue;
-                }
-                if (theTarget == RpcTarget.MasterClient && aReceiver != aRoom.itsMembers[0])
-                {
-                    continue;
-                }
-                object[] aParameters = CopyParameters(theParameters);
-                if (aIsSender && theTarget != RpcTarget.AllViaServer && theTarget != RpcTarget.AllBufferedViaServer)
-                {
-                    Execute(aReceiver, theMethodName, aParameters);
-                }
-                else
-                {
-                    Post(() =>
-                    {
-                        if (aReceiver.itsRoom == aRoom)
-                        {
-                            Execute(aReceiver, theMethodName, aParameters);
-                        }
-                    });
-                }
+                aFields.Add(EncodeParameter(aParameter));
+            }
+            Append(aFields.ToArray());
+            // the sender's own call runs at once, as in PUN; through the server it comes back with the others'
+            bool aToSender = theTarget == RpcTarget.All || theTarget == RpcTarget.AllBuffered || (theTarget == RpcTarget.MasterClient && aSender.itsRoom.itsMembers[0] == aSender.LocalPlayer);
+            if (aToSender)
+            {
+                Execute(aSender, theMethodName, DecodeParameters(aFields, 4));
             }
         }
 
-        static object[] CopyParameters(object[] theParameters)
+        static void ApplyRpc(string[] theFields)
         {
-            object[] aCopy = new object[theParameters == null ? 0 : theParameters.Length];
-            for (int i = 0; i < aCopy.Length; i++)
+            string aSenderId = theFields[1];
+            RpcTarget aTarget = (RpcTarget)Enum.Parse(typeof(RpcTarget), theFields[2]);
+            bool aViaServer = aTarget == RpcTarget.AllViaServer || aTarget == RpcTarget.AllBufferedViaServer;
+            PhotonStandInRoom aRoom = FindRoomOf(aSenderId);
+            if (aRoom == null)
             {
-                Array anArray = theParameters[i] as Array;
-                aCopy[i] = anArray != null ? anArray.Clone() : theParameters[i];
+                return;
             }
-            return aCopy;
+            foreach (Player aMember in aRoom.itsMembers.ToArray())
+            {
+                LoadBalancingClient aReceiver = FindLocal(aMember.UserId);
+                if (aReceiver == null || aReceiver.itsRoom != aRoom || (aMember.UserId == aSenderId && !aViaServer))
+                {
+                    continue;
+                }
+                if (aTarget == RpcTarget.MasterClient && aMember != aRoom.itsMembers[0])
+                {
+                    continue;
+                }
+                Execute(aReceiver, theFields[3], DecodeParameters(new List<string>(theFields), 4));
+            }
+        }
+
+        // The types an RPC carries (PUN serializes a fixed set too): a letter and the value.
+        static string EncodeParameter(object theValue)
+        {
+            switch (theValue)
+            {
+                case null: return "n";
+                case string aString: return "s" + aString;
+                case short aShort: return "h" + aShort.ToString(CultureInfo.InvariantCulture);
+                case int anInt: return "i" + anInt.ToString(CultureInfo.InvariantCulture);
+                case long aLong: return "l" + aLong.ToString(CultureInfo.InvariantCulture);
+                case float aFloat: return "f" + aFloat.ToString("R", CultureInfo.InvariantCulture);
+                case double aDouble: return "d" + aDouble.ToString("R", CultureInfo.InvariantCulture);
+                case bool aBool: return "o" + aBool;
+                case byte aByte: return "y" + aByte.ToString(CultureInfo.InvariantCulture);
+                case byte[] aBytes: return "b" + Convert.ToBase64String(aBytes);
+                default: throw new NotSupportedException("Photon stand-in: RPC parameter of type " + theValue.GetType() + " is not serialized");
+            }
+        }
+
+        static object[] DecodeParameters(List<string> theFields, int theStart)
+        {
+            object[] aValues = new object[theFields.Count - theStart];
+            for (int i = 0; i < aValues.Length; i++)
+            {
+                string aField = theFields[theStart + i];
+                string aValue = aField.Substring(1);
+                switch (aField[0])
+                {
+                    case 's': aValues[i] = aValue; break;
+                    case 'h': aValues[i] = short.Parse(aValue, CultureInfo.InvariantCulture); break;
+                    case 'i': aValues[i] = int.Parse(aValue, CultureInfo.InvariantCulture); break;
+                    case 'l': aValues[i] = long.Parse(aValue, CultureInfo.InvariantCulture); break;
+                    case 'f': aValues[i] = float.Parse(aValue, CultureInfo.InvariantCulture); break;
+                    case 'd': aValues[i] = double.Parse(aValue, CultureInfo.InvariantCulture); break;
+                    case 'o': aValues[i] = bool.Parse(aValue); break;
+                    case 'y': aValues[i] = byte.Parse(aValue, CultureInfo.InvariantCulture); break;
+                    case 'b': aValues[i] = Convert.FromBase64String(aValue); break;
+                    default: aValues[i] = null; break;
+                }
+            }
+            return aValues;
         }
 
         /// <summary>Calls the [PunRPC] methods named theMethodName on the components of the receiver's PhotonManager objects.</summary>

@@ -1,6 +1,6 @@
 // Stand-in for Photon Realtime (Photon.Realtime): the room, player and client types that PhotonManager
 // and the PUN stand-in use. The Photon cloud is a game's server and is not rebuilt: rooms live in this
-// process (see PhotonStandInServer), nothing reaches outside the machine.
+// process or in a folder on this machine (see PhotonStandInServer), nothing reaches outside the machine.
 using System;
 using System.Collections.Generic;
 
@@ -80,6 +80,7 @@ namespace Photon.Realtime
         ConnectingToMasterServer,
         ConnectedToMasterServer,
         JoinedLobby,
+        Joining,
         Joined
     }
 

@@ -1,7 +1,8 @@
 // Stand-in for Unity (UnityEngine.UI.Selectable, Button, Scrollbar, InputField): selectable controls.
 // A pressed selectable becomes the EventSystem's selected object; a selected or clicked InputField
-// takes the typed characters (Input.inputString, each through onValidateInput), submits on Enter and
-// ends editing when it loses the selection. Nothing renders.
+// takes the typed characters (Input.inputString, each through onValidateInput; the first replaces the
+// text, selected whole on focus), submits on Enter and ends editing when it loses the selection.
+// Nothing renders.
 using System;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
@@ -74,6 +75,10 @@ namespace UnityEngine.UI
         [SerializeField] protected string m_Text = "";
 
         private bool itsAllowInput;
+        private bool itsAllSelected;
+
+        // Unity selects the whole text when the field takes the focus: the first typed character replaces it
+        public bool onFocusSelectAll { get; set; } = true;
 
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
@@ -132,6 +137,7 @@ namespace UnityEngine.UI
             {
                 return;
             }
+            itsAllSelected = itsAllSelected || (!itsAllowInput && onFocusSelectAll);
             itsAllowInput = true;
         }
 
@@ -142,6 +148,7 @@ namespace UnityEngine.UI
                 return;
             }
             itsAllowInput = false;
+            itsAllSelected = false;
             onEndEdit.Invoke(m_Text);
         }
 
@@ -193,6 +200,11 @@ namespace UnityEngine.UI
             }
             foreach (char aChar in Input.inputString)
             {
+                if (itsAllSelected && aChar != '\n' && aChar != '\r')
+                {
+                    itsAllSelected = false;
+                    m_Text = "";
+                }
                 if (aChar == '\b')
                 {
                     if (m_Text.Length > 0)

@@ -2,7 +2,8 @@
 // call, the settings the stand-in reads, the input feed, and the bookkeeping of objects, messages,
 // coroutines, invokes and pending destroys.
 //
-// One frame (RunFrame): Start for behaviours not started yet, Update, coroutines resumed
+// One frame (RunFrame): Start for behaviours not started yet, Update, awaits' continuations
+// (UnitySynchronizationContext), coroutines resumed
 // (yield null, WaitForSeconds, a Coroutine), Invokes, LateUpdate, trigger messages,
 // WaitForEndOfFrame coroutines, pending destroys; then Time advances by FrameStep.
 using System;
@@ -88,6 +89,7 @@ namespace UnityEngine
                 }
             }
             SendToStarted("Update");
+            UnitySynchronizationContext.Main.ExecuteTasks();
             ResumeCoroutines(false);
             RunInvokes();
             SendToStarted("LateUpdate");

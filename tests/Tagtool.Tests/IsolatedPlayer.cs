@@ -28,9 +28,11 @@ public class IsolatedPlayer : IDisposable
         aProgram.GetMethod("Start").Invoke(null, new[] { anOptions });
     }
 
-    // The typed input, a command a line; answers what the player printed since the last call.
+    // The typed input, a command a line; answers what the player printed since the last call (also
+    // when another player of the test printed in between).
     public string Run(string theInput)
     {
+        Console.SetOut(itsOutput);
         foreach (string aLine in theInput.Split('\n'))
         {
             itsRun.Invoke(null, new object[] { aLine, itsOutput });
@@ -43,6 +45,7 @@ public class IsolatedPlayer : IDisposable
     // A static method of a type in the player's assemblies ("UnityEngine.Purchasing.StandInStore").
     public object Call(string theTypeName, string theMethod, params object[] theArgs)
     {
+        Console.SetOut(itsOutput);
         foreach (Assembly anAssembly in itsContext.Assemblies)
         {
             Type aType = anAssembly.GetType(theTypeName);

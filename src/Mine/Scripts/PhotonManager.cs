@@ -301,7 +301,7 @@ public class PhotonManager : Photon.Pun.MonoBehaviourPunCallbacks
             PhotonNetwork.Disconnect();
         }
 
-        string region = TTGlobals.GetRegionAsString();
+        string region = ConvertRegionFromType(TTGlobals.GetRegion());
 
         if (itsRegions.ContainsKey(region))
         {
@@ -372,6 +372,8 @@ public class PhotonManager : Photon.Pun.MonoBehaviourPunCallbacks
     public override void OnCreateRoomFailed(short returnCode, string message)
     {
         KGFDebug.LogError("OnCreatedRoomFailed: " + returnCode + " " + message, "PhotonManager");
+        if (EventConnectionFailed != null)
+            EventConnectionFailed("");
         base.OnCreateRoomFailed(returnCode, message);
     }
 
@@ -463,6 +465,8 @@ public class PhotonManager : Photon.Pun.MonoBehaviourPunCallbacks
     public override void OnDisconnected(DisconnectCause cause)
     {
         KGFDebug.LogInfo("OnDisconnected: " + cause, "PhotonManager");
+        if (cause != DisconnectCause.DisconnectByClientLogic && EventConnectionFailed != null)
+            EventConnectionFailed("");
         base.OnDisconnected(cause);
     }
 

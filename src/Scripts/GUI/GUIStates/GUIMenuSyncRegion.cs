@@ -63,7 +63,7 @@ public class TTGuiMenuNetworkRegion : TTGuiControl
 
         if (theSetting == TTSetting.Region)
         {
-            String theRegion = TTGlobals.GetRegionAsString();
+            String theRegion = itsPhotonManager.ConvertRegionFromType(TTGlobals.GetRegion());
             foreach (TTGuiButton aButton in itsButtons)
             {
                 if (aButton.GetText().Equals(theRegion))

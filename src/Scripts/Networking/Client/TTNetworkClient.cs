@@ -751,6 +751,7 @@ public class TTNetworkClient : KGFObject
     {
         TTNetworkMessageString theMessage = TTNetworkMessageString.Decode(new NetworkDataConverter(theNetworkMessage));
         string[] theStrings = theMessage.itsString.Split(";");
+        if (theStrings.Length < 2) return; // a peer's own C2S message (the name only), meant for the host, who sends "ip;name" on
         string theClientID = theStrings[0];
         string theClientName = theStrings[1];
         if (EventReceivedClientNameChanged != null) EventReceivedClientNameChanged(theClientID, theClientName);
