@@ -17,6 +17,8 @@ namespace Player
         public int itsDisplayHeight = 1080;
         public string itsGalleryFile = null;
         public string itsFolder = null;
+        public string itsPhotonFolder = null;
+        public bool itsOffline = false;
         public int itsStartFrames = 120;
         public bool itsMidi = false;
 
@@ -62,6 +64,12 @@ namespace Player
                     case "--midi":
                         anOptions.itsMidi = true;
                         break;
+                    case "--photon-folder" when aHasValue:
+                        anOptions.itsPhotonFolder = Path.GetFullPath(theArgs[++i]);
+                        break;
+                    case "--offline":
+                        anOptions.itsOffline = true;
+                        break;
                     case "-p":
                         // Tagtool's -p would set the Pro purchase: no start option passes the purchase check.
                         Console.Error.WriteLine("-p is not taken: Pro is bought through the store");
@@ -97,6 +105,9 @@ namespace Player
                 // a MIDI device connected before Tagtool starts
                 UnityEngine.InputSystem.StandInInput.ConnectMidiDevice();
             }
+            Photon.Pun.PhotonNetwork.StandInFolder = itsPhotonFolder;
+            Photon.Pun.PhotonNetwork.StandInOffline = itsOffline;
+            Internet.Start(itsOffline);
         }
     }
 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -13,9 +14,10 @@ namespace Player
     // through the stand-in's loop and reads typed input, a command a line, from a file given as argument
     // or from standard input:
     //   frames N | tap PATH [X Y] | down|move|up PATH X Y [FINGER] | key KEY | midi note N [VELOCITY] |
-    //   midi control N VALUE | type PATH TEXT | displays N | tree [PATH] | quit
+    //   midi control N VALUE | type [PATH] TEXT | displays N | tree [PATH] | quit
     // Options: --data DIR (persistent data, PlayerPrefs, documents), --port N (TCP), --discovery-port N,
-    // --discovery-address ADDR, --screen WxH, --display WxH (external displays), --gallery FILE, --folder DIR, --midi. Other arguments (-v, -f,
+    // --discovery-address ADDR, --screen WxH, --display WxH (external displays), --gallery FILE, --folder DIR, --midi,
+    // --photon-folder DIR (the Photon cloud's rooms, shared by the players that name it), --offline. Other arguments (-v, -f,
     // -h NAME [online [public]], -s) are Tagtool's own command line.
     public static class Program
     {
@@ -59,7 +61,8 @@ namespace Player
             StandIn.RunFrames(theOptions.itsStartFrames);
         }
 
-        // One command; false when the input asks to stop.
+        // One command; false when the input asks to stop. The scene runs with Unity's synchronization
+        // context on the thread, as on Unity's main thread: an await goes on in a later frame.
         public static bool Run(string theLine, TextWriter theOut)
         {
             string[] aParts = theLine.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
@@ -67,6 +70,8 @@ namespace Player
             {
                 return true;
             }
+            SynchronizationContext aContext = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(UnitySynchronizationContext.Main);
             try
             {
                 switch (aParts[0])
@@ -136,9 +141,21 @@ namespace Player
                         StandIn.RunFrame();
                         break;
                     case "type":
-                        // the text typed into an input field, as its own text setter takes it
-                        Find(aParts[1]).GetComponent<UnityEngine.UI.InputField>().text = theLine.Trim().Substring(aParts[0].Length).Trim().Substring(aParts[1].Length).Trim();
-                        StandIn.RunFrame();
+                        {
+                            // type PATH TEXT: the text set into the input field on PATH, as its own text setter takes it;
+                            // type TEXT: the rest of the line, typed in one frame into the focused input field
+                            string aText = theLine.TrimStart().Substring(4).Trim();
+                            UnityEngine.UI.InputField aField = aParts.Length > 2 ? FindInputField(aParts[1]) : null;
+                            if (aField != null)
+                            {
+                                aField.text = aText.Substring(aParts[1].Length).Trim();
+                            }
+                            else
+                            {
+                                StandIn.TypeText(aText);
+                            }
+                            StandIn.RunFrame();
+                        }
                         break;
                     case "displays":
                         StandIn.DisplayCount = int.Parse(aParts[1]);
@@ -157,6 +174,10 @@ namespace Player
             catch (Exception anException)
             {
                 theOut.WriteLine("error: " + theLine + ": " + (anException.GetBaseException()));
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(aContext);
             }
             return !StandIn.QuitRequested;
         }
@@ -192,6 +213,18 @@ namespace Player
                 return aFound[0];
             }
             throw new ArgumentException(aFound.Count == 0 ? "no active object " + thePath : thePath + " names " + aFound.Count + " objects: " + string.Join(", ", aFound.Select(GetPath)));
+        }
+
+        static UnityEngine.UI.InputField FindInputField(string thePath)
+        {
+            try
+            {
+                return Find(thePath).GetComponent<UnityEngine.UI.InputField>();
+            }
+            catch (ArgumentException)
+            {
+                return null;
+            }
         }
 
         static void Collect(Transform theTransform, string theName, List<GameObject> theFound)
