@@ -12,7 +12,7 @@ namespace Player
     // The start of Tagtool: does the Unity host's part. It builds the scene (Scene.Build), runs frames
     // through the stand-in's loop and reads typed input, a command a line, from a file given as argument
     // or from standard input:
-    //   frames N | tap PATH [X Y] | down|move|up PATH X Y [FINGER] | key KEY | midi note N [VELOCITY] |
+    //   frames N | tap PATH [X Y] | down|move|up PATH X Y [FINGER] | key KEY | type TEXT | midi note N [VELOCITY] |
     //   midi control N VALUE | tree [PATH] | quit
     // Options: --data DIR (persistent data, PlayerPrefs, documents), --port N (TCP), --discovery-port N,
     // --discovery-address ADDR, --screen WxH, --gallery FILE, --folder DIR, --midi. Other arguments (-v, -f,
@@ -37,6 +37,8 @@ namespace Player
                     break;
                 }
             }
+            // the process ends as the app's does, whatever threads its sockets still run
+            Environment.Exit(0);
             return 0;
         }
 
@@ -118,6 +120,10 @@ namespace Player
                             UnityEngine.InputSystem.StandInInput.Release(aPath);
                             StandIn.RunFrame();
                         }
+                        break;
+                    case "type":
+                        StandIn.TypeText(theLine.Substring(theLine.IndexOf("type") + 5).Replace("\\n", "\n").Replace("\\b", "\b"));
+                        StandIn.RunFrame();
                         break;
                     case "midi":
                         // midi note N [VELOCITY 0..1]: a pad struck and let go; midi control N VALUE (0..1)

@@ -1,11 +1,12 @@
 // Stand-in for NetworkDiscoveryUnity (NetworkDiscoveryUnity.NetworkDiscovery): LAN discovery by UDP request
 // and response. Real UDP, but only between players on this machine: requests go to the address that
-// SendToAddress names (default 127.0.0.1, never a broadcast), on ServerPort; the server socket answers on
+// SendToAddress names (default 127.0.0.1, or another address of this machine; never a broadcast), on ServerPort; the server socket answers on
 // ServerPort of the same address. Answers are raised on the main thread, from Update.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Text;
 using UnityEngine;
@@ -80,16 +81,32 @@ namespace NetworkDiscoveryUnity
             }
         }
 
-        /// <summary>SendToAddress, if it is a loopback address; nothing leaves the machine.</summary>
+        /// <summary>SendToAddress, if it is a loopback address or an address of one of this machine's own
+        /// network interfaces; nothing leaves the machine.</summary>
         private static IPAddress GetLocalAddress()
         {
             IPAddress anAddress;
-            if (!IPAddress.TryParse(SendToAddress, out anAddress) || !IPAddress.IsLoopback(anAddress))
+            if (!IPAddress.TryParse(SendToAddress, out anAddress) || !(IPAddress.IsLoopback(anAddress) || IsOwnAddress(anAddress)))
             {
-                Debug.LogError("NetworkDiscovery: SendToAddress '" + SendToAddress + "' is not a loopback address of this machine");
+                Debug.LogError("NetworkDiscovery: SendToAddress '" + SendToAddress + "' is not an address of this machine");
                 return null;
             }
             return anAddress;
+        }
+
+        private static bool IsOwnAddress(IPAddress theAddress)
+        {
+            foreach (NetworkInterface anInterface in NetworkInterface.GetAllNetworkInterfaces())
+            {
+                foreach (UnicastIPAddressInformation anAddress in anInterface.GetIPProperties().UnicastAddresses)
+                {
+                    if (anAddress.Address.Equals(theAddress))
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
         }
 
         /// <summary>Sends one request to SendToAddress:ServerPort; answers are raised from Update.</summary>

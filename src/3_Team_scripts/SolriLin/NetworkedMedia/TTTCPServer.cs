@@ -662,13 +662,12 @@ public class TTTCPServer : KGFObject
 										
 					if (theReadDatacode == TTTCPTransmissionProtocol.ReadDataCode.Zero)
 					{
-						lock (tcpServer.disconnectEvents)
-						{
-							tcpServer.disconnectEvents.Enqueue(this);
-						}
-
 						//getting 0 as an amoutn from the read is this error. Then client probably disconnected
-						CloseConnection();
+						//(CloseConnection queues the disconnect event)
+						if (maintainingConnectionToClient)
+						{
+							CloseConnection();
+						}
 
 						break;
 					}

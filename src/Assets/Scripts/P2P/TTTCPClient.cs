@@ -13,7 +13,7 @@ public class TTTCPClient : KGFObject
 {
     #region FIELDS
 
-    public int SendBufferSize;
+    public int SendBufferSize = 8192;
     
     [SerializeField] private float readRate = 60;
     [SerializeField] private float writeRate = 60;
@@ -489,10 +489,13 @@ public class TTTCPClient : KGFObject
                     var readResult = TTTCPTransmissionProtocol.ReadData(clientSocket, out TTTCPTransmissionProtocol.DataPackage dataPackage, tcpClient.startReceivingData, receivingProgress);
                     if (readResult == TTTCPTransmissionProtocol.ReadDataCode.Zero)
                     {
-                        lock (tcpClient.serverClosedEvents)
-                            tcpClient.serverClosedEvents.Enqueue(true);
-                        lock (tcpClient.closeClientQueue)
-                            tcpClient.closeClientQueue.Enqueue(true);
+                        if (maintainingConnectionToServer)
+                        {
+                            lock (tcpClient.serverClosedEvents)
+                                tcpClient.serverClosedEvents.Enqueue(true);
+                            lock (tcpClient.closeClientQueue)
+                                tcpClient.closeClientQueue.Enqueue(true);
+                        }
                         break;
                     }
                     if (readResult == TTTCPTransmissionProtocol.ReadDataCode.Invalid)

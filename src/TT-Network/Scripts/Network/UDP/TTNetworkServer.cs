@@ -105,6 +105,12 @@ public class TTNetworkServer : KGFObject
         {
             itsNetwork.SetNetworkName(aHostName);
         }
+        // hosting is a Pro feature, from the command line as from the menu (TTGuiMenuNetworkSessionCreate.CreateSession)
+        if (!TTGlobals.GetSetting(TTSetting.PurchasedPro, 0))
+        {
+            KGFAccessor.GetObject<TTGuiMessageSystem>().ShowTagtoolProMessage(KGF.GetText.GetTranslation("MSG_TagtoolProFeature"));
+            yield break;
+        }
         StartSession();
         yield return null;
     }
