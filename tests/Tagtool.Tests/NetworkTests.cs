@@ -68,21 +68,10 @@ public class NetworkTests
         return aHost;
     }
 
-    // buys Pro through the store stand-in. Until the app starts the store itself (job H9: nothing in src
-    // calls UnityPurchasing.Initialize yet), the test starts it for TTIAPManager, as the package would.
+    // buys Pro through the store stand-in, with the test's own call
     static void BuyPro(IsolatedPlayer thePlayer)
     {
-        if (!(bool)thePlayer.Call("UnityEngine.Purchasing.StandInStore", "CompletePurchaseForTest", "pro_version"))
-        {
-            object aModule = thePlayer.Call("UnityEngine.Purchasing.StandardPurchasingModule", "Instance");
-            System.Reflection.Assembly aStore = aModule.GetType().Assembly;
-            System.Reflection.MethodInfo anInstance = aStore.GetType("UnityEngine.Purchasing.ConfigurationBuilder").GetMethod("Instance");
-            object aBuilder = anInstance.Invoke(null, new[] { aModule, Array.CreateInstance(anInstance.GetParameters()[1].ParameterType.GetElementType(), 0) });
-            System.Reflection.MethodInfo anAddProduct = aBuilder.GetType().GetMethod("AddProduct", new[] { typeof(string), aStore.GetType("UnityEngine.Purchasing.ProductType") });
-            anAddProduct.Invoke(aBuilder, new[] { "pro_version", Enum.Parse(anAddProduct.GetParameters()[1].ParameterType, "NonConsumable") });
-            thePlayer.Call("UnityEngine.Purchasing.UnityPurchasing", "Initialize", thePlayer.Call("Player.Scene", "GetSingleton", "TTIAPManager"), aBuilder);
-            Assert.True((bool)thePlayer.Call("UnityEngine.Purchasing.StandInStore", "CompletePurchaseForTest", "pro_version"));
-        }
+        Assert.True((bool)thePlayer.Call("UnityEngine.Purchasing.StandInStore", "CompletePurchaseForTest", "pro_version"));
         thePlayer.Run("frames 5");
     }
 
