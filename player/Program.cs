@@ -39,6 +39,8 @@ namespace Player
                     break;
                 }
             }
+            // the process ends as the app's does, whatever threads its sockets still run
+            Environment.Exit(0);
             return 0;
         }
 
@@ -126,6 +128,10 @@ namespace Player
                             StandIn.RunFrame();
                         }
                         break;
+                    case "type":
+                        StandIn.TypeText(theLine.Substring(theLine.IndexOf("type") + 5).Replace("\\n", "\n").Replace("\\b", "\b"));
+                        StandIn.RunFrame();
+                        break;
                     case "midi":
                         // midi note N [VELOCITY 0..1]: a pad struck and let go; midi control N VALUE (0..1)
                         if (aParts[1] == "note")
@@ -139,23 +145,6 @@ namespace Player
                             UnityEngine.InputSystem.StandInInput.SendMidiControl(int.Parse(aParts[2]), float.Parse(aParts[3], System.Globalization.CultureInfo.InvariantCulture));
                         }
                         StandIn.RunFrame();
-                        break;
-                    case "type":
-                        {
-                            // type PATH TEXT: the text set into the input field on PATH, as its own text setter takes it;
-                            // type TEXT: the rest of the line, typed in one frame into the focused input field
-                            string aText = theLine.TrimStart().Substring(4).Trim();
-                            UnityEngine.UI.InputField aField = aParts.Length > 2 ? FindInputField(aParts[1]) : null;
-                            if (aField != null)
-                            {
-                                aField.text = aText.Substring(aParts[1].Length).Trim();
-                            }
-                            else
-                            {
-                                StandIn.TypeText(aText);
-                            }
-                            StandIn.RunFrame();
-                        }
                         break;
                     case "displays":
                         StandIn.DisplayCount = int.Parse(aParts[1]);
