@@ -191,7 +191,8 @@ namespace Player
                     else
                     {
                         aCurrent = null;
-                        if (aCalled == null || aCalled.ReturnType == typeof(void))
+                        // a new value (newobj: a constructor) is an argument like any other
+                        if ((aCalled == null && anOpCode != OpCodes.Newobj) || (aCalled != null && aCalled.ReturnType == typeof(void)))
                         {
                             aSinceBoundary.Clear();
                         }

@@ -232,6 +232,9 @@ namespace UnityEngine.EventSystems
             aNew.deltaPosition = theData.delta;
             aNew.phase = thePhase;
             aNew.tapCount = 1;
+            // a screen without pressure reports 1 of 1, as Unity does
+            aNew.pressure = 1f;
+            aNew.maximumPossiblePressure = 1f;
             aTouches.Add(aNew);
             aTouches.Sort((a, b) => a.fingerId.CompareTo(b.fingerId));
             StandIn.SetTouches(aTouches.ToArray());
