@@ -9,7 +9,8 @@ namespace Player
 {
     // Reads a script's code for the components it asks for with GetComponent<T>(): on its own object
     // (this, this.gameObject, this.transform), on a child it finds by name (transform.Find("Icon")),
-    // or on the object of one of its fields, also through a copy of it (Instantiate(itsPrefab)). What the
+    // on the object of one of its fields, also through a copy of it (Instantiate(itsPrefab)), or on a
+    // manager it holds from KGFAccessor.GetObject<T>(). What the
     // code asks for is what the scene holds there.
     public class OwnComponents
     {
@@ -20,6 +21,8 @@ namespace Player
         public readonly Dictionary<string, int> itsArrayLengths = new Dictionary<string, int>();
         // the fields whose objects the code reads a child of by a fixed index (GetChild(0)), with the count that needs
         public readonly Dictionary<string, int> itsChildCounts = new Dictionary<string, int>();
+        // the components asked for on a manager that a field holds from KGFAccessor.GetObject<T>()
+        public readonly Dictionary<Type, List<Type>> itsManagerComponents = new Dictionary<Type, List<Type>>();
 
         static readonly Dictionary<short, OpCode> itsOpCodes = new Dictionary<short, OpCode>();
         static readonly Dictionary<Type, OwnComponents> itsCache = new Dictionary<Type, OwnComponents>();
@@ -122,7 +125,7 @@ namespace Player
                 else if (anOpCode == OpCodes.Ldfld && aCurrent == "")
                 {
                     FieldInfo aField = ResolveField(theMethod, anOperand);
-                    aCurrent = aField != null && typeof(UnityEngine.Object).IsAssignableFrom(aField.FieldType) ? itsOwnFields.Contains(aField.Name) ? "" : "field:" + aField.Name : null;
+                    aCurrent = aField != null && typeof(UnityEngine.Object).IsAssignableFrom(aField.FieldType) ? itsOwnFields.Contains(aField.Name) ? "" : itsManagerFields.ContainsKey(aField.Name) ? itsManagerFields[aField.Name] : "field:" + aField.Name : null;
                     if (aField != null && aField.FieldType.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(aField.FieldType.GetElementType()))
                     {
                         anArray = aField.Name;
@@ -148,6 +151,10 @@ namespace Player
                     if (aField != null && aCurrent != null && aCurrent.StartsWith("copy:"))
                     {
                         Alias(aField.Name, aCurrent.Substring(5));
+                    }
+                    else if (aField != null && aCurrent != null && aCurrent.StartsWith("manager:"))
+                    {
+                        itsManagerFields[aField.Name] = aCurrent;
                     }
                     else if (aField != null && aCurrent == "" && (aField.FieldType == typeof(Transform) || aField.FieldType == typeof(RectTransform)))
                     {
@@ -182,6 +189,12 @@ namespace Player
                     {
                         string aSource = aSinceBoundary.FirstOrDefault(aValueSince => aValueSince != null && aValueSince.StartsWith("field:"));
                         aCurrent = aSource != null ? "copy:" + aSource.Substring(6) : null;
+                    }
+                    else if (aCalledName == "GetObject" && aCalled.IsGenericMethod && aCalled.DeclaringType.Name == "KGFAccessor")
+                    {
+                        Type aManager = aCalled.GetGenericArguments()[0];
+                        itsManagerTypes[aManager.FullName] = aManager;
+                        aCurrent = "manager:" + aManager.FullName;
                     }
                     else if (aCalledName == "GetComponent" && aCalled.IsGenericMethod && aCurrent != null)
                     {
@@ -222,6 +235,8 @@ namespace Player
 
         readonly Dictionary<string, string> itsAliases = new Dictionary<string, string>();
         readonly HashSet<string> itsOwnFields = new HashSet<string>();
+        readonly Dictionary<string, string> itsManagerFields = new Dictionary<string, string>();
+        readonly Dictionary<string, Type> itsManagerTypes = new Dictionary<string, Type>();
 
         void Add(string theSource, Type theType)
         {
@@ -229,6 +244,14 @@ namespace Player
             if (theSource == "")
             {
                 aTypes = itsOwn;
+            }
+            else if (theSource.StartsWith("manager:"))
+            {
+                Type aManager = itsManagerTypes[theSource.Substring(8)];
+                if (!itsManagerComponents.TryGetValue(aManager, out aTypes))
+                {
+                    itsManagerComponents[aManager] = aTypes = new List<Type>();
+                }
             }
             else if (theSource.StartsWith("child:"))
             {
