@@ -104,6 +104,7 @@ public class TTGuiInspectorActions : TTGuiControl {
         itsButtonUngroupNodes.EventTap += HandleEventButtonAM_UnGroupLayersReleased;
         itsButtonDeleteNode.EventTap += HandleEventButtonAM_DeleteLayerReleased;
         itsButtonDuplicateNode.EventTap += HandleEventButtonAM_DuplicateLayerReleased;
+        itsButtonFlipNode.EventTap += HandleEventButtonFlip;
         itsButtonFavouriteTrue.EventTap += HandleEventButtonAnimationFavoriteTrue;
         itsButtonFavouriteFalse.EventTap += HandleEventButtonAnimationFavoriteFalse;
 
