@@ -1384,12 +1384,10 @@ public class TTDataStore : KGFObject
         {
             if (!theGroup.GetParent().HasValue)
             {
-                if (EventGroupDestroy != null)
-                {
-                    EventGroupDestroy(theGroupID);
-                }
                 foreach (Guid id in theGroup.GetChildNodes())
                 {
+                    // the child goes with its group: it is deleted as a root, before the group
+                    GetNode(id)?.ClearParent();
                     // check if node is group
                     if (GetNodeIsGroup(id))
                     {
@@ -1399,6 +1397,10 @@ public class TTDataStore : KGFObject
                     {
                         LayerDelete(id);
                     }
+                }
+                if (EventGroupDestroy != null)
+                {
+                    EventGroupDestroy(theGroupID);
                 }
 
                 itsNodes.Remove(theGroupID);
@@ -1822,6 +1824,10 @@ public class TTDataStore : KGFObject
         foreach (TTSceneGraphNode node in theNodes)
         {
             selectedNodeIDs.Add(node.GetID());
+        }
+        if (selectedNodeIDs.Count == 0)
+        {
+            return;
         }
 
         // create new delete command
