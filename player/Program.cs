@@ -36,6 +36,9 @@ namespace Player
                     break;
                 }
             }
+            // the application ends as Unity's player does: with the threads its scripts started
+            Console.Out.Flush();
+            Environment.Exit(0);
             return 0;
         }
 

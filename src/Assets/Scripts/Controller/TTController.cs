@@ -224,10 +224,23 @@ public class TTController : KGFObject
 	public void OpenGallery()
 	{
 		this.itsNetworkServer.OnApplicationPauseByCamera();
+		NativeGallery.GetImageFromGallery(this.HandleImagePathChosen);
 	}
 
 	public void TakePicture()
     {
         this.itsNetworkServer.OnApplicationPauseByCamera();
+        NativeCamera.TakePicture(this.HandleImagePathChosen);
+	}
+
+	// the gallery and the camera hand in the path of the picture, or null when the user cancelled
+	private void HandleImagePathChosen(string thePath)
+	{
+		if (thePath == null)
+		{
+			this.HandleImageChooserCancelledUniversalPlatform();
+			return;
+		}
+		this.HandleImageChosenUniversalPlatform(System.IO.File.ReadAllBytes(thePath));
 	}
 }

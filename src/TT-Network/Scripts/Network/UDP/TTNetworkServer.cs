@@ -100,7 +100,8 @@ public class TTNetworkServer : KGFObject
             itsPhotonManager.itsUsePrivateSession = false;
         }
 
-        string aHostName = (string)TTGlobals.GetCommandLineArg(eCommandLineArgs.eHostName);
+        // without a name given, the argument is the boxed false
+        string aHostName = TTGlobals.GetCommandLineArg(eCommandLineArgs.eHostName) as string ?? string.Empty;
         if (aHostName != string.Empty)
         {
             itsNetwork.SetNetworkName(aHostName);
