@@ -9,8 +9,8 @@ namespace Player
 {
     // Reads a script's code for the components it asks for with GetComponent<T>(): on its own object
     // (this, this.gameObject, this.transform), on a child it finds by name (transform.Find("Icon")),
-    // on the object of one of its fields, also through a copy of it (Instantiate(itsPrefab)), or on a
-    // manager it holds from KGFAccessor.GetObject<T>(). What the
+    // on the object of one of its fields, also through a copy of it (Instantiate(itsPrefab)), or on a manager
+    // it holds from KGFAccessor.GetObject<T>(). What the
     // code asks for is what the scene holds there.
     public class OwnComponents
     {
@@ -23,6 +23,20 @@ namespace Player
         public readonly Dictionary<string, int> itsChildCounts = new Dictionary<string, int>();
         // the components asked for on a manager that a field holds from KGFAccessor.GetObject<T>()
         public readonly Dictionary<Type, List<Type>> itsManagerComponents = new Dictionary<Type, List<Type>>();
+        // the fields whose buttons the code reads or sets a toggle state of (GetToggled, SetToggled): toggles in the scene
+        public readonly HashSet<string> itsToggles = new HashSet<string>();
+        // the fields whose objects the code puts the object itself under (transform.SetParent(itsPanel.transform))
+        public readonly HashSet<string> itsParents = new HashSet<string>();
+
+        // what the code of any script asks of another type's field ("Type/field"), found while scanning
+        static readonly Dictionary<string, List<Type>> itsMembers = new Dictionary<string, List<Type>>();
+
+        // the components asked of theField's object by the code of other scripts
+        public static List<Type> GetMemberComponents(FieldInfo theField)
+        {
+            List<Type> aTypes;
+            return itsMembers.TryGetValue(theField.DeclaringType.FullName + "/" + theField.Name, out aTypes) ? aTypes : null;
+        }
 
         static readonly Dictionary<short, OpCode> itsOpCodes = new Dictionary<short, OpCode>();
         static readonly Dictionary<Type, OwnComponents> itsCache = new Dictionary<Type, OwnComponents>();
@@ -74,6 +88,7 @@ namespace Player
             string anArray = null;
             int anArrayIndex = -1;
             int anInt = -1;
+            Type anInChildren = null;
             int i = 0;
             while (i < anIL.Length)
             {
@@ -131,7 +146,14 @@ namespace Player
                         anArray = aField.Name;
                         anArrayIndex = -1;
                     }
-                    aSinceBoundary.Add(aCurrent);
+                    ReplaceLast(aSinceBoundary, aCurrent);
+                }
+                else if (anOpCode == OpCodes.Ldfld && aCurrent != null)
+                {
+                    // a field of another object (anEntry.itsButton): what the code asks of it sits on that field's object
+                    FieldInfo aField = ResolveField(theMethod, anOperand);
+                    aCurrent = aField != null && typeof(UnityEngine.Object).IsAssignableFrom(aField.FieldType) ? "member:" + aField.DeclaringType.FullName + "/" + aField.Name : null;
+                    ReplaceLast(aSinceBoundary, aCurrent);
                 }
                 else if (aName.StartsWith("ldloc"))
                 {
@@ -156,7 +178,7 @@ namespace Player
                     {
                         itsManagerFields[aField.Name] = aCurrent;
                     }
-                    else if (aField != null && aCurrent == "" && (aField.FieldType == typeof(Transform) || aField.FieldType == typeof(RectTransform)))
+                    else if (aField != null && aCurrent == "" && (aField.FieldType == typeof(Transform) || aField.FieldType == typeof(RectTransform) || aField.FieldType == typeof(GameObject)))
                     {
                         itsOwnFields.Add(aField.Name);
                     }
@@ -173,6 +195,18 @@ namespace Player
                     if (aCalledName == "get_gameObject" || aCalledName == "get_transform")
                     {
                     }
+                    else if (anInChildren != null && aCalled != null && !aCalled.IsStatic && aCalled.DeclaringType.IsAssignableFrom(anInChildren))
+                    {
+                        // a component found among its children and used at once, not kept to be looked at: a child holds it
+                        Add("child:" + anInChildren.Name, anInChildren);
+                        anInChildren = null;
+                        aCurrent = null;
+                    }
+                    else if (aCalledName == "GetComponentInChildren" && aCalled.IsGenericMethod && aCurrent == "")
+                    {
+                        anInChildren = aCalled.GetGenericArguments()[0];
+                        aCurrent = null;
+                    }
                     else if (aCalledName == "Find" && aCalled.DeclaringType == typeof(Transform) && aCurrent == "" && aString != null)
                     {
                         aCurrent = "child:" + aString;
@@ -183,6 +217,16 @@ namespace Player
                         int aCount;
                         itsChildCounts.TryGetValue(aField, out aCount);
                         itsChildCounts[aField] = Math.Max(aCount, aPreviousInt + 1);
+                        aCurrent = null;
+                    }
+                    else if ((aCalledName == "GetToggled" || aCalledName == "SetToggled") && aCurrent != null && aCurrent.StartsWith("field:"))
+                    {
+                        itsToggles.Add(aCurrent.Substring(6));
+                        aCurrent = null;
+                    }
+                    else if (aCalledName == "SetParent" && aSinceBoundary.Count > 1 && aSinceBoundary[aSinceBoundary.Count - 2] == "" && aCurrent != null && aCurrent.StartsWith("field:"))
+                    {
+                        itsParents.Add(aCurrent.Substring(6));
                         aCurrent = null;
                     }
                     else if (aCalledName == "Instantiate")
@@ -216,7 +260,24 @@ namespace Player
                     aCurrent = null;
                     aSinceBoundary.Clear();
                 }
+                if (aName.StartsWith("st") || anOpCode == OpCodes.Pop || anOpCode.FlowControl != FlowControl.Next && anOpCode.FlowControl != FlowControl.Call)
+                {
+                    anInChildren = null;
+                }
                 i += GetOperandSize(anOpCode.OperandType, anIL, i);
+            }
+        }
+
+        // a field load takes the place of the object it was loaded from
+        static void ReplaceLast(List<string> theValues, string theValue)
+        {
+            if (theValues.Count > 0)
+            {
+                theValues[theValues.Count - 1] = theValue;
+            }
+            else
+            {
+                theValues.Add(theValue);
             }
         }
 
@@ -251,6 +312,13 @@ namespace Player
                 if (!itsManagerComponents.TryGetValue(aManager, out aTypes))
                 {
                     itsManagerComponents[aManager] = aTypes = new List<Type>();
+                }
+            }
+            else if (theSource.StartsWith("member:"))
+            {
+                if (!itsMembers.TryGetValue(theSource.Substring(7), out aTypes))
+                {
+                    itsMembers[theSource.Substring(7)] = aTypes = new List<Type>();
                 }
             }
             else if (theSource.StartsWith("child:"))
