@@ -107,7 +107,7 @@ namespace UnityEngine
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             Rect aRect = pixelRect;
-            Vector3 aLocal = (TransformMath.Inverse(transform.rotation) * position - transform.position);
+            Vector3 aLocal = TransformMath.Inverse(transform.rotation) * (position - transform.position);
             float aHalfWidth, aHalfHeight;
             GetHalfSize(aLocal.z, out aHalfWidth, out aHalfHeight);
             return new Vector3(aRect.x + (aLocal.x / aHalfWidth + 1f) * 0.5f * aRect.width,

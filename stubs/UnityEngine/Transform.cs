@@ -269,7 +269,7 @@ namespace UnityEngine
         public Vector3 InverseTransformPoint(Vector3 position)
         {
             Vector3 aPoint = itsParent is null ? position : itsParent.InverseTransformPoint(position);
-            return TransformMath.InverseScale((TransformMath.Inverse(itsLocalRotation) * aPoint - localPosition), itsLocalScale);
+            return TransformMath.InverseScale(TransformMath.Inverse(itsLocalRotation) * (aPoint - localPosition), itsLocalScale);
         }
         public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
 
