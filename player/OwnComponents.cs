@@ -9,9 +9,9 @@ namespace Player
 {
     // Reads a script's code for the components it asks for with GetComponent<T>(): on its own object
     // (this, this.gameObject, this.transform), on a child it finds by name (transform.Find("Icon")),
-    // or on the object of one of its fields, also through a copy of it (Instantiate(itsPrefab)). What the
-    // code asks for is what the scene holds there, but for what it adds to its own object itself
-    // (gameObject.AddComponent<T>()).
+    // on the object of one of its fields, also through a copy of it (Instantiate(itsPrefab)), or on a manager
+    // it holds from KGFAccessor.GetObject<T>(). What the code asks for is what the scene holds there, but for
+    // what it adds to its own object itself (gameObject.AddComponent<T>()).
     public class OwnComponents
     {
         public readonly List<Type> itsOwn = new List<Type>();
@@ -21,6 +21,8 @@ namespace Player
         public readonly Dictionary<string, int> itsArrayLengths = new Dictionary<string, int>();
         // the fields whose objects the code reads a child of by a fixed index (GetChild(0)), with the count that needs
         public readonly Dictionary<string, int> itsChildCounts = new Dictionary<string, int>();
+        // the components asked for on a manager that a field holds from KGFAccessor.GetObject<T>()
+        public readonly Dictionary<Type, List<Type>> itsManagerComponents = new Dictionary<Type, List<Type>>();
         // the fields whose buttons the code reads or sets a toggle state of (GetToggled, SetToggled): toggles in the scene
         public readonly HashSet<string> itsToggles = new HashSet<string>();
         // the fields whose objects the code puts the object itself under (transform.SetParent(itsPanel.transform))
@@ -151,7 +153,7 @@ namespace Player
                 else if (anOpCode == OpCodes.Ldfld && aCurrent == "")
                 {
                     FieldInfo aField = ResolveField(theMethod, anOperand);
-                    aCurrent = aField != null && typeof(UnityEngine.Object).IsAssignableFrom(aField.FieldType) ? itsOwnFields.Contains(aField.Name) || aField.Name == "<>4__this" ? "" : "field:" + aField.Name : null;
+                    aCurrent = aField != null && typeof(UnityEngine.Object).IsAssignableFrom(aField.FieldType) ? itsOwnFields.Contains(aField.Name) || aField.Name == "<>4__this" ? "" : itsManagerFields.ContainsKey(aField.Name) ? itsManagerFields[aField.Name] : "field:" + aField.Name : null;
                     if (aField != null && aField.FieldType.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(aField.FieldType.GetElementType()))
                     {
                         anArray = aField.Name;
@@ -184,6 +186,10 @@ namespace Player
                     if (aField != null && aCurrent != null && aCurrent.StartsWith("copy:"))
                     {
                         Alias(aField.Name, aCurrent.Substring(5));
+                    }
+                    else if (aField != null && aCurrent != null && aCurrent.StartsWith("manager:"))
+                    {
+                        itsManagerFields[aField.Name] = aCurrent;
                     }
                     else if (aField != null && aCurrent == "" && (aField.FieldType == typeof(Transform) || aField.FieldType == typeof(RectTransform) || aField.FieldType == typeof(GameObject)))
                     {
@@ -246,6 +252,12 @@ namespace Player
                         itsAddedOwn.Add(aCalled.GetGenericArguments()[0]);
                         aCurrent = null;
                     }
+                    else if (aCalledName == "GetObject" && aCalled.IsGenericMethod && aCalled.DeclaringType.Name == "KGFAccessor")
+                    {
+                        Type aManager = aCalled.GetGenericArguments()[0];
+                        itsManagerTypes[aManager.FullName] = aManager;
+                        aCurrent = "manager:" + aManager.FullName;
+                    }
                     else if (aCalledName == "GetComponent" && aCalled.IsGenericMethod && aCurrent != null)
                     {
                         aCurrent = aCurrent.StartsWith("copy:") ? "field:" + aCurrent.Substring(5) : aCurrent;
@@ -254,7 +266,8 @@ namespace Player
                     else
                     {
                         aCurrent = null;
-                        if (aCalled == null || aCalled.ReturnType == typeof(void))
+                        // a new value (newobj: a constructor) is an argument like any other
+                        if ((aCalled == null && anOpCode != OpCodes.Newobj) || (aCalled != null && aCalled.ReturnType == typeof(void)))
                         {
                             aSinceBoundary.Clear();
                         }
@@ -302,6 +315,8 @@ namespace Player
         readonly Dictionary<string, string> itsAliases = new Dictionary<string, string>();
         readonly HashSet<string> itsOwnFields = new HashSet<string>();
         readonly HashSet<Type> itsAddedOwn = new HashSet<Type>();
+        readonly Dictionary<string, string> itsManagerFields = new Dictionary<string, string>();
+        readonly Dictionary<string, Type> itsManagerTypes = new Dictionary<string, Type>();
 
         void Add(string theSource, Type theType)
         {
@@ -309,6 +324,14 @@ namespace Player
             if (theSource == "")
             {
                 aTypes = itsOwn;
+            }
+            else if (theSource.StartsWith("manager:"))
+            {
+                Type aManager = itsManagerTypes[theSource.Substring(8)];
+                if (!itsManagerComponents.TryGetValue(aManager, out aTypes))
+                {
+                    itsManagerComponents[aManager] = aTypes = new List<Type>();
+                }
             }
             else if (theSource.StartsWith("member:"))
             {

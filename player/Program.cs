@@ -39,7 +39,8 @@ namespace Player
                     break;
                 }
             }
-            // the process ends as the app's does, whatever threads its sockets still run
+            // the application ends as Unity's player does: with the threads its scripts started
+            Console.Out.Flush();
             Environment.Exit(0);
             return 0;
         }
@@ -129,8 +130,21 @@ namespace Player
                         }
                         break;
                     case "type":
-                        StandIn.TypeText(theLine.Substring(theLine.IndexOf("type") + 5).Replace("\\n", "\n").Replace("\\b", "\b"));
-                        StandIn.RunFrame();
+                        {
+                            // type PATH TEXT: the text set into the input field on PATH, as its own text setter takes it;
+                            // type TEXT: the rest of the line (\n Enter, \b Backspace) typed in one frame into the focused field
+                            string aText = theLine.Substring(theLine.IndexOf("type") + 4).Trim();
+                            UnityEngine.UI.InputField aField = aParts.Length > 1 ? FindInputField(aParts[1]) : null;
+                            if (aField != null)
+                            {
+                                aField.text = aText.Substring(aParts[1].Length).Trim();
+                            }
+                            else
+                            {
+                                StandIn.TypeText(aText.Replace("\\n", "\n").Replace("\\b", "\b"));
+                            }
+                            StandIn.RunFrame();
+                        }
                         break;
                     case "midi":
                         // midi note N [VELOCITY 0..1]: a pad struck and let go; midi control N VALUE (0..1)

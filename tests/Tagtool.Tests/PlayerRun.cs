@@ -19,12 +19,15 @@ public class PlayerRun : IDisposable
         }
         using (Process aProcess = Process.Start(aStart))
         {
+            System.Threading.Tasks.Task<string> anOutput = aProcess.StandardOutput.ReadToEndAsync();
+            System.Threading.Tasks.Task<string> anError = aProcess.StandardError.ReadToEndAsync();
             aProcess.StandardInput.Write(theInput);
             aProcess.StandardInput.Close();
-            string anError = aProcess.StandardError.ReadToEndAsync().Result;
-            string anOutput = aProcess.StandardOutput.ReadToEnd();
-            aProcess.WaitForExit();
-            return anOutput + anError;
+            if (!aProcess.WaitForExit(300000))
+            {
+                aProcess.Kill(true);
+            }
+            return anOutput.Result + anError.Result;
         }
     }
 
