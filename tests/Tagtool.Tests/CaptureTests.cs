@@ -120,7 +120,7 @@ public class CaptureTests
             Assert.Contains("CreateExternalDisplayCamera2  size: 16 aspect: 1.25", anOutput);
             Assert.Matches(@"itsViewportCameraPrefab\(Clone\) \(.*\n +extdisplay .*\n +ExternalDisplayCamera ", anOutput);
             Assert.Contains("source ViewportRT 1280x1024", anOutput);
-            Assert.EndsWith("itsViewportCameraPrefab(Clone) [off] (0, 0, 10)\n", anOutput);
+            Assert.Matches(@"itsViewportCameraPrefab\(Clone\) \[off\] \(0, 0, 10\)[^\n]*\n$", anOutput);
         }
     }
 
@@ -131,7 +131,7 @@ public class CaptureTests
         {
             string anOutput = aPlayer.Run("frames 30\ntap itsButtonFullscreen\nframes 3\ntree TTSceneGraph\ntap itsButtonClickAnywhere\nframes 3\ntree TTSceneGraph\n");
             Assert.Matches(@"itsViewportCameraPrefab\(Clone\) \(.*\n +extdisplay .*\n +FullscreenCamera ", anOutput);
-            Assert.EndsWith("itsViewportCameraPrefab(Clone) [off] (0, 0, 10)\n", anOutput);
+            Assert.Matches(@"itsViewportCameraPrefab\(Clone\) \[off\] \(0, 0, 10\)[^\n]*\n$", anOutput);
         }
     }
 

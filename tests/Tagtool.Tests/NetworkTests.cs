@@ -77,7 +77,7 @@ public class NetworkTests
 
     static string GetMessages(IsolatedPlayer thePlayer)
     {
-        return thePlayer.Run("tree TTGUI/TTGuiMessageSystem");
+        return thePlayer.Run("tree TTGuiMessageSystem");
     }
 
     [Fact]
@@ -89,7 +89,7 @@ public class NetworkTests
             aPlayer.Run("frames 10\n" + itsOpenNetwork + "tap " + itsMenu + "itsPanelMenuNetwork/itsButtonStartSession\n");
             Assert.Contains("This is a Tagtool Pro feature.", GetMessages(aPlayer));
             Assert.Contains("itsPanelMenuNetworkSessionCreate [off]", aPlayer.Run("tree TTGUI/TTGuiMenuManager"));
-            aPlayer.Run("tap TTGUI/TTGuiMessageSystem/itsButtonNo\nframes 200");
+            aPlayer.Run("tap TTGuiMessageSystem/itsButtonNo\nframes 200");
 
             BuyPro(aPlayer);
             aPlayer.Run(itsOpenNetwork + "tap " + itsMenu + "itsPanelMenuNetwork/itsButtonStartSession\ntap " + itsMenu + "itsPanelMenuNetworkSessionCreate/itsButtonLocalAreaNetwork\n");
@@ -108,7 +108,7 @@ public class NetworkTests
         using (PlayerRun aPlayer = new PlayerRun())
         {
             string[] aPorts = NewPorts();
-            string anOutput = aPlayer.Run("frames 400\ntree TTGUI/TTGuiMessageSystem\n", aPorts.Concat(new[] { "-h", "Hosty" }).ToArray());
+            string anOutput = aPlayer.Run("frames 400\ntree TTGuiMessageSystem\n", aPorts.Concat(new[] { "-h", "Hosty" }).ToArray());
             Assert.Contains("This is a Tagtool Pro feature.", anOutput);
             Assert.DoesNotContain("start server", anOutput);
         }
@@ -146,7 +146,7 @@ public class NetworkTests
             string aList = aJoiner.Run("tree " + itsMenu + "itsPanelMenuNetworkSessions/itsContainer");
             Assert.Contains("Hosty", aList);
             aJoiner.Run("tap " + itsMenu + "itsPanelMenuNetworkSessions/itsContainer/itsButtonTemplate(Clone)");
-            Assert.Contains("Connected to: <color=#00b3ffff> Hosty </color>", WaitFor(aJoiner, aJoinerOutput, aHost, "TTGUI/TTGuiMessageSystem", "Connected to"));
+            Assert.Contains("Connected to: <color=#00b3ffff> Hosty </color>", WaitFor(aJoiner, aJoinerOutput, aHost, "TTGuiMessageSystem", "Connected to"));
 
             // the newcomer holds the host's viewport besides its own
             string aHostScene = aHost.Run("tree TTSceneGraph");
@@ -175,7 +175,7 @@ public class NetworkTests
         using (IsolatedPlayer aJoiner = new IsolatedPlayer(aPorts))
         {
             aJoiner.Run("frames 10\n" + Rename("Joey") + JoinByAddress());
-            WaitFor(aJoiner, aJoinerOutput, aHost, "TTGUI/TTGuiMessageSystem", "Connected to: <color=#00b3ffff> " + GetOwnAddress());
+            WaitFor(aJoiner, aJoinerOutput, aHost, "TTGuiMessageSystem", "Connected to: <color=#00b3ffff> " + GetOwnAddress());
 
             // each lists the other (not itself) in the network menu
             aJoiner.Run(itsOpenNetwork);
@@ -206,7 +206,7 @@ public class NetworkTests
         using (IsolatedPlayer aJoiner = new IsolatedPlayer(aPorts))
         {
             aJoiner.Run("frames 10\n" + Rename("Joey") + JoinByAddress());
-            WaitFor(aJoiner, aJoinerOutput, aHost, "TTGUI/TTGuiMessageSystem", "Connected to");
+            WaitFor(aJoiner, aJoinerOutput, aHost, "TTGuiMessageSystem", "Connected to");
             aHost.Run(itsOpenNetwork);
             WaitFor(aHost, aHostOutput, aJoiner, itsMenu + "itsPanelMenuNetwork/itsButtonContainer", "Joey");
 
@@ -214,16 +214,16 @@ public class NetworkTests
             aJoiner.Run(itsOpenNetwork + "tap " + itsMenu + "itsPanelMenuNetwork/itsButtonExitSession");
             RunBoth(aHost, aHostOutput, aJoiner, aJoinerOutput, 20);
             Assert.Contains("itsButtonExitSession [off]", aJoiner.Run(itsOpenNetwork + "tree " + itsMenu + "itsPanelMenuNetwork"));
-            Assert.Contains("User left the session: <color=#00b3ffff> Joey </color>", WaitFor(aHost, aHostOutput, aJoiner, "TTGUI/TTGuiMessageSystem", "User left"));
+            Assert.Contains("User left the session: <color=#00b3ffff> Joey </color>", WaitFor(aHost, aHostOutput, aJoiner, "TTGuiMessageSystem", "User left"));
             aHost.Run(itsOpenNetwork);
             RunBoth(aHost, aHostOutput, aJoiner, aJoinerOutput, 20);
             Assert.DoesNotContain("Joey", aHost.Run("tree " + itsMenu + "itsPanelMenuNetwork/itsButtonContainer"));
 
             // it joins again, and the host stops the session: the joiner is told and out of it
             aJoiner.Run(JoinByAddress());
-            WaitFor(aJoiner, aJoinerOutput, aHost, "TTGUI/TTGuiMessageSystem", "Connected to");
+            WaitFor(aJoiner, aJoinerOutput, aHost, "TTGuiMessageSystem", "Connected to");
             aHost.Run(itsOpenNetwork + "tap " + itsMenu + "itsPanelMenuNetwork/itsButtonStopSession\nframes 5");
-            Assert.Contains("The session was closed by the host.", WaitFor(aJoiner, aJoinerOutput, aHost, "TTGUI/TTGuiMessageSystem", "closed by the host"));
+            Assert.Contains("The session was closed by the host.", WaitFor(aJoiner, aJoinerOutput, aHost, "TTGuiMessageSystem", "closed by the host"));
             Assert.Contains("itsButtonExitSession [off]", aJoiner.Run(itsOpenNetwork + "tree " + itsMenu + "itsPanelMenuNetwork"));
             Assert.Contains("itsButtonStopSession [off]", aHost.Run(itsOpenNetwork + "tree " + itsMenu + "itsPanelMenuNetwork"));
         }
@@ -258,7 +258,7 @@ public class NetworkTests
                 Thread.Sleep(10);
             }
             Assert.Contains("Elsewhere", aPlayer.Run("tree " + itsMenu + "itsPanelMenuNetworkSessions/itsContainer"));
-            string anOutput = aPlayer.Run("tap " + itsMenu + "itsPanelMenuNetworkSessions/itsContainer/itsButtonTemplate(Clone)\nframes 60\ntree TTGUI/TTGuiMessageSystem");
+            string anOutput = aPlayer.Run("tap " + itsMenu + "itsPanelMenuNetworkSessions/itsContainer/itsButtonTemplate(Clone)\nframes 60\ntree TTGuiMessageSystem");
             Assert.Contains("This session runs a different Tagtool version.", anOutput);
             Assert.DoesNotContain("Connect to server", anOutput);
         }

@@ -97,7 +97,7 @@ public class SceneTests
                 + "tap TTGUI/TTGuiInspectorActions/itsButtonFlipNode\n" + "tree TTSceneGraph\n"
                 + "down TTGUI/itsButtonTagtool 960 540 0\ndown TTGUI/TTGuiWorkspace 900 540 1\nmove TTGUI/TTGuiWorkspace 950 540 1\nmove TTGUI/TTGuiWorkspace 1000 540 1\nup TTGUI/TTGuiWorkspace 1000 540 1\n" + "tree TTCameraManager/itsCameraGraphics\n"
                 + "down TTGUI/TTGuiWorkspace 800 540 2\ndown TTGUI/TTGuiWorkspace 1000 540 3\nmove TTGUI/TTGuiWorkspace 700 540 2\nmove TTGUI/TTGuiWorkspace 1100 540 3\nup TTGUI/TTGuiWorkspace 1100 540 3\nup TTGUI/TTGuiWorkspace 700 540 2\nup TTGUI/itsButtonTagtool 960 540 0\n" + "tree TTCameraManager/itsCameraGraphics\n");
-            string[] aPositions = Regex.Matches(anOutput, @"\n  layer_\w+ (\(.*\))\n").Select(theMatch => theMatch.Groups[1].Value).ToArray();
+            string[] aPositions = Regex.Matches(anOutput, @"\n  layer_\w+ (\([^)]*\))[^\n]*\n").Select(theMatch => theMatch.Groups[1].Value).ToArray();
             // moved by the finger's way, turned a quarter about the first finger, doubled, mirrored about the cursor
             Assert.Equal(new[] { "(-2.78, 2.78, 4000)", "(-5.56, 0, 4000)", "(-8.33, 0, 4000)" }, aPositions.Take(3));
             Assert.Matches(@"^\(-8.33, 2[0-9.]+, 4000\)$", aPositions[3]);
@@ -138,17 +138,8 @@ public class SceneTests
     }
 
     [Fact]
-    public void TheCommandLineHostsWithOrWithoutANameOpensTheViewportsAndStartsFullscreen()
+    public void TheCommandLineOpensTheViewportsAndStartsFullscreen()
     {
-        using (PlayerRun aPlayer = new PlayerRun())
-        {
-            // -h without a name: the host name argument is the boxed false
-            string anOutput = aPlayer.Run("frames 330\n", "--port", "47961", "--discovery-port", "47962", "-h");
-            Assert.Contains("Joined session", anOutput);
-            Assert.DoesNotContain("InvalidCast", anOutput);
-            anOutput = aPlayer.Run("frames 330\n", "--port", "47963", "--discovery-port", "47964", "-h", "Stage");
-            Assert.Contains("Sent C2S_ClientConnect: Stage,", anOutput);
-        }
         using (PlayerRun aPlayer = new PlayerRun())
         {
             string anOutput = aPlayer.Run("frames 10\ntree TTGUI/TTGuiLayerArea/itsLayerCardContainer\ntree TTGUI/TTGuiMenuManager/itsPanelMenuWelcome\n", "-v", "-f");
@@ -170,6 +161,24 @@ public class SceneInProcessTests
         object aGameObject = thePlayer.Call("Player.Program", "Find", thePath);
         Type aType = AssemblyLoadContext.GetLoadContext(aGameObject.GetType().Assembly).Assemblies.Select(theAssembly => theAssembly.GetType(theType)).First(theFound => theFound != null);
         return aGameObject.GetType().GetMethod("GetComponent", new[] { typeof(Type) }).Invoke(aGameObject, new object[] { aType });
+    }
+
+    [Theory]
+    [InlineData(47961, new string[0], "Joined session")]
+    [InlineData(47963, new[] { "Stage" }, "Sent C2S_ClientConnect: Stage,")]
+    public void TheCommandLineHostsWithOrWithoutANameOncePaid(int thePort, string[] theName, string theExpected)
+    {
+        // -h without a name: the host name argument is the boxed false
+        string[] anArgs = new[] { "--port", thePort.ToString(), "--discovery-port", (thePort + 1).ToString(), "-h" }.Concat(theName).ToArray();
+        using (IsolatedPlayer aPlayer = new IsolatedPlayer(anArgs))
+        {
+            aPlayer.Run("frames 10");
+            aPlayer.Call("UnityEngine.Purchasing.StandInStore", "CompletePurchaseForTest", "pro_version");
+            string anOutput = aPlayer.Run("frames 330");
+            Assert.Contains(theExpected, anOutput);
+            Assert.DoesNotContain("InvalidCast", anOutput);
+            aPlayer.Run("quit");
+        }
     }
 
     static object Invoke(object theObject, string theMethod, params object[] theArgs)
