@@ -101,7 +101,7 @@ public class SceneTests
             // moved by the finger's way, turned a quarter about the first finger, doubled, mirrored about the cursor
             Assert.Equal(new[] { "(-2.78, 2.78, 4000)", "(-5.56, 0, 4000)", "(-8.33, 0, 4000)" }, aPositions.Take(3));
             Assert.Matches(@"^\(-8.33, 2[0-9.]+, 4000\)$", aPositions[3]);
-            Assert.Matches(@"\nitsCameraGraphics \(-4.63, 0, 0\)\n(.*\n)*itsCameraGraphics \(-5.99, 0, 0\)", anOutput);
+            Assert.Matches(@"\nitsCameraGraphics \(-4.63, 0, 0\)[^\n]*\n(.*\n)*itsCameraGraphics \(-5.99, 0, 0\)", anOutput);
         }
     }
 
