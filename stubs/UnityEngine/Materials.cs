@@ -5,11 +5,25 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    // The values set by name on a material, a property block or the shaders' globals.
+    internal sealed class PropertyValues
+    {
+        private readonly Dictionary<string, object> itsValues = new Dictionary<string, object>();
+
+        public void Set(string theName, object theValue) { itsValues[theName] = theValue; }
+        public bool Has(string theName) { return itsValues.ContainsKey(theName); }
+        public void Clear() { itsValues.Clear(); }
+
+        public T Get<T>(string theName)
+        {
+            object aValue;
+            return itsValues.TryGetValue(theName, out aValue) && aValue is T ? (T)aValue : default(T);
+        }
+    }
+
     public class Material : Object
     {
-        private Dictionary<string, Color> itsColors = new Dictionary<string, Color>();
-        private Dictionary<string, float> itsFloats = new Dictionary<string, float>();
-        private Dictionary<string, Texture> itsTextures = new Dictionary<string, Texture>();
+        private readonly PropertyValues itsValues = new PropertyValues();
 
         public Material(Shader shader)
         {
@@ -21,77 +35,37 @@ namespace UnityEngine
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
-        public void SetColor(string name, Color value) { itsColors[name] = value; }
-        public void SetFloat(string name, float value) { itsFloats[name] = value; }
-        public void SetTexture(string name, Texture value) { itsTextures[name] = value; }
-
-        public Color GetColor(string name)
-        {
-            Color aValue;
-            return itsColors.TryGetValue(name, out aValue) ? aValue : default(Color);
-        }
-
-        public float GetFloat(string name)
-        {
-            float aValue;
-            return itsFloats.TryGetValue(name, out aValue) ? aValue : 0f;
-        }
-
-        public Texture GetTexture(string name)
-        {
-            Texture aValue;
-            return itsTextures.TryGetValue(name, out aValue) ? aValue : null;
-        }
+        public void SetColor(string name, Color value) { itsValues.Set(name, value); }
+        public void SetFloat(string name, float value) { itsValues.Set(name, value); }
+        public void SetTexture(string name, Texture value) { itsValues.Set(name, value); }
+        public Color GetColor(string name) { return itsValues.Get<Color>(name); }
+        public float GetFloat(string name) { return itsValues.Get<float>(name); }
+        public Texture GetTexture(string name) { return itsValues.Get<Texture>(name); }
 
         // True for a property set on this material and for the two that its color / mainTexture stand on.
         public bool HasProperty(string name)
         {
-            return name == "_Color" || name == "_MainTex"
-                || itsColors.ContainsKey(name) || itsFloats.ContainsKey(name) || itsTextures.ContainsKey(name);
+            return name == "_Color" || name == "_MainTex" || itsValues.Has(name);
         }
     }
 
     public sealed class MaterialPropertyBlock
     {
-        private Dictionary<string, Color> itsColors = new Dictionary<string, Color>();
-        private Dictionary<string, float> itsFloats = new Dictionary<string, float>();
-        private Dictionary<string, Texture> itsTextures = new Dictionary<string, Texture>();
+        private readonly PropertyValues itsValues = new PropertyValues();
 
-        public void SetColor(string name, Color value) { itsColors[name] = value; }
-        public void SetFloat(string name, float value) { itsFloats[name] = value; }
-        public void SetTexture(string name, Texture value) { itsTextures[name] = value; }
-
-        public Color GetColor(string name)
-        {
-            Color aValue;
-            return itsColors.TryGetValue(name, out aValue) ? aValue : default(Color);
-        }
-
-        public float GetFloat(string name)
-        {
-            float aValue;
-            return itsFloats.TryGetValue(name, out aValue) ? aValue : 0f;
-        }
-
-        public Texture GetTexture(string name)
-        {
-            Texture aValue;
-            return itsTextures.TryGetValue(name, out aValue) ? aValue : null;
-        }
-
-        public void Clear()
-        {
-            itsColors.Clear();
-            itsFloats.Clear();
-            itsTextures.Clear();
-        }
+        public void SetColor(string name, Color value) { itsValues.Set(name, value); }
+        public void SetFloat(string name, float value) { itsValues.Set(name, value); }
+        public void SetTexture(string name, Texture value) { itsValues.Set(name, value); }
+        public Color GetColor(string name) { return itsValues.Get<Color>(name); }
+        public float GetFloat(string name) { return itsValues.Get<float>(name); }
+        public Texture GetTexture(string name) { return itsValues.Get<Texture>(name); }
+        public void Clear() { itsValues.Clear(); }
     }
 
     public sealed class Shader : Object
     {
         private static readonly Dictionary<string, Shader> itsShaders = new Dictionary<string, Shader>();
-        private static readonly Dictionary<string, float> itsGlobalFloats = new Dictionary<string, float>();
-        private static readonly Dictionary<string, Texture> itsGlobalTextures = new Dictionary<string, Texture>();
+        private static readonly PropertyValues itsGlobals = new PropertyValues();
 
         private Shader(string theName)
         {
@@ -109,19 +83,7 @@ namespace UnityEngine
             return aShader;
         }
 
-        public static void SetGlobalFloat(string name, float value) { itsGlobalFloats[name] = value; }
-        public static void SetGlobalTexture(string name, Texture value) { itsGlobalTextures[name] = value; }
-
-        public static float GetGlobalFloat(string name)
-        {
-            float aValue;
-            return itsGlobalFloats.TryGetValue(name, out aValue) ? aValue : 0f;
-        }
-
-        public static Texture GetGlobalTexture(string name)
-        {
-            Texture aValue;
-            return itsGlobalTextures.TryGetValue(name, out aValue) ? aValue : null;
-        }
+        public static void SetGlobalFloat(string name, float value) { itsGlobals.Set(name, value); }
+        public static void SetGlobalTexture(string name, Texture value) { itsGlobals.Set(name, value); }
     }
 }
