@@ -85,5 +85,6 @@ namespace UnityEngine
 
         public static void SetGlobalFloat(string name, float value) { itsGlobals.Set(name, value); }
         public static void SetGlobalTexture(string name, Texture value) { itsGlobals.Set(name, value); }
+        public static Texture GetGlobalTexture(string name) { return itsGlobals.Get<Texture>(name); }
     }
 }
