@@ -8,7 +8,7 @@ public class ColourTests
     const string theStart = "frames 30\ntap itsButtonStart\nframes 5\n";
     const string thePaint = "TTGUI/TTGuiPanelInspectorPaint/";
 
-    static float GetBrushScale(string theOutput, int theIndex)
+    internal static float GetBrushScale(string theOutput, int theIndex)
     {
         // the tree shows a scale other than one
         MatchCollection aMatches = Regex.Matches(theOutput, @"itsScaleTransform \(960, 540, 0\)( scale \(([0-9.]+),)?");
@@ -100,6 +100,94 @@ public class ColourInputTests
             Assert.Contains("itsPickingImageBorder [off]", anOutput);
             Assert.Contains("itsPickingImageSolid (960, 540, 0)\n", anOutput.Replace("\r", ""));
             Assert.DoesNotContain("Exception", anOutput);
+        }
+    }
+}
+
+// The Pro paths of D1-D4, behind the test's own purchase through the store stand-in.
+[Collection("in-process")]
+public class ColourProTests
+{
+    const string theStart = "frames 30\ntap itsButtonStart\nframes 5";
+    const string theChooser = "TTGUI/TTGuiPanelInspectorPaint/itsColorChooser";
+
+    // two fingers on the chooser from x1 and x2 (y 500) to x1 + d1 and x2 + d2, in three steps
+    static string TwoFingers(int x1, int x2, int d1, int d2)
+    {
+        string aFingers = string.Format("down {0} {1} 500 0\ndown {0} {2} 500 1\nframes 1\n", theChooser, x1, x2);
+        for (int i = 1; i <= 3; i++)
+        {
+            aFingers += string.Format("move {0} {1} 500 0\nmove {0} {2} 500 1\nframes 1\n", theChooser, x1 + d1 * i / 3, x2 + d2 * i / 3);
+        }
+        return aFingers + string.Format("up {0} {1} 500 0\nup {0} {2} 500 1\nframes 2\n", theChooser, x1 + d1, x2 + d2);
+    }
+
+    static void Buy(IsolatedPlayer thePlayer)
+    {
+        Assert.True((bool)thePlayer.Call("UnityEngine.Purchasing.StandInStore", "CompletePurchaseForTest", "pro_version"));
+    }
+
+    [Fact]
+    public void TheHSLChooserTakesThePalettesPlaceWithProAndSetsTheBrushColour()
+    {
+        using (IsolatedPlayer aPlayer = new IsolatedPlayer())
+        {
+            string aFree = aPlayer.Run(theStart + "\ntree TTGUI/TTGuiPanelInspectorPaint");
+            Buy(aPlayer);
+            // a tap: saturation and lightness from the point; two fingers moving right: the hue
+            string anOutput = aPlayer.Run("frames 2\ntap " + theChooser + " 480 270\nframes 2\ntree TTGUI/TTGuiPanelInspectorPaint/itsBrushometer\n"
+                + TwoFingers(800, 1000, 150, 150) + "tree TTGUI/TTGuiPanelInspectorPaint/itsBrushometer");
+            Assert.Contains("itsColorChooser [off]", aFree);
+            Assert.DoesNotContain("itsColorPalette [off]", aFree);
+            Assert.Contains("itsPickingImageSolid (960, 540, 0) color (0.313, 0.188, 0.188, 1)", anOutput);
+            Assert.Contains("itsPickingImageSolid (960, 540, 0) color (0.313, 0.213, 0.188, 1)", anOutput);
+        }
+    }
+
+    [Fact]
+    public void APinchOnTheChooserSizesTheBrush()
+    {
+        using (IsolatedPlayer aPlayer = new IsolatedPlayer())
+        {
+            aPlayer.Run(theStart);
+            Buy(aPlayer);
+            string anOutput = aPlayer.Run("frames 2\n" + TwoFingers(800, 1000, -100, 100) + "tree TTGUI/TTGuiPanelInspectorPaint/itsBrushometer/itsScaleTransform\n"
+                + TwoFingers(600, 1200, 200, -200) + "tree TTGUI/TTGuiPanelInspectorPaint/itsBrushometer/itsScaleTransform");
+            Assert.True(ColourTests.GetBrushScale(anOutput, 0) > 0.75f, anOutput);
+            Assert.True(ColourTests.GetBrushScale(anOutput, 1) < ColourTests.GetBrushScale(anOutput, 0), anOutput);
+        }
+    }
+
+    [Fact]
+    public void TheColourPickButtonPicksUnderTheFingerOnlyWithProAndOtherwiseTheFingerDraws()
+    {
+        using (IsolatedPlayer aPlayer = new IsolatedPlayer())
+        {
+            string aPick = "down TTGUI/TTGuiPanelInspectorPaint/itsButtonColorPick 100 100 0\nframes 1\ndown TTGUI/TTGuiWorkspace 900 500 1\nmove TTGUI/TTGuiWorkspace 950 550 1\nframes 2\ntree TTGUI/TTGuiHUD\n"
+                + "up TTGUI/TTGuiWorkspace 950 550 1\nup TTGUI/TTGuiPanelInspectorPaint/itsButtonColorPick 100 100 0\nframes 2\ntree TTSceneGraph";
+            string aFree = aPlayer.Run(theStart + "\n" + aPick);
+            Buy(aPlayer);
+            string aPro = aPlayer.Run("frames 2\n" + aPick);
+            Assert.DoesNotContain("itsPointerMarkerTemplatePick(Clone)", aFree);
+            Assert.Single(Regex.Matches(aFree, @"\n        line_"));
+            Assert.Contains("itsPointerMarkerTemplatePick(Clone) (950, 550, 0)", aPro);
+            Assert.Single(Regex.Matches(aPro, @"\n        line_"));
+        }
+    }
+
+    [Fact]
+    public void TheBackgroundChooserTakesThePalettesPlaceWithProAndColoursTheCameras()
+    {
+        using (IsolatedPlayer aPlayer = new IsolatedPlayer())
+        {
+            string aMenu = "tap TTGUI/TTGuiPanelMeta/itsButtonBackground\nframes 5\ntree TTGUI/TTGuiMenuManager/itsPanelMenuBackground\n";
+            string aFree = aPlayer.Run(theStart + "\n" + aMenu);
+            Buy(aPlayer);
+            string aPro = aPlayer.Run("frames 2\n" + aMenu + "tap TTGUI/TTGuiMenuManager/itsPanelMenuBackground/itsColorChooser 480 270\nframes 2\ntree TTCameraManager");
+            Assert.Contains("itsColorChooser [off]", aFree);
+            Assert.DoesNotContain("itsColorChooser [off]", aPro);
+            Assert.Contains("itsColorPalette [off]", aPro);
+            Assert.Contains("itsCameraGraphics (0, 0, 0) background (0.313, 0.188, 0.188, 1)", aPro);
         }
     }
 }
