@@ -1,7 +1,9 @@
 // Stand-in for NetworkDiscoveryUnity (NetworkDiscoveryUnity.NetworkDiscovery): LAN discovery by UDP request
-// and response. Real UDP, but only between players on this machine: requests go to the address that
-// SendToAddress names (default 127.0.0.1, or another address of this machine; never a broadcast), on ServerPort; the server socket answers on
-// ServerPort of the same address. Answers are raised on the main thread, from Update.
+// and response. Real UDP, but only to this machine and the hosts it made itself: requests go to the one address
+// that SendToAddress names (never a broadcast: the sockets do not enable it), on ServerPort; the server socket listens on ServerPort of the same
+// address and answers the asker. The address taken: a loopback one, or an IPv4 one on the subnet of an interface of this
+// machine (its network namespace) that has no gateway, i.e. a link to a host of its own such as a test's veth
+// pair, not a way out. Answers are raised on the main thread, from Update.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,7 +21,7 @@ namespace NetworkDiscoveryUnity
         /// <summary>Setting: the UDP port the server answers on and the client sends to.</summary>
         public static int ServerPort = 18418;
 
-        /// <summary>Setting: the address requests are sent to and the server listens on; must be an address of this machine.</summary>
+        /// <summary>Setting: the address requests are sent to and the server listens on: loopback, or IPv4 on the subnet of an own interface without a gateway.</summary>
         public static string SendToAddress = "127.0.0.1";
 
         const string itsRequestText = "NetworkDiscoveryUnity request";
@@ -81,32 +83,48 @@ namespace NetworkDiscoveryUnity
             }
         }
 
-        /// <summary>SendToAddress, if it is a loopback address or an address of one of this machine's own
-        /// network interfaces; nothing leaves the machine.</summary>
+        /// <summary>SendToAddress, if it is a loopback address or an IPv4 address on the subnet of one of this
+        /// machine's own interfaces that has no gateway; nothing goes elsewhere.</summary>
         private static IPAddress GetLocalAddress()
         {
             IPAddress anAddress;
-            if (!IPAddress.TryParse(SendToAddress, out anAddress) || !(IPAddress.IsLoopback(anAddress) || IsOwnAddress(anAddress)))
+            if (!IPAddress.TryParse(SendToAddress, out anAddress) || !(IPAddress.IsLoopback(anAddress) || IsOnOwnLink(anAddress)))
             {
-                Debug.LogError("NetworkDiscovery: SendToAddress '" + SendToAddress + "' is not an address of this machine");
+                Debug.LogError("NetworkDiscovery: SendToAddress '" + SendToAddress + "' is neither loopback nor on a link of this machine's own");
                 return null;
             }
             return anAddress;
         }
 
-        private static bool IsOwnAddress(IPAddress theAddress)
+        private static bool IsOnOwnLink(IPAddress theAddress)
         {
             foreach (NetworkInterface anInterface in NetworkInterface.GetAllNetworkInterfaces())
             {
+                if (anInterface.GetIPProperties().GatewayAddresses.Count > 0)
+                {
+                    continue;
+                }
                 foreach (UnicastIPAddressInformation anAddress in anInterface.GetIPProperties().UnicastAddresses)
                 {
-                    if (anAddress.Address.Equals(theAddress))
+                    if (anAddress.Address.AddressFamily == AddressFamily.InterNetwork && theAddress.AddressFamily == AddressFamily.InterNetwork && GetPrefix(anAddress.Address, anAddress.PrefixLength).Equals(GetPrefix(theAddress, anAddress.PrefixLength)))
                     {
                         return true;
                     }
                 }
             }
             return false;
+        }
+
+        // the address with all bits after the first theLength cleared
+        private static IPAddress GetPrefix(IPAddress theAddress, int theLength)
+        {
+            byte[] aBytes = theAddress.GetAddressBytes();
+            for (int i = 0; i < aBytes.Length; i++)
+            {
+                int aKept = Math.Clamp(theLength - i * 8, 0, 8);
+                aBytes[i] &= (byte)(0xFF << (8 - aKept));
+            }
+            return new IPAddress(aBytes);
         }
 
         /// <summary>Sends one request to SendToAddress:ServerPort; answers are raised from Update.</summary>
@@ -119,7 +137,8 @@ namespace NetworkDiscoveryUnity
             }
             if (itsClientUdpClient == null)
             {
-                itsClientUdpClient = new UdpClient(new IPEndPoint(anAddress.AddressFamily == AddressFamily.InterNetworkV6 ? IPAddress.IPv6Loopback : IPAddress.Loopback, 0));
+                // any own address: the system picks the one on the way to anAddress, the only address sent to
+                itsClientUdpClient = new UdpClient(new IPEndPoint(anAddress.AddressFamily == AddressFamily.InterNetworkV6 ? IPAddress.IPv6Any : IPAddress.Any, 0));
             }
             byte[] aRequest = Encoding.UTF8.GetBytes(itsRequestText);
             try

@@ -6,7 +6,7 @@ using System.Text;
 
 // The player in this process, in assemblies of its own (so that no static state is shared with
 // another test), for a test that makes a call of its own, such as buying through the store stand-in.
-public class IsolatedPlayer : IDisposable
+public class IsolatedPlayer : ITypedPlayer, IDisposable
 {
     public readonly string itsDataFolder = Path.Combine(Path.GetTempPath(), "tagtool-test-" + Guid.NewGuid().ToString("N"));
     readonly AssemblyLoadContext itsContext = new OwnContext();
@@ -25,7 +25,22 @@ public class IsolatedPlayer : IDisposable
         object[] aParseArgs = { anArgs, null };
         object anOptions = aPlayer.GetType("Player.Options").GetMethod("Parse").Invoke(null, aParseArgs);
         Console.SetOut(itsOutput);
-        aProgram.GetMethod("Start").Invoke(null, new[] { anOptions });
+        // Tagtool reads its command line (-h, -v, ...) through Environment.GetCommandLineArgs() while the scene
+        // is built; in this process that is the test host's, so the player's own stands there meanwhile
+        FieldInfo aCommandLine = typeof(Environment).GetField("s_commandLineArgs", BindingFlags.Static | BindingFlags.NonPublic);
+        object aHostCommandLine = aCommandLine.GetValue(null);
+        string[] aPlayerCommandLine = new string[anArgs.Length + 1];
+        aPlayerCommandLine[0] = Path.Combine(AppContext.BaseDirectory, "Player.dll");
+        anArgs.CopyTo(aPlayerCommandLine, 1);
+        aCommandLine.SetValue(null, aPlayerCommandLine);
+        try
+        {
+            aProgram.GetMethod("Start").Invoke(null, new[] { anOptions });
+        }
+        finally
+        {
+            aCommandLine.SetValue(null, aHostCommandLine);
+        }
     }
 
     // The typed input, a command a line; answers what the player printed since the last call (also

@@ -3,15 +3,15 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Xunit;
 
-// G1-G5: LAN sessions between two players on this machine, each with its own data folder. Tagtool
-// tells peers apart by their IP address, and a host's own client joins over 127.0.0.1; the other player
-// therefore reaches the host (TCP and discovery) at another address of this machine.
+// G1-G5: LAN sessions between two players, each with its own data folder. Tagtool tells peers apart by their
+// IP address, and a host's own client joins over 127.0.0.1; the second player therefore runs as a process in
+// the tests' own network namespace (PeerNamespace) and reaches the host, TCP and discovery, at 10.213.0.1,
+// this machine's side of the link. The host plays in this process, so that the test's own store call buys Pro.
 [Collection("in-process")]
 public class NetworkTests
 {
@@ -20,30 +20,25 @@ public class NetworkTests
     const string itsConfirm = "tap TTGUI/TTGuiPanelInput/itsButtonConfirm\n";
     static int itsNextPort = 47900;
 
-    // an IPv4 address of this machine's own, not loopback
-    static string GetOwnAddress()
-    {
-        foreach (NetworkInterface anInterface in NetworkInterface.GetAllNetworkInterfaces())
-        {
-            foreach (UnicastIPAddressInformation anAddress in anInterface.GetIPProperties().UnicastAddresses)
-            {
-                if (anAddress.Address.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(anAddress.Address))
-                {
-                    return anAddress.Address.ToString();
-                }
-            }
-        }
-        throw new InvalidOperationException("the network tests need an IPv4 address of this machine other than loopback");
-    }
-
     static string[] NewPorts()
     {
         int aPort = Interlocked.Add(ref itsNextPort, 2);
-        return new[] { "--port", aPort.ToString(), "--discovery-port", (aPort + 1).ToString(), "--discovery-address", GetOwnAddress() };
+        return new[] { "--port", aPort.ToString(), "--discovery-port", (aPort + 1).ToString() };
+    }
+
+    // the ports of a session between the host here and a joiner in the namespace, discovered at the host's side of the link
+    static string[] NewLanPorts()
+    {
+        return NewPorts().Concat(new[] { "--discovery-address", PeerNamespace.HostAddress }).ToArray();
+    }
+
+    static InteractivePlayerRun NewJoiner(string[] thePorts)
+    {
+        return new InteractivePlayerRun(PeerNamespace.GetPrefix(), thePorts);
     }
 
     // runs both players frame by frame for a while, so that their sockets talk in real time
-    static void RunBoth(IsolatedPlayer theHost, StringBuilder theHostOutput, IsolatedPlayer theJoiner, StringBuilder theJoinerOutput, int theFrames)
+    static void RunBoth(ITypedPlayer theHost, StringBuilder theHostOutput, ITypedPlayer theJoiner, StringBuilder theJoinerOutput, int theFrames)
     {
         for (int i = 0; i < theFrames; i++)
         {
@@ -89,7 +84,7 @@ public class NetworkTests
             aPlayer.Run("frames 10\n" + itsOpenNetwork + "tap " + itsMenu + "itsPanelMenuNetwork/itsButtonStartSession\n");
             Assert.Contains("This is a Tagtool Pro feature.", GetMessages(aPlayer));
             Assert.Contains("itsPanelMenuNetworkSessionCreate [off]", aPlayer.Run("tree TTGUI/TTGuiMenuManager"));
-            aPlayer.Run("tap TTGuiMessageSystem/itsButtonNo\nframes 200");
+            aPlayer.Run("tap TTGUI/itsPanel/TTGuiMessageSystem/itsButtonNo\nframes 200");
 
             BuyPro(aPlayer);
             aPlayer.Run(itsOpenNetwork + "tap " + itsMenu + "itsPanelMenuNetwork/itsButtonStartSession\ntap " + itsMenu + "itsPanelMenuNetworkSessionCreate/itsButtonLocalAreaNetwork\n");
@@ -122,7 +117,7 @@ public class NetworkTests
     }
 
     // the tree lines of the waiting messages and of a menu, whatever else the message system shows first
-    static string WaitFor(IsolatedPlayer thePlayer, StringBuilder theOutput, IsolatedPlayer theOther, string theTreePath, string theText)
+    static string WaitFor(ITypedPlayer thePlayer, StringBuilder theOutput, ITypedPlayer theOther, string theTreePath, string theText)
     {
         string aTree = "";
         for (int i = 0; i < 80 && !aTree.Contains(theText); i++)
@@ -136,10 +131,10 @@ public class NetworkTests
     [Fact]
     public void G2_G3_JoiningFromTheListConnectsAndTheNewcomerGetsTheHostsScene()
     {
-        string[] aPorts = NewPorts();
+        string[] aPorts = NewLanPorts();
         StringBuilder aHostOutput = new StringBuilder(), aJoinerOutput = new StringBuilder();
         using (IsolatedPlayer aHost = NewHost(aPorts))
-        using (IsolatedPlayer aJoiner = new IsolatedPlayer(aPorts))
+        using (InteractivePlayerRun aJoiner = NewJoiner(aPorts))
         {
             aJoiner.Run("frames 10\n" + FindLanSessions());
             RunBoth(aHost, aHostOutput, aJoiner, aJoinerOutput, 20);
@@ -163,19 +158,19 @@ public class NetworkTests
 
     static string JoinByAddress()
     {
-        return itsOpenNetwork + FindLanSessions() + "tap " + itsMenu + "itsPanelMenuNetworkSessions/itsButtonEnterIP\ntype " + itsClear + GetOwnAddress() + "\n" + itsConfirm;
+        return itsOpenNetwork + FindLanSessions() + "tap " + itsMenu + "itsPanelMenuNetworkSessions/itsButtonEnterIP\ntype " + itsClear + PeerNamespace.HostAddress + "\n" + itsConfirm;
     }
 
     [Fact]
     public void G2_G4_JoiningByAddressListsTheUsersAndARenameReachesThem()
     {
-        string[] aPorts = NewPorts();
+        string[] aPorts = NewLanPorts();
         StringBuilder aHostOutput = new StringBuilder(), aJoinerOutput = new StringBuilder();
         using (IsolatedPlayer aHost = NewHost(aPorts))
-        using (IsolatedPlayer aJoiner = new IsolatedPlayer(aPorts))
+        using (InteractivePlayerRun aJoiner = NewJoiner(aPorts))
         {
             aJoiner.Run("frames 10\n" + Rename("Joey") + JoinByAddress());
-            WaitFor(aJoiner, aJoinerOutput, aHost, "TTGuiMessageSystem", "Connected to: <color=#00b3ffff> " + GetOwnAddress());
+            WaitFor(aJoiner, aJoinerOutput, aHost, "TTGuiMessageSystem", "Connected to: <color=#00b3ffff> " + PeerNamespace.HostAddress);
 
             // each lists the other (not itself) in the network menu
             aJoiner.Run(itsOpenNetwork);
@@ -200,10 +195,10 @@ public class NetworkTests
     [Fact]
     public void G5_ALeavingUserIsGoneAndAStoppedSessionEndsTheJoinersToo()
     {
-        string[] aPorts = NewPorts();
+        string[] aPorts = NewLanPorts();
         StringBuilder aHostOutput = new StringBuilder(), aJoinerOutput = new StringBuilder();
         using (IsolatedPlayer aHost = NewHost(aPorts))
-        using (IsolatedPlayer aJoiner = new IsolatedPlayer(aPorts))
+        using (InteractivePlayerRun aJoiner = NewJoiner(aPorts))
         {
             aJoiner.Run("frames 10\n" + Rename("Joey") + JoinByAddress());
             WaitFor(aJoiner, aJoinerOutput, aHost, "TTGuiMessageSystem", "Connected to");
@@ -234,7 +229,7 @@ public class NetworkTests
     public void G2_ASessionOfAnotherBuildIsRefused()
     {
         string[] aPorts = NewPorts();
-        using (UdpClient aServer = new UdpClient(new IPEndPoint(IPAddress.Parse(GetOwnAddress()), int.Parse(aPorts[3]))))
+        using (UdpClient aServer = new UdpClient(new IPEndPoint(IPAddress.Loopback, int.Parse(aPorts[3]))))
         using (IsolatedPlayer aPlayer = new IsolatedPlayer(aPorts))
         {
             // answers discovery requests as a host of build 0 would (the stand-in's key/value response)

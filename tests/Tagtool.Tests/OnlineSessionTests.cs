@@ -30,6 +30,20 @@ public static class Online
         return anOutput;
     }
 
+    // The input, then frames of both players until thePlayer's output holds theExpected: PhotonManager sends its
+    // queued chunks one at a time, each after the real time the last one takes at itsBytesPerSecond.
+    public static string UntilBoth(IsolatedPlayer thePlayer, IsolatedPlayer theOther, string theInput, string theExpected)
+    {
+        string anOutput = thePlayer.Run(theInput);
+        for (int i = 0; i < 200 && !anOutput.Contains(theExpected); i++)
+        {
+            theOther.Run("frames 1");
+            System.Threading.Thread.Sleep(5);
+            anOutput += thePlayer.Run("frames 1");
+        }
+        return anOutput;
+    }
+
     // Buys Pro with the test's own store call. Where nothing in the code has started the store yet (job H9),
     // the test starts it as TTIAPManager's listener would be, with the product unpaid.
     public static void BuyPro(IsolatedPlayer thePlayer)
@@ -87,9 +101,9 @@ public class OnlineSessionTests : IDisposable
             // the new name (the name only, to all) is more than a Photon package: it goes in chunks
             string aName = "Bea" + new string('x', 1100);
             Assert.Contains("Photon send chunk: 1024/3/0", aJoiner.Run(Online.Rename(aName) + "frames 5"));
-            aHost.Run("frames 5");
-            aJoiner.Run("frames 5");
-            Assert.Contains(";" + aName + ";false", aHost.Run("tap itsButtonNetwork\nframes 5"));
+            // the host passes the whole name on, in chunks too, and lists it
+            Online.UntilBoth(aHost, aJoiner, "frames 1", "Photon send chunk: 1024/3/0");
+            Assert.Contains(";" + aName + ";false", Online.UntilBoth(aHost, aJoiner, "tap itsButtonNetwork", ";" + aName + ";false"));
         }
     }
 
@@ -144,7 +158,8 @@ public class OnlineSessionRunTests
         using (PlayerRun aPlayer = new PlayerRun())
         {
             Assert.Contains("\"This is a Tagtool Pro feature.\"", aPlayer.Run("tap itsButtonNetwork\ntap itsButtonStartSession\nframes 5\ntree TTGuiMessageSystem"));
-            string anOffline = aPlayer.Run(Online.FindOnline + "frames 300\ntree TTGuiMessageSystem", "--offline");
+            // the failure is shown for a few seconds; then the message system's panel is off again
+            string anOffline = aPlayer.Run(Online.FindOnline + "frames 60\ntree TTGuiMessageSystem", "--offline");
             Assert.Contains("OnDisconnected: ExceptionOnConnect", anOffline);
             Assert.Contains("\"Failed to connect: ", anOffline);
         }

@@ -175,6 +175,12 @@ public class SceneInProcessTests
             aPlayer.Run("frames 10");
             aPlayer.Call("UnityEngine.Purchasing.StandInStore", "CompletePurchaseForTest", "pro_version");
             string anOutput = aPlayer.Run("frames 330");
+            // the host's own client connects in real time, on threads of its own
+            for (int i = 0; i < 300 && !anOutput.Contains(theExpected); i++)
+            {
+                System.Threading.Thread.Sleep(10);
+                anOutput += aPlayer.Run("frames 1");
+            }
             Assert.Contains(theExpected, anOutput);
             Assert.DoesNotContain("InvalidCast", anOutput);
             aPlayer.Run("quit");
