@@ -29,6 +29,7 @@ public class NetworkTests
     // the ports of a session between the host here and a joiner in the namespace, discovered at the host's side of the link
     static string[] NewLanPorts()
     {
+        PeerNamespace.Ensure();
         return NewPorts().Concat(new[] { "--discovery-address", PeerNamespace.HostAddress }).ToArray();
     }
 
