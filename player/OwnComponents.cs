@@ -9,7 +9,8 @@ namespace Player
 {
     // Reads a script's code for the components it asks for with GetComponent<T>(): on its own object
     // (this, this.gameObject, this.transform), on a child it finds by name (transform.Find("Icon")),
-    // on the object of one of its fields, also through a copy of it (Instantiate(itsPrefab)), or on a manager
+    // on the object of one of its fields, also through a copy of it (Instantiate(itsPrefab)) or a collection of such copies,
+    // on a child of those that GetComponentInChildren<T>() finds and uses at once, or on a manager
     // it holds from KGFAccessor.GetObject<T>(). What the code asks for is what the scene holds there, but for
     // what it adds to its own object itself (gameObject.AddComponent<T>()).
     public class OwnComponents
@@ -27,6 +28,8 @@ namespace Player
         public readonly HashSet<string> itsToggles = new HashSet<string>();
         // the fields whose objects the code puts the object itself under (transform.SetParent(itsPanel.transform))
         public readonly HashSet<string> itsParents = new HashSet<string>();
+        // the fields whose objects (or copies of them) the code takes a component from a child of and uses at once
+        public readonly Dictionary<string, List<Type>> itsFieldChildren = new Dictionary<string, List<Type>>();
 
         // what the code of any script asks of another type's field ("Type/field"), found while scanning
         static readonly Dictionary<string, List<Type>> itsMembers = new Dictionary<string, List<Type>>();
@@ -102,6 +105,7 @@ namespace Player
             int anArrayIndex = -1;
             int anInt = -1;
             Type anInChildren = null;
+            string anInChildrenOf = null;
             int i = 0;
             while (i < anIL.Length)
             {
@@ -153,7 +157,8 @@ namespace Player
                 else if (anOpCode == OpCodes.Ldfld && aCurrent == "")
                 {
                     FieldInfo aField = ResolveField(theMethod, anOperand);
-                    aCurrent = aField != null && typeof(UnityEngine.Object).IsAssignableFrom(aField.FieldType) ? itsOwnFields.Contains(aField.Name) || aField.Name == "<>4__this" ? "" : itsManagerFields.ContainsKey(aField.Name) ? itsManagerFields[aField.Name] : "field:" + aField.Name : null;
+                    aCurrent = aField != null && typeof(UnityEngine.Object).IsAssignableFrom(aField.FieldType) ? itsOwnFields.Contains(aField.Name) || aField.Name == "<>4__this" ? "" : itsManagerFields.ContainsKey(aField.Name) ? itsManagerFields[aField.Name] : "field:" + aField.Name
+                        : aField != null && aField.FieldType.IsGenericType && aField.FieldType.GetGenericArguments().Any(typeof(UnityEngine.Object).IsAssignableFrom) ? "list:" + aField.Name : null;
                     if (aField != null && aField.FieldType.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(aField.FieldType.GetElementType()))
                     {
                         anArray = aField.Name;
@@ -205,19 +210,35 @@ namespace Player
                 {
                     MethodInfo aCalled = ResolveMethod(theMethod, anOperand) as MethodInfo;
                     string aCalledName = aCalled?.Name;
-                    if (aCalledName == "get_gameObject" || aCalledName == "get_transform")
-                    {
-                    }
-                    else if (anInChildren != null && aCalled != null && !aCalled.IsStatic && aCalled.DeclaringType.IsAssignableFrom(anInChildren))
+                    string aList = aCalled != null && aCalled.DeclaringType.Namespace == "System.Collections.Generic" ? aSinceBoundary.LastOrDefault(aValueSince => aValueSince != null && aValueSince.StartsWith("list:")) : null;
+                    if (anInChildren != null && aCalled != null && !aCalled.IsStatic && aCalled.DeclaringType.IsAssignableFrom(anInChildren))
                     {
                         // a component found among its children and used at once, not kept to be looked at: a child holds it
-                        Add("child:" + anInChildren.Name, anInChildren);
+                        Add(anInChildrenOf == "" ? "child:" + anInChildren.Name : "fieldchild:" + anInChildrenOf.Substring(anInChildrenOf.IndexOf(':') + 1), anInChildren);
                         anInChildren = null;
                         aCurrent = null;
                     }
-                    else if (aCalledName == "GetComponentInChildren" && aCalled.IsGenericMethod && aCurrent == "")
+                    else if (aCalledName == "get_gameObject" || aCalledName == "get_transform")
+                    {
+                    }
+                    else if (aList != null)
+                    {
+                        // a collection of copies of a field's object (itsSlots.Add(Instantiate(itsSlotTemplate))): its elements are copies of it
+                        string aCopy = aSinceBoundary.LastOrDefault(aValueSince => aValueSince != null && aValueSince.StartsWith("copy:"));
+                        if (aCalledName == "Add" && aCopy != null)
+                        {
+                            itsListSources[aList.Substring(5)] = aCopy;
+                        }
+                        aCurrent = aCalled.ReturnType == typeof(void) ? null : typeof(UnityEngine.Object).IsAssignableFrom(aCalled.ReturnType) ? (itsListSources.ContainsKey(aList.Substring(5)) ? itsListSources[aList.Substring(5)] : null) : aList;
+                        if (aCalled.ReturnType == typeof(void))
+                        {
+                            aSinceBoundary.Clear();
+                        }
+                    }
+                    else if (aCalledName == "GetComponentInChildren" && aCalled.IsGenericMethod && aCurrent != null && (aCurrent == "" || aCurrent.StartsWith("field:") || aCurrent.StartsWith("copy:")))
                     {
                         anInChildren = aCalled.GetGenericArguments()[0];
+                        anInChildrenOf = aCurrent;
                         aCurrent = null;
                     }
                     else if (aCalledName == "Find" && aCalled.DeclaringType == typeof(Transform) && aCurrent == "" && aString != null)
@@ -313,6 +334,7 @@ namespace Player
         }
 
         readonly Dictionary<string, string> itsAliases = new Dictionary<string, string>();
+        readonly Dictionary<string, string> itsListSources = new Dictionary<string, string>();
         readonly HashSet<string> itsOwnFields = new HashSet<string>();
         readonly HashSet<Type> itsAddedOwn = new HashSet<Type>();
         readonly Dictionary<string, string> itsManagerFields = new Dictionary<string, string>();
@@ -338,6 +360,14 @@ namespace Player
                 if (!itsMembers.TryGetValue(theSource.Substring(7), out aTypes))
                 {
                     itsMembers[theSource.Substring(7)] = aTypes = new List<Type>();
+                }
+            }
+            else if (theSource.StartsWith("fieldchild:"))
+            {
+                string aField = theSource.Substring(11);
+                if (!itsFieldChildren.TryGetValue(aField, out aTypes))
+                {
+                    itsFieldChildren[aField] = aTypes = new List<Type>();
                 }
             }
             else if (theSource.StartsWith("child:"))

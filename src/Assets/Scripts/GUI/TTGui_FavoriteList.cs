@@ -185,6 +185,7 @@ public class TTGuiFavouriteList : TTGuiControl
 
     private void HandleEventSelectionChanged(int theCount)
     {
+        UpdateButtons();
     }
 
 
