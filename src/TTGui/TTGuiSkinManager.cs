@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System;
+using System.Linq;
 using System.Text.RegularExpressions;
 
 public class TTGuiSkinManager : KGFObject
@@ -111,7 +112,7 @@ public class TTGuiSkinManager : KGFObject
 
 	public void SetCurrentSkin(TTGuiSkin theCurrentSkin)
 	{
-		PlayerPrefs.SetString("currentskin", theCurrentSkin.GetName());
+		PlayerPrefs.SetString("currentskin", itsSkins.First(theEntry => theEntry.Value == theCurrentSkin).Key);
 		itsSkinCurrent = theCurrentSkin;
 		UpdateStyleForControls();
 	}

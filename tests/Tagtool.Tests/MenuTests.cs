@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 // Jobs A1, H1-H10: the menus and settings as their user runs them from the player.
@@ -152,6 +153,66 @@ public class LanguageTests
             Assert.Contains("\"Malmodus\"", anOutput);
             Assert.Equal("Benutzerdefiniert", aPlayer.Call("KGF.GetText", "GetTranslation", "Custom"));
             Assert.DoesNotContain("NullReferenceException", anOutput);
+        }
+    }
+}
+
+// Jobs H4 and H8, whose openers no button reaches: the player in this process and the test's own call.
+[Collection("in-process")]
+public class MenuInProcessTests
+{
+    const string itsCloseWelcome = "frames 10\ntap TTGUI/TTGuiMenuManager/itsPanelMenuWelcome/itsButtonClose\n";
+
+    static object Invoke(object theObject, string theMethod, params object[] theArgs)
+    {
+        return theObject.GetType().GetMethod(theMethod).Invoke(theObject, theArgs);
+    }
+
+    // no button opens the skins menu (TTGuiMenuManager.OpenMenuSkins has no caller): the test opens it
+    static object OpenMenuSkins(IsolatedPlayer thePlayer)
+    {
+        thePlayer.Run(itsCloseWelcome);
+        Invoke(thePlayer.Call("Player.Scene", "GetSingleton", "TTGuiMenuManager"), "OpenMenuSkins", true);
+        return thePlayer.Call("Player.Scene", "GetSingleton", "TTGuiSkinManager");
+    }
+
+    [Fact]
+    public void ARenamedAndChosenSkinIsFoundAgainAtTheNextStart()
+    {
+        const string aSkin = "TTGUI/TTGuiMenuManager/itsPanelMenuSettingsSkins/itsButtonDefault";
+        using (IsolatedPlayer aPlayer = new IsolatedPlayer())
+        {
+            OpenMenuSkins(aPlayer);
+            string anOutput = aPlayer.Run("tap " + aSkin + "/itsButtonMore\ntap " + aSkin + "/itsButtonRename\n"
+                + "type TTGUI/TTGuiPanelInput/itsInputField Stage\ntap TTGUI/TTGuiPanelInput/itsButtonConfirm\ntap " + aSkin + "\n"
+                + "tree " + aSkin + "/Label\n");
+            Assert.Contains("Label (960, 540, 0) \"Stage\"", anOutput);
+            using (IsolatedPlayer aSecond = new IsolatedPlayer("--data", aPlayer.itsDataFolder))
+            {
+                object aSkinManager = OpenMenuSkins(aSecond);
+                Assert.NotNull(Invoke(aSkinManager, "GetCurrentSkin"));
+                Assert.DoesNotContain("was not loaded", aSecond.Run("frames 2"));
+            }
+        }
+    }
+
+    [Fact]
+    public void TheStrokeSimulatorDrawsAStrokeOnTheCurrentLayer()
+    {
+        using (IsolatedPlayer aPlayer = new IsolatedPlayer())
+        {
+            // a layer to draw on, as the user makes it: a stroke of their own
+            aPlayer.Run(itsCloseWelcome + "down TTGUI/TTGuiWorkspace 800 500\nmove TTGUI/TTGuiWorkspace 900 550\nup TTGUI/TTGuiWorkspace 900 550\nframes 2\n");
+            // what the debug menu's toggle calls (the debug menu itself is off in the scene)
+            object aSimulator = aPlayer.Call("Player.Scene", "GetSingleton", "TTInputSimulator");
+            Invoke(aSimulator, "StartSimulation");
+            aPlayer.Run("frames 30");
+            Invoke(aSimulator, "StopSimulation");
+            string anOutput = aPlayer.Run("frames 2\ntree TTSceneGraph\n");
+            Assert.Equal(2, Regex.Matches(anOutput, @"\n        line_\w+ ").Count);
+            object aLine = Invoke(aPlayer.Call("Player.Scene", "GetSingleton", "TTSceneGraph"), "GetSceneGraphNode",
+                aSimulator.GetType().GetField("itsObjectID", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(aSimulator));
+            Assert.True((int)Invoke(aLine, "GetVertexCount") > 0);
         }
     }
 }
