@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -222,6 +223,97 @@ public class NetworkTests
             Assert.Contains("The session was closed by the host.", WaitFor(aJoiner, aJoinerOutput, aHost, "TTGuiMessageSystem", "closed by the host"));
             Assert.Contains("itsButtonExitSession [off]", aJoiner.Run(itsOpenNetwork + "tree " + itsMenu + "itsPanelMenuNetwork"));
             Assert.Contains("itsButtonStopSession [off]", aHost.Run(itsOpenNetwork + "tree " + itsMenu + "itsPanelMenuNetwork"));
+        }
+    }
+
+    const string itsStroke = "down TTGUI/TTGuiWorkspace 800 500 0\nmove TTGUI/TTGuiWorkspace 900 500 0\nmove TTGUI/TTGuiWorkspace 1000 600 0\nup TTGUI/TTGuiWorkspace 1000 600 0\nframes 5\n";
+    const string itsFirstCard = "TTGUI/TTGuiLayerArea/itsLayerCardContainer/itsLayerCardUITemplate(Clone)";
+
+    // the host plays; a joiner's tree shows it: a stroke drawn before the join, the background, an aim trail,
+    // the bake of animation mode, the lock of a selection, its move and its recorded animation, the canvas; and a
+    // stroke of the joiner's reaches the host
+    [Fact]
+    public void G3_WhatOnePlayerDoesShowsOnTheOthersScreen()
+    {
+        string[] aPorts = NewLanPorts();
+        StringBuilder aHostOutput = new StringBuilder(), aJoinerOutput = new StringBuilder();
+        using (IsolatedPlayer aHost = NewHost(aPorts))
+        using (InteractivePlayerRun aJoiner = NewJoiner(aPorts))
+        {
+            aHost.Run("tap " + itsMenu + "itsPanelMenuWelcome/itsButtonStart\nframes 5\n" + itsStroke);
+            aJoiner.Run("frames 10\ntap " + itsMenu + "itsPanelMenuWelcome/itsButtonStart\n" + JoinByAddress());
+            WaitFor(aJoiner, aJoinerOutput, aHost, "TTGuiMessageSystem", "Connected to");
+            string aLayer = Regex.Match(aHost.Run("tree TTSceneGraph"), @"layer_\w+ \([^)]*\)\n.*\n.*\n.*\n        line_\w+").Value;
+            Assert.NotEqual("", aLayer);
+            Assert.Contains(aLayer, aJoiner.Run("tree TTSceneGraph"));
+
+            // the background (the Pro chooser), and an aim trail while the aim button is held
+            string aBackground = Regex.Match(aHost.Run("tap TTGUI/TTGuiPanelMeta/itsButtonBackground\nframes 5\ntap " + itsMenu + "itsPanelMenuBackground/itsColorChooser 480 270\nframes 2\ntree TTCameraManager\ntap TTGUI/TTGuiPanelMeta/itsButtonBackground\nframes 5"), @"itsCameraGraphics .*").Value;
+            Assert.DoesNotContain("background (0, 0, 0, 1)", aBackground);
+            aHost.Run("down TTGUI/TTGuiPanelInspectorPaint/itsButtonAim 100 100 0\ndown TTGUI/TTGuiWorkspace 900 500 1\nmove TTGUI/TTGuiWorkspace 1000 600 1\nframes 2");
+            RunBoth(aHost, aHostOutput, aJoiner, aJoinerOutput, 20);
+            Assert.Contains(aBackground, aJoiner.Run("tree TTCameraManager"));
+            Assert.Contains("itsTrailTemplate(Clone) (1.85, 2.78, 10.11)", aJoiner.Run("tree TTAim"));
+            aHost.Run("up TTGUI/TTGuiWorkspace 1000 600 1\nup TTGUI/TTGuiPanelInspectorPaint/itsButtonAim 100 100 0\nframes 2");
+
+            // animation mode bakes the host's line into a mesh, on the joiner too
+            aHost.Run("tap TTGUI/itsButtonOK\nframes 5");
+            aJoiner.Run("tap TTGUI/itsButtonOK\nframes 5");
+            RunBoth(aHost, aHostOutput, aJoiner, aJoinerOutput, 20);
+            string aJoinerScene = aJoiner.Run("tree TTSceneGraph");
+            Assert.Matches(aLayer.Substring(0, 12) + @".*\n.*\n.*\n.*\n        mesh_", aJoinerScene);
+            Assert.Matches(@"\n    line_\w+ \[off\]", aJoinerScene);
+
+            // the host selects the layer: the joiner's card shows it locked; the host moves it and records a move
+            aHost.Run("tap " + itsFirstCard + "\nframes 5");
+            RunBoth(aHost, aHostOutput, aJoiner, aJoinerOutput, 20);
+            Assert.Contains("itsLine (960, 547.13, 0) color (0, 0.7, 1, 1)", aJoiner.Run("tree " + itsFirstCard));
+            aHost.Run("down TTGuiWorkspaceSelectionFinal 900 500 1\nframes 2\ndown TTGuiWorkspaceTransform 900 500 0\nframes 2\nmove TTGuiWorkspaceTransform 950 500 0\nframes 3\nmove TTGuiWorkspaceTransform 1000 550 0\nframes 3\nup TTGuiWorkspaceTransform 1000 550 0\nup TTGuiWorkspaceSelectionFinal 900 500 1\nframes 2");
+            RunBoth(aHost, aHostOutput, aJoiner, aJoinerOutput, 20);
+            string aMoved = Regex.Match(aHost.Run("tree TTSceneGraph"), aLayer.Substring(0, 12) + @".*").Value;
+            Assert.DoesNotContain(aMoved, aJoinerScene);
+            Assert.Contains(aMoved, aJoiner.Run("tree TTSceneGraph"));
+            aHost.Run(AnimationTests.itsRecordFreeHand);
+            RunBoth(aHost, aHostOutput, aJoiner, aJoinerOutput, 30);
+            Assert.Matches(aLayer.Substring(0, 12) + @".*\n.*\n.*\n      animation_\w+ ", aJoiner.Run("tree TTSceneGraph"));
+
+            // the joiner paints a stroke: a layer of its own on the host
+            string aJoinerLayer = Regex.Match(aJoiner.Run("tap TTGUI/TTGuiLayerArea/itsButtonLagacyPaint\nframes 3\n" + itsStroke.Replace("800 500", "300 300") + "tree TTSceneGraph"), @"layer_\w+ \([^)]*\)(?=\n.*\n.*\n.*\n        line_)").Value;
+            Assert.NotEqual("", aJoinerLayer);
+            RunBoth(aHost, aHostOutput, aJoiner, aJoinerOutput, 20);
+            Assert.Contains(aJoinerLayer, aHost.Run("tree TTSceneGraph"));
+
+            // the host's canvas format reaches the joiner
+            aHost.Run("tap itsButtonMainMenu\ntap " + itsMenu + "itsPanelMenuMain/itsButtonCanvasFormat\ntap " + itsMenu + "itsPanelMenuGraphicsSettingsCanvasFormat/itsButton1024\nframes 5");
+            RunBoth(aHost, aHostOutput, aJoiner, aJoinerOutput, 20);
+            Assert.Contains("HandleCanvasChangedOverNetwork: 1024/1.33", aJoinerOutput.ToString());
+        }
+    }
+
+    // the host shares a deck item with the joiner: the users menu of the deck inspector; the joiner keeps it in its deck (an item saved by the host: a preinstalled one has the same ID on both)
+    [Fact]
+    public void G4_ADeckItemSentToAUserLandsInItsDeck()
+    {
+        string[] aPorts = NewLanPorts();
+        StringBuilder aHostOutput = new StringBuilder(), aJoinerOutput = new StringBuilder();
+        using (IsolatedPlayer aHost = NewHost(aPorts))
+        using (InteractivePlayerRun aJoiner = NewJoiner(aPorts))
+        {
+            aJoiner.Run("frames 10\ntap " + itsMenu + "itsPanelMenuWelcome/itsButtonStart\n" + JoinByAddress());
+            WaitFor(aJoiner, aJoinerOutput, aHost, "TTGuiMessageSystem", "Connected to");
+            aHost.Run("tap " + itsMenu + "itsPanelMenuWelcome/itsButtonStart\nframes 5\n" + itsStroke + "tap TTGUI/itsButtonOK\nframes 10\ntap TTGUI/TTGuiPanelDecks/itsButtonAddItem\nframes 5");
+            aJoiner.Run("tap TTGUI/itsButtonOK\nframes 10");
+            string aDeck = Directory.GetDirectories(Path.Combine(aJoiner.itsDataFolder, "Documents", "Tagtool", "Decks"), "My Deck_*").Single();
+            Assert.Equal(2, Directory.GetDirectories(aDeck).Length);
+
+            // the host's new item: its lowest card
+            string aCard = Regex.Matches(aHost.Run("tree TTGUI/TTGuiPanelDecks/itsDeckItems/itsRectTransformScrollviewContent"), @"itsDeckItemTemplate\(Clone\) \(\d+, ([\d.]+)").Select(theMatch => theMatch.Groups[1].Value).OrderBy(float.Parse).First();
+            aHost.Run("tap TTGUI/TTGuiPanelDecks/itsDeckItems 960 " + aCard + "\nframes 2\ntap itsButtonShare\nframes 2");
+            WaitFor(aHost, aHostOutput, aJoiner, itsMenu + "itsPanelMenuNetworkUsers/itsContainer", "itsButtonTemplate(Clone)");
+            aHost.Run("tap " + itsMenu + "itsPanelMenuNetworkUsers/itsContainer/itsButtonTemplate(Clone)\nframes 2");
+            Assert.Contains("Received a deck item.", WaitFor(aJoiner, aJoinerOutput, aHost, "TTGUI/itsPanel/TTGuiMessageSystem", "Received a deck item."));
+            Assert.Equal(3, Directory.GetDirectories(aDeck).Length);
+            Assert.Equal(3, Regex.Matches(aJoiner.Run("tree TTGUI/TTGuiPanelDecks/itsDeckItems/itsRectTransformScrollviewContent"), @"itsDeckItemTemplate\(Clone\)").Count);
         }
     }
 
