@@ -290,6 +290,32 @@ public class NetworkTests
         }
     }
 
+    // the host pauses its recorded animation with the animations inspector's button: on the joiner it stops too, where the host's stopped
+    [Fact]
+    public void G3_PausingAnAnimationPausesItOnTheOthersScreen()
+    {
+        string[] aPorts = NewLanPorts();
+        StringBuilder aHostOutput = new StringBuilder(), aJoinerOutput = new StringBuilder();
+        using (IsolatedPlayer aHost = NewHost(aPorts))
+        using (InteractivePlayerRun aJoiner = NewJoiner(aPorts))
+        {
+            aJoiner.Run("frames 10\ntap " + itsMenu + "itsPanelMenuWelcome/itsButtonStart\n" + JoinByAddress());
+            WaitFor(aJoiner, aJoinerOutput, aHost, "TTGuiMessageSystem", "Connected to");
+            aHost.Run("tap " + itsMenu + "itsPanelMenuWelcome/itsButtonStart\nframes 5\n" + itsStroke + "tap TTGUI/itsButtonOK\nframes 5\ntap " + itsFirstCard + "\nframes 5\n" + AnimationTests.itsRecordFreeHand);
+            aJoiner.Run("tap TTGUI/itsButtonOK\nframes 5");
+            RunBoth(aHost, aHostOutput, aJoiner, aJoinerOutput, 30);
+            string aPlaying = aJoiner.Run("tree TTSceneGraph\nframes 10\ntree TTSceneGraph");
+
+            aHost.Run("tap TTGUI/TTGuiInspectorAnimations/itsButtonPlayPause\nframes 1");
+            RunBoth(aHost, aHostOutput, aJoiner, aJoinerOutput, 20);
+            List<string> aPositions = AnimationTests.GetAnimationPositions(aPlaying + aJoiner.Run("tree TTSceneGraph\nframes 10\ntree TTSceneGraph") + aHost.Run("tree TTSceneGraph"));
+            Assert.Equal(5, aPositions.Count);
+            Assert.NotEqual(aPositions[0], aPositions[1]);
+            Assert.Equal(aPositions[2], aPositions[3]);
+            Assert.Equal(aPositions[4], aPositions[3]);
+        }
+    }
+
     // the host shares a deck item with the joiner: the users menu of the deck inspector; the joiner keeps it in its deck (an item saved by the host: a preinstalled one has the same ID on both)
     [Fact]
     public void G4_ADeckItemSentToAUserLandsInItsDeck()

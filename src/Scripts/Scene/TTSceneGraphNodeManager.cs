@@ -25,6 +25,10 @@ public class TTSceneGraphNodeManager : KGFObject
         itsNetworkClient.EventReceivedMessageAnimationSpeed += HandleEventNodeAnimationSpeed;
         itsNetworkClient.EventReceivedMessageAnimationStrength += HandleEventNodeAnimationStrength;
         itsNetworkClient.EventReceivedMessageNodeDuplicate += HandleEventNodeDuplicate;
+        itsNetworkClient.EventReceivedMessageAnimationsPlayPause += HandleEventAnimationsPlayPause;
+        itsNetworkClient.EventReceivedMessageAnimationsTimeSync += HandleEventAnimationsTimeSync;
+        itsNetworkClient.EventReceivedMessageAnimationsOffset += HandleEventAnimationsOffset;
+        itsNetworkClient.EventReceivedMessageAnimationManualControl += HandleEventAnimationManualControl;
 
         //register for GUI events
         itsData = KGFAccessor.GetObject<TTData>();
@@ -79,6 +83,35 @@ public class TTSceneGraphNodeManager : KGFObject
     void HandleEventNodeAnimationStrength(TTNetworkMessageLinearAnimationStrength theMessage)
     {
         SetNodeLinearAnimationStrength(theMessage.itsAnimationNodeID, theMessage.itsStrength);
+    }
+
+    void HandleEventAnimationsPlayPause(TTNetworkMessageAnimationsPlayPause theMessage)
+    {
+        foreach (var myPair in theMessage.itsPlayPauseValues)
+            (itsSceneGraph.GetSceneGraphNode(new System.Guid(myPair.Key)) as TTSceneGraphAnimations)?.SetPaused(!myPair.Value);
+    }
+
+    void HandleEventAnimationsTimeSync(TTNetworkMessageAnimationsSyncTime theMessage)
+    {
+        foreach (var myPair in theMessage.itsAnimationTimes)
+        {
+            TTSceneGraphAnimation myAnimation = itsSceneGraph.GetSceneGraphNode(new System.Guid(myPair.Key)) as TTSceneGraphAnimation;
+            if (myAnimation == null) continue;     //if the animation does not exist, skip it
+            myAnimation.SetAnimationTimeCurrent(myPair.Value);
+            myAnimation.Animate();
+        }
+    }
+
+    void HandleEventAnimationsOffset(TTNetworkMessageAnimationsOffset theMessage)
+    {
+        foreach (var myPair in theMessage.itsOffsets)
+            (itsSceneGraph.GetSceneGraphNode(myPair.Key) as TTSceneGraphAnimations)?.SetAnimationOffset(myPair.Value);
+    }
+
+    void HandleEventAnimationManualControl(TTNetworkMessageAnimationsManualControl theMessage)
+    {
+        foreach (var myPair in theMessage.itsManualControls)
+            (itsSceneGraph.GetSceneGraphNode(new System.Guid(myPair.Key)) as TTSceneGraphAnimations)?.SetManualControlEnabled(myPair.Value);
     }
 
     void HandleEventNodeDuplicate(System.Guid theNodeID, Dictionary<System.Guid, System.Guid> theNewIDs)
