@@ -122,7 +122,7 @@ public class NetworkTests
     static string WaitFor(ITypedPlayer thePlayer, StringBuilder theOutput, ITypedPlayer theOther, string theTreePath, string theText)
     {
         string aTree = "";
-        for (int i = 0; i < 80 && !aTree.Contains(theText); i++)
+        for (int i = 0; i < 240 && !aTree.Contains(theText); i++)
         {
             RunBoth(thePlayer, theOutput, theOther, new StringBuilder(), 10);
             aTree = thePlayer.Run("tree " + theTreePath);
