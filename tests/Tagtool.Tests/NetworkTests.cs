@@ -333,8 +333,8 @@ public class NetworkTests
             Assert.Equal(2, Directory.GetDirectories(aDeck).Length);
 
             // the host's new item: its lowest card
-            string aCard = Regex.Matches(aHost.Run("tree TTGUI/TTGuiPanelDecks/itsDeckItems/itsRectTransformScrollviewContent"), @"itsDeckItemTemplate\(Clone\) \(\d+, ([\d.]+)").Select(theMatch => theMatch.Groups[1].Value).OrderBy(float.Parse).First();
-            aHost.Run("tap TTGUI/TTGuiPanelDecks/itsDeckItems 960 " + aCard + "\nframes 2\ntap itsButtonShare\nframes 2");
+            string aCard = Regex.Matches(aHost.Run("tree TTGUI/TTGuiPanelDecks/itsDeckItems/itsRectTransformScrollviewContent"), @"itsDeckItemTemplate\(Clone\) \((\d+), ([\d.]+)").OrderBy(theMatch => float.Parse(theMatch.Groups[2].Value)).Select(theMatch => theMatch.Groups[1].Value + " " + theMatch.Groups[2].Value).First();
+            aHost.Run("tap TTGUI/TTGuiPanelDecks/itsDeckItems " + aCard + "\nframes 2\ntap itsButtonShare\nframes 2");
             WaitFor(aHost, aHostOutput, aJoiner, itsMenu + "itsPanelMenuNetworkUsers/itsContainer", "itsButtonTemplate(Clone)");
             aHost.Run("tap " + itsMenu + "itsPanelMenuNetworkUsers/itsContainer/itsButtonTemplate(Clone)\nframes 2");
             Assert.Contains("Received a deck item.", WaitFor(aJoiner, aJoinerOutput, aHost, "TTGUI/itsPanel/TTGuiMessageSystem", "Received a deck item."));
