@@ -27,6 +27,13 @@ namespace Player
         {
             Options anOptions = new Options();
             theInput = null;
+            if (Array.IndexOf(theArgs, "-p") >= 0)
+            {
+                // Tagtool's -p would set the Pro purchase, wherever it stands (TTController reads every
+                // argument): no start option passes the purchase check.
+                Console.Error.WriteLine("-p is not taken: Pro is bought through the store");
+                return null;
+            }
             for (int i = 0; i < theArgs.Length; i++)
             {
                 string anArg = theArgs[i];
@@ -70,10 +77,6 @@ namespace Player
                     case "--offline":
                         anOptions.itsOffline = true;
                         break;
-                    case "-p":
-                        // Tagtool's -p would set the Pro purchase: no start option passes the purchase check.
-                        Console.Error.WriteLine("-p is not taken: Pro is bought through the store");
-                        return null;
                     case "-h":
                         // -h NAME [online [public]]: Tagtool's own, with its host name
                         if (aHasValue && !theArgs[i + 1].StartsWith("-"))

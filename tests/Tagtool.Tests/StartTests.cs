@@ -24,6 +24,12 @@ public class StartTests
             string anOutput = aPlayer.Run("tree TTGUI\n", "-p");
             Assert.Contains("-p is not taken", anOutput);
             Assert.DoesNotContain("TTGUI", anOutput);
+
+            // -p as another option's value is refused too, and nothing is written
+            anOutput = aPlayer.Run("tree TTGUI\n", "--folder", "-p");
+            Assert.Contains("-p is not taken", anOutput);
+            Assert.DoesNotContain("TTGUI", anOutput);
+            Assert.False(Directory.Exists(aPlayer.itsDataFolder));
         }
     }
 }
