@@ -10,7 +10,7 @@ public class DeckTests
     const string itsItem2 = "fa67d82b-da1b-4b36-9f8f-84faa32a191a";
 
     // the start: welcome menu closed, a stroke drawn, animation mode (the deck panel shows)
-    const string itsToAnimationMode = "frames 10\ntap itsButtonStart\ndown TTGUI/TTGuiWorkspaceDraw 800 500\nmove TTGUI/TTGuiWorkspaceDraw 880 560\nup TTGUI/TTGuiWorkspaceDraw 950 600\nframes 5\ntap TTGUI/itsButtonOK\nframes 10\n";
+    public const string itsToAnimationMode = "frames 10\ntap itsButtonStart\ndown TTGUI/TTGuiWorkspaceDraw 800 500\nmove TTGUI/TTGuiWorkspaceDraw 880 560\nup TTGUI/TTGuiWorkspaceDraw 950 600\nframes 5\ntap TTGUI/itsButtonOK\nframes 10\n";
     public const string itsCards = "tree TTGUI/TTGuiPanelDecks/itsDeckItems/itsRectTransformScrollviewContent\n";
 
     static string GetMyDeck(PlayerRun thePlayer)

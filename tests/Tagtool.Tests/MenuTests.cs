@@ -116,15 +116,21 @@ public class MenuTests
     }
 
     [Fact]
-    public void HelpOpensTheCommunityLinkTheCreditsAndTheWelcomeMenu()
+    public void HelpOpensTheCommunityLinkTheSupportLinksAndTheWelcomeMenu()
     {
         using (PlayerRun aPlayer = new PlayerRun())
         {
             string anOutput = aPlayer.Run("frames 10\ntap TTGUI/TTGuiMenuManager/itsPanelMenuWelcome/itsButtonClose\n"
                 + "tap TTGUI/TTGuiPanelMeta/itsButtonMainMenu\ntap TTGUI/TTGuiMenuManager/itsPanelMenuMain/itsButtonAbout\n"
-                + "tap TTGUI/TTGuiMenuManager/itsPanelMenuHelp/itsButtonCommunity\ntap TTGUI/TTGuiMenuManager/itsPanelMenuHelp/itsButtonWelcomeScreens\n"
-                + "tree TTGUI/TTGuiMenuManager/itsPanelMenuWelcome\n");
+                + "tap TTGUI/TTGuiMenuManager/itsPanelMenuHelp/itsButtonCommunity\ntap TTGUI/TTGuiMenuManager/itsPanelMenuHelp/itsButtonSupport\n"
+                + "tap TTGUI/TTGuiMenuManager/itsPanelMenuSettingsSupport/itsButtonWebsite\ntap TTGUI/TTGuiMenuManager/itsPanelMenuSettingsSupport/itsButtonEmail\n"
+                + "tap TTGUI/TTGuiMenuManager/itsPanelMenuSettingsSupport/itsButtonBack\ntree TTGUI/TTGuiMenuManager/itsPanelMenuHelp\n"
+                + "tap TTGUI/TTGuiMenuManager/itsPanelMenuHelp/itsButtonWelcomeScreens\ntree TTGUI/TTGuiMenuManager/itsPanelMenuWelcome\n");
             Assert.Contains("OpenURL: https://www.drawing-community.example/", anOutput);
+            Assert.Contains("OpenURL: http://www.vendor.example", anOutput);
+            Assert.Contains("OpenURL: mailto:support@vendor.example?subject=My%20Message&body=Sent%20from%20Tagtool", anOutput);
+            // Back returns to the help menu
+            Assert.Contains("itsPanelMenuHelp (", anOutput);
             Assert.Contains("itsPanelMenuWelcome (", anOutput);
         }
     }
@@ -157,7 +163,8 @@ public class LanguageTests
     }
 }
 
-// Jobs H4 and H8, whose openers no button reaches: the player in this process and the test's own call.
+// Jobs H4 and H8: the player in this process and the test's own look at the skin chosen; the stroke
+// simulator's toggle is in the debug menu, which no button reaches.
 [Collection("in-process")]
 public class MenuInProcessTests
 {
@@ -168,11 +175,11 @@ public class MenuInProcessTests
         return theObject.GetType().GetMethod(theMethod).Invoke(theObject, theArgs);
     }
 
-    // no button opens the skins menu (TTGuiMenuManager.OpenMenuSkins has no caller): the test opens it
+    // the user interface menu's skins button opens the skins menu
     static object OpenMenuSkins(IsolatedPlayer thePlayer)
     {
-        thePlayer.Run(itsCloseWelcome);
-        Invoke(thePlayer.Call("Player.Scene", "GetSingleton", "TTGuiMenuManager"), "OpenMenuSkins", true);
+        thePlayer.Run(itsCloseWelcome + "tap TTGUI/TTGuiPanelMeta/itsButtonMainMenu\ntap TTGUI/TTGuiMenuManager/itsPanelMenuMain/itsButtonUserInterface\n"
+            + "tap TTGUI/TTGuiMenuManager/itsPanelMenuUserInterface/itsButtonSkins\n");
         return thePlayer.Call("Player.Scene", "GetSingleton", "TTGuiSkinManager");
     }
 

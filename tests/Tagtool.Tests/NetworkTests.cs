@@ -343,6 +343,18 @@ public class NetworkTests
         }
     }
 
+    // without a session, the users menu that a deck item's share button opens leads to the network menu
+    [Fact]
+    public void G4_WithoutASessionTheUsersMenuOpensTheNetworkMenu()
+    {
+        using (PlayerRun aPlayer = new PlayerRun())
+        {
+            string anOutput = aPlayer.Run(DeckTests.itsToAnimationMode + "tap TTGUI/TTGuiPanelDecks/itsDeckItems 1870 50\nframes 2\ntap itsButtonShare\nframes 2\n"
+                + "tap " + itsMenu + "itsPanelMenuNetworkUsers/itsButtonOpenNetworkSettings\ntree " + itsMenu + "itsPanelMenuNetwork\n");
+            Assert.Contains("itsPanelMenuNetwork (", anOutput);
+        }
+    }
+
     // a session of another build is listed, but joining it is refused
     [Fact]
     public void G2_ASessionOfAnotherBuildIsRefused()

@@ -225,18 +225,18 @@ public class SceneInProcessTests
         File.WriteAllBytes(aFile, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg=="));
         try
         {
+            const string anImport = "tap TTGUI/itsButtonImport\ntap TTGUI/TTGuiMenuManager/itsPanelMenuImport/";
             using (IsolatedPlayer aPlayer = new IsolatedPlayer("--gallery", aFile))
             {
-                object aData = GetComponent(aPlayer, "TTGUI", "TTData");
-                Invoke(aData, "OpenPictureLibrary");
-                Invoke(aData, "ActivateCamera");
-                string anOutput = aPlayer.Run("frames 3\ntree TTSceneGraph");
+                string anOutput = aPlayer.Run("frames 10\ntap TTGUI/TTGuiMenuManager/itsPanelMenuWelcome/itsButtonClose\n" + anImport + "itsButtonImportPicture\nframes 3\n"
+                    + anImport + "itsButtonTakePhoto\nframes 3\ntree TTSceneGraph");
                 Assert.Equal(2, Regex.Matches(anOutput, @"\n  layer_\w+ .*\n(    .*\n)*        image_\w+ ").Count);
+                // the picture shows: its layer is opaque, as a new layer is
+                Assert.Equal(1f, (float)Invoke(GetLayer(aPlayer, 0), "GetAlphaGlobal"));
             }
             using (IsolatedPlayer aPlayer = new IsolatedPlayer())
             {
-                Invoke(GetComponent(aPlayer, "TTGUI", "TTData"), "OpenPictureLibrary");
-                string anOutput = aPlayer.Run("frames 3\ntree TTSceneGraph");
+                string anOutput = aPlayer.Run("frames 10\ntap TTGUI/TTGuiMenuManager/itsPanelMenuWelcome/itsButtonClose\n" + anImport + "itsButtonImportPicture\nframes 3\ntree TTSceneGraph");
                 Assert.Contains("image chooser cancelled", anOutput);
                 Assert.DoesNotContain("image_", anOutput);
             }

@@ -1732,7 +1732,7 @@ public class TTDataStore : KGFObject
 
         // prepare image node command for export
         TTDrawCommandNodeCreateImage tmpImageNodeCommand = new TTDrawCommandNodeCreateImage();
-        tmpImageNodeCommand.Init(tmpImageNodeID, tmpAnimationsNodeID, tmpRecordingNodeID, tmpImageID, false, Vector3.zero, 1f, Quaternion.identity, 0f, 0f, 1f, tmpFileID);
+        tmpImageNodeCommand.Init(tmpImageNodeID, tmpAnimationsNodeID, tmpRecordingNodeID, tmpImageID, false, Vector3.zero, 1f, Quaternion.identity, 0f, 1f, 1f, tmpFileID);
 
         // add command
         AddDrawCommand(tmpImageNodeCommand);

@@ -9,6 +9,7 @@ public class TTGuiMenuUserInterface : TTGuiControl
     public TTGuiButton itsButtonHeader;
     public TTGuiButton itsButtonLeftHanded;
     public TTGuiButton itsButtonLanguage;
+    public TTGuiButton itsButtonSkins;
     public TTGuiButton itsButtonLearningMode;
     public TTGuiButton itsButtonButtonLabels;
     public TTGuiButton itsButtonDemoMode;
@@ -29,6 +30,7 @@ public class TTGuiMenuUserInterface : TTGuiControl
         itsButtonHeader.EventReleased += HandleButtonHeaderReleased;
         itsButtonLeftHanded.EventReleased += HandleButtonLeftHandedReleased;
         itsButtonLanguage.EventReleased += HandleButtonLanguageReleased;
+        itsButtonSkins.EventReleased += HandleButtonSkinsReleased;
         itsButtonInputBindings.EventReleased += HandleButtonInputBindingsReleased;
 
         itsButtonLearningMode.EventReleased += HandleButtonLearningModeReleased;
@@ -83,6 +85,11 @@ public class TTGuiMenuUserInterface : TTGuiControl
     private void HandleButtonLanguageReleased(TTGuiButton theButton, PointerEventData theData)
     {
         itsMenuManager.OpenMenuLanguage(true);
+    }
+
+    private void HandleButtonSkinsReleased(TTGuiButton theButton, PointerEventData theData)
+    {
+        itsMenuManager.OpenMenuSkins(true);
     }
 
     private void HandleButtonLearningModeReleased(TTGuiButton theButton, PointerEventData theData)

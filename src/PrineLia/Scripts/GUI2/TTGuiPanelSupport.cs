@@ -65,6 +65,7 @@ public class TTGuiPanelSupport : TTGuiControl
 
     void HandleEventButtonBackReleased(TTGuiButton theButton, PointerEventData theData)
     {
+        KGFAccessor.GetObject<TTGuiMenuManager>().OpenMenuHelp(true);
     }
 
 

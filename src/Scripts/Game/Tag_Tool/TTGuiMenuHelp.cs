@@ -12,6 +12,7 @@ public class TTGuiMenuHelp : TTGuiControl
 	public TTGuiButton itsButtonWelcomeScreens;
 	public TTGuiButton itsButtonCommunity;
 	public TTGuiButton itsButtonCredits;
+	public TTGuiButton itsButtonSupport;
 	
 
 	public override void StartInternal()
@@ -24,12 +25,18 @@ public class TTGuiMenuHelp : TTGuiControl
 		itsButtonWelcomeScreens.EventReleased += HandleButtonWelcomeScreensReleased;
 		itsButtonCommunity.EventReleased += HandleButtonCommunityReleased;
 		itsButtonCredits.EventReleased += HandleEventButtonCreditsReleased;
+		itsButtonSupport.EventReleased += HandleEventButtonSupportReleased;
 	}
 	
     private void HandleEventButtonCreditsReleased(TTGuiButton theButton, PointerEventData theData)
     {
 		itsMenuManager.OpenMenuCredits(true);
     }
+
+	private void HandleEventButtonSupportReleased(TTGuiButton theButton, PointerEventData theData)
+	{
+		itsMenuManager.OpenMenuSettingsSupport(true);
+	}
 
 	private void HandleButtonWelcomeScreensReleased(TTGuiButton theButton, PointerEventData theData)
 	{

@@ -30,6 +30,7 @@ public class TTGuiMenuNetworkUsers : TTGuiControl
         itsGuiDeckItems = KGFAccessor.GetObject<TTGuiDeckItems>();
         itsFileIO = KGFAccessor.GetObject<TTFileIO>();
         itsPanelTop = KGFAccessor.GetObject<TTGuiMenuManager>();
+        itsButtonOpenNetworkSettings.EventTap += HandleEventButtonOpenNetworkSettingsTap;
     }
 
 

@@ -62,6 +62,7 @@ public class TTGUI : TTGuiControl
     public TTGuiButton itsButtonDone;
 
     public TTGuiButton itsButtonNewLayer;
+    public TTGuiButton itsButtonImport;
 
     public TTGuiButton itsButtonClickAnywhere;
     public TTGuiButton itsButtonServerMode;
@@ -130,6 +131,9 @@ public class TTGUI : TTGuiControl
         itsButtonNewLayer.EventPressed += HandleEventButtonNewLayerPressed;
         itsButtonNewLayer.EventReleased += HandleEventButtonNewLayerReleased;
 
+        // button Import
+        itsButtonImport.EventTap += HandleEventButtonImportTap;
+
         // button Click Anywhere
         itsButtonClickAnywhere.EventReleased += HanleEventButtonClickAnywhereReleased;
         itsPanelLockInspectorAndDropdowns.EventReleased += HanleEventButtonClickAnywhereReleased;
@@ -148,6 +152,11 @@ public class TTGUI : TTGuiControl
         itsGuiWorkspaceDraw.AllPointersUp();
         itsLayerArea.CreateNewLayer();
         itsGuiWorkspaceDraw.AllPointersDown();
+    }
+
+    private void HandleEventButtonImportTap(object theObject, PointerEventData theData)
+    {
+        itsMenuManager.OpenMenuImport(true);
     }
 
     private void HandleEventButtonNewLayerPressed(TTGuiButton arg1, PointerEventData arg2)
