@@ -197,9 +197,7 @@ public class TTIAPManager : KGFObject,IStoreListener
 
     public void Purchase(){
 		itsMenuManager.OpenMenuWait(true);
-
-		SetPurchasedPro(true);
-		itsMenuManager.CloseAll();
+		itsStoreController.InitiatePurchase(itsProductID_TagtoolPro);
 	}
 
 	public void Restore(){

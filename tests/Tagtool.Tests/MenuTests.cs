@@ -106,9 +106,15 @@ public class MenuTests
         {
             string anOutput = aPlayer.Run("frames 10\ntap TTGUI/TTGuiMenuManager/itsPanelMenuWelcome/itsButtonClose\n"
                 + "tap TTGUI/TTGuiPanelMeta/itsButtonMainMenu\ntap TTGUI/TTGuiMenuManager/itsPanelMenuMain/itsButtonHeader\ntree TTGUI/TTGuiMenuManager/itsPanelMenuBuy\n"
-                + "tap TTGUI/itsButtonClickAnywhere\ntap TTGUI/TTGuiPanelMeta/itsButtonNetwork\ntap TTGUI/TTGuiMenuManager/itsPanelMenuNetwork/itsButtonStartSession\nframes 30\n"
+                + "tap TTGUI/TTGuiMenuManager/itsPanelMenuBuy/itsButtonBuy\ntree TTGUI/TTGuiMenuManager/itsPanelMenuYesNo/itsText\ntap TTGUI/TTGuiMenuManager/itsPanelMenuYesNo/itsButtonNo\n"
+                + "tap TTGUI/TTGuiPanelMeta/itsButtonMainMenu\ntap TTGUI/TTGuiMenuManager/itsPanelMenuMain/itsButtonHeader\n"
+                + "tap TTGUI/TTGuiMenuManager/itsPanelMenuBuy/itsButtonRestore\ntree TTGUI/TTGuiMenuManager/itsPanelMenuYesNo/itsText\ntap TTGUI/TTGuiMenuManager/itsPanelMenuYesNo/itsButtonNo\n"
+                + "tap TTGUI/TTGuiPanelMeta/itsButtonNetwork\ntap TTGUI/TTGuiMenuManager/itsPanelMenuNetwork/itsButtonStartSession\nframes 30\n"
                 + "tree TTGUI/TTGuiMenuManager/itsPanelMenuNetworkSessionCreate\ntree TTGuiMessageSystem\n");
             Assert.Contains("itsPanelMenuBuy (", anOutput);
+            // the store stand-in answers unpaid: the purchase is declined, nothing is restored
+            Assert.Contains("itsText (960, 540, 0) \"The payment was declined.\"", anOutput);
+            Assert.Contains("itsText (960, 540, 0) \"No purchases could be restored.\"", anOutput);
             Assert.Contains("itsPanelMenuNetworkSessionCreate [off]", anOutput);
             Assert.Contains("\"This is a Tagtool Pro feature.\"", anOutput);
             Assert.Contains("PurchasedPro\t0", GetPrefs(aPlayer));
