@@ -109,6 +109,7 @@ public class TTVideoRecorderAVPro : KGFObject
 		bool aRealtime = TTGlobals.GetSetting(TTSetting.VideoRealtimeRecording);
 		itsMovieCapture.IsRealTime = aRealtime;
 		itsMovieCapture.FrameRate = (float)TTGlobals.GetSettingVideoRecordingFramerate();
+		itsMovieCapture.GetEncoderHints().videoHints.quality = TTGlobals.GetSettingVideoRecordingQuality() == eVideoQuality.High ? 1f : 0.5f;
 		itsMovieCapture.AudioCaptureSource = aRealtime && TTGlobals.GetSetting(TTSetting.RecordMicWithVideo) ? AudioCaptureSource.Microphone : AudioCaptureSource.None;
 		itsMovieCapture.OutputFolderPath = TTGlobals.GetSettingSaveMediaLocation();
 		// the viewport camera renders the canvas into the source texture while recording

@@ -89,6 +89,16 @@ namespace RenderHeads.Media.AVProMovieCapture
         public string Path { get; private set; }
     }
 
+    public class VideoEncoderHints
+    {
+        public float quality;
+    }
+
+    public class EncoderHints
+    {
+        public VideoEncoderHints videoHints = new VideoEncoderHints();
+    }
+
     public class CaptureBase : MonoBehaviour
     {
         public string OutputFolderPath = "";
@@ -103,6 +113,13 @@ namespace RenderHeads.Media.AVProMovieCapture
         public int NativeForceVideoCodecIndex = -1;
 
         public Action<FileWritingHandler> CompletedFileWritingAction;
+
+        private EncoderHints itsEncoderHints = new EncoderHints();
+
+        public EncoderHints GetEncoderHints()
+        {
+            return itsEncoderHints;
+        }
 
         private bool itsIsCapturing;
         private bool itsIsPaused;
@@ -184,7 +201,7 @@ namespace RenderHeads.Media.AVProMovieCapture
         string GetDescription()
         {
             Codec aCodec = SelectedVideoCodec;
-            return "codec " + (aCodec != null ? aCodec.Name : "none") + ", " + FrameRate.ToString(System.Globalization.CultureInfo.InvariantCulture) + " fps, " + (IsRealTime ? "realtime" : "offline") + ", audio " + AudioCaptureSource + GetSourceDescription();
+            return "codec " + (aCodec != null ? aCodec.Name : "none") + ", " + FrameRate.ToString(System.Globalization.CultureInfo.InvariantCulture) + " fps, quality " + itsEncoderHints.videoHints.quality.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " + (IsRealTime ? "realtime" : "offline") + ", audio " + AudioCaptureSource + GetSourceDescription();
         }
 
         protected virtual string GetSourceDescription()

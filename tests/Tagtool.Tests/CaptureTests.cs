@@ -27,7 +27,7 @@ public class CaptureTests
             Assert.Matches(@"itsViewportCameraPrefab\(Clone\) \(.*\n( .*\n)*? +TTCameraRecording .*\n +itsWaterMark ", anOutput);
             Assert.Contains("itsViewportCameraPrefab(Clone) [off]", anOutput);
             Assert.Matches(@"\nTTCameraManager .*\n( .*\n)*  TTCameraRecording .*\n    itsWaterMark ", anOutput);
-            Assert.Matches(@"codec H264, 30 fps, realtime, audio Microphone, source ViewportRT 1280x720, 7\d frames, 1\.\d+ s", ReadVideo(Path.Combine(aPlayer.itsDataFolder, "Cache")));
+            Assert.Matches(@"codec H264, 30 fps, quality 0.5, realtime, audio Microphone, source ViewportRT 1280x720, 7\d frames, 1\.\d+ s", ReadVideo(Path.Combine(aPlayer.itsDataFolder, "Cache")));
         }
     }
 
@@ -39,6 +39,7 @@ public class CaptureTests
             string aFolder = Path.Combine(aPlayer.itsDataFolder, "Videos");
             Directory.CreateDirectory(aFolder);
             aPlayer.Run(itsOpenVideoSettings
+                + "tap " + itsMenu + "itsPanelMenuVideoSettings/itsButtonVideoQuality\ntap " + itsMenu + "itsPanelMenuVideoQuality/itsButtonStandard\n" + itsOpenVideoSettings
                 + "tap " + itsMenu + "itsPanelMenuVideoSettings/itsButtonRealtimeRecording\n"
                 + "tap " + itsMenu + "itsPanelMenuVideoSettings/itsButtonVideoCodec\ntap " + itsMenu + "itsPanelVideoCodec/itsButton_HEVC\n"
                 + "tap " + itsMenu + "itsPanelVideoCodec/itsButtonHeader\ntap " + itsMenu + "itsPanelMenuVideoSettings/itsButtonVideoFramerate\n"
@@ -46,7 +47,7 @@ public class CaptureTests
                 + "tap itsButtonMainMenu\ntap " + itsMenu + "itsPanelMenuMain/itsButtonDesktopSettings\ntap " + itsMenu + "itsPanelMenuCaptureSettings/itsButtonSaveLocation\n", "--folder", aFolder);
             aPlayer.Run("frames 30\n" + itsRecord);
             // offline: one frame of the chosen rate each frame, and no microphone
-            Assert.Matches(@"^codec HEVC, 25 fps, offline, audio None, source ViewportRT \d+x\d+, 7\d frames, 2\.\d+ s", ReadVideo(aFolder));
+            Assert.Matches(@"^codec HEVC, 25 fps, quality 0.5, offline, audio None, source ViewportRT \d+x\d+, 7\d frames, 2\.\d+ s", ReadVideo(aFolder));
         }
     }
 

@@ -46,7 +46,7 @@ public class MenuTests
     {
         using (PlayerRun aPlayer = new PlayerRun())
         {
-            string anOutput = aPlayer.Run(itsOpenUserInterface
+            string anOutput = aPlayer.Run(itsOpenUserInterface + "tree TTGUI/TTGuiLearningModePanel/itsTitle\n"
                 + "tap TTGUI/TTGuiMenuManager/itsPanelMenuUserInterface/itsButtonLeftHanded\n"
                 + "tap TTGUI/TTGuiMenuManager/itsPanelMenuUserInterface/itsButtonShowFPSCounter\n"
                 + "tap TTGUI/TTGuiMenuManager/itsPanelMenuUserInterface/itsButtonButtonLabels\n"
@@ -54,6 +54,8 @@ public class MenuTests
                 + "tap TTGUI/TTGuiMenuManager/itsPanelMenuUserInterface/itsButtonLearningMode\n"
                 + "tree TTGUI/TTGuiMenuManager/itsPanelFPSCounter\ntree TTGUI/TTGuiLearningModePanel\ntree TTGUI/TTGuiPanelMeta/itsButtonMainMenu\n");
             Assert.Contains("itsText (960, 540, 0) \"60 FPS\"", anOutput);
+            // at the start the learning panel shows its paint-mode text
+            Assert.Contains("itsTitle (1215, 1020, 0) \"Paint mode\"", anOutput);
             // learning mode was on at the first start: the toggle turns it and its panel off
             Assert.Contains("TTGuiLearningModePanel [off]", anOutput);
             Assert.Contains("_buttonLabel [off]", anOutput);
@@ -164,6 +166,9 @@ public class LanguageTests
                 + "tree TTGUI/TTGuiLearningModePanel/itsTitle");
             Assert.Contains("\"Malmodus\"", anOutput);
             Assert.Equal("Benutzerdefiniert", aPlayer.Call("KGF.GetText", "GetTranslation", "Custom"));
+            // a region button's label reads the German name
+            Assert.Contains("_buttonLabel (960, 750, 0) \"Südamerika\"", aPlayer.Run("tap TTGUI/TTGuiPanelMeta/itsButtonNetwork\n"
+                + "tap TTGUI/TTGuiMenuManager/itsPanelMenuNetwork/itsButtonRegion\nframes 3\ntree TTGUI/TTGuiMenuManager/itsPanelMenuNetworkRegion/itsContainer"));
             Assert.DoesNotContain("NullReferenceException", anOutput);
         }
     }

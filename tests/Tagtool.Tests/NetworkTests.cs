@@ -106,7 +106,8 @@ public class NetworkTests
         {
             string[] aPorts = NewPorts();
             string anOutput = aPlayer.Run("frames 400\ntree TTGuiMessageSystem\n", aPorts.Concat(new[] { "-h", "Hosty" }).ToArray());
-            Assert.Contains("This is a Tagtool Pro feature.", anOutput);
+            Assert.Contains("\"This is a Tagtool Pro feature.\"", anOutput);
+            Assert.DoesNotContain("No translation found", anOutput);
             Assert.DoesNotContain("start server", anOutput);
         }
     }

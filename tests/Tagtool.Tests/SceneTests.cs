@@ -48,11 +48,13 @@ public class SceneTests
         {
             string anOutput = aPlayer.Run(Start + Stroke(800, 500)
                 + "down TTGUI/TTGuiInspectorActions/itsButtonErasor 960 864\n" + Stroke(800, 600, 1) + "up TTGUI/TTGuiInspectorActions/itsButtonErasor 960 864\n"
-                + "tree TTSceneGraph\n");
+                + "key e\n" + Stroke(800, 700) + "tree TTSceneGraph\n");
             // the layer sits where the stroke began; its bounds come from the line's mesh
             Match aLayer = Regex.Match(anOutput, @"\n  layer_\w+ \(-7.41, -1.85, 4000\)\n    BoundsCenter \(([-0-9.]+), [-0-9.]+, [0-9.]+\)\n    recordingnode_\w+ .*\n      animationsnode_\w+ .*\n        line_\w+ .*\n        eraser_");
             Assert.True(aLayer.Success, anOutput);
             Assert.NotEqual("0", aLayer.Groups[1].Value);
+            // the Erase action (key e) erases only while it is held: the stroke after it is a line
+            Assert.Matches(@"\n        eraser_\S+ .*\n        line_", anOutput);
         }
     }
 
@@ -61,11 +63,14 @@ public class SceneTests
     {
         using (PlayerRun aPlayer = new PlayerRun())
         {
-            string anOutput = aPlayer.Run(TwoLayers + "tree TTSceneGraph\n");
+            // a new layer left empty (key n) is removed at the next OK, without an error
+            string anOutput = aPlayer.Run(TwoLayers + "tree TTSceneGraph\nkey n\nframes 3\ntap TTGUI/itsButtonOK\nframes 5\n");
             Assert.Matches(@"\n  layer_\w+ \(-7.41, -1.85, 4000\)\n.*\n.*\n      animationsnode_\w+ .*\n        mesh_\w+ ", anOutput);
             Assert.Matches(@"\n  layer_\w+ \(-30.56, -11.11, 3999.98\)\n.*\n.*\n      animationsnode_\w+ .*\n        mesh_\w+ ", anOutput);
             // the baked lines wait, inactive, in the nirvana
             Assert.Equal(2, Regex.Matches(anOutput, @"\n    line_\w+ \[off\]").Count);
+            Assert.DoesNotContain("Error:", anOutput);
+            Assert.DoesNotContain("cannot find node", anOutput);
         }
     }
 

@@ -62,13 +62,13 @@ public class TTUpdate : KGFObject
     }
 
     /// <summary>
-    /// The scene: animations move the nodes, then the depths and the scene graph follow.
+    /// The scene: animations move the nodes, then the scene graph sorts them by depth, on which the depths follow.
     /// </summary>
     private void UpdateScene()
     {
         UpdateAnimations();
-        UpdateAll<TTDataStoreNodeDepthManager>(theObject => theObject.UpdateMethod());
         UpdateAll<TTSceneGraph>(theObject => theObject.UpdateMethod());
+        UpdateAll<TTDataStoreNodeDepthManager>(theObject => theObject.UpdateMethod());
         UpdateAll<TTSceneGraphLayerManager>(theObject => theObject.UpdateMethod());
     }
 

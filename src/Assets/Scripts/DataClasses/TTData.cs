@@ -155,6 +155,13 @@ public class TTData : KGFObject
     {
         base.KGFAwake();
         itsTargetFrameRate = TTGlobals.GetSettingTargetFramerate();
+        // erasing ends however EventEraserEnd is raised (TTInput raises it itself)
+        EventEraserEnd += HandleEventEraserEnd;
+    }
+
+    private void HandleEventEraserEnd()
+    {
+        itsEraserActive = false;
     }
 
     /// <summary>

@@ -116,13 +116,13 @@ public class TTSnapshotManager : KGFObject
     }
 
     /// <summary>
-    /// Renders the snapshots of the root nodes that have none yet.
+    /// Renders the snapshots of the root nodes that have none yet; a viewport's card shows its own texture.
     /// </summary>
     public void UpdateMissingSnapshots()
     {
         foreach (TTSceneGraphNode aRootNode in new List<TTSceneGraphNode>(itsSceneGraph.GetSceneGraphRootNodes()))
         {
-            if (!itsSnapshotsColor.ContainsKey(aRootNode.GetID()))
+            if (!(aRootNode is TTSceneGraphViewport) && !itsSnapshotsColor.ContainsKey(aRootNode.GetID()))
             {
                 UpdateSnapshotForNode(aRootNode.GetID());
             }

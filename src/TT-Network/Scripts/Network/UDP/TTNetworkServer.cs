@@ -109,7 +109,7 @@ public class TTNetworkServer : KGFObject
         // hosting is a Pro feature, from the command line as from the menu (TTGuiMenuNetworkSessionCreate.CreateSession)
         if (!TTGlobals.GetSetting(TTSetting.PurchasedPro, 0))
         {
-            KGFAccessor.GetObject<TTGuiMessageSystem>().ShowTagtoolProMessage(KGF.GetText.GetTranslation("MSG_TagtoolProFeature"));
+            KGFAccessor.GetObject<TTGuiMessageSystem>().ShowTagtoolProMessage("MSG_TagtoolProFeature");
             yield break;
         }
         StartSession();
