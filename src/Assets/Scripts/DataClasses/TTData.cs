@@ -577,7 +577,6 @@ public class TTData : KGFObject
 
     public void SetEraserEnd()
     {
-        itsEraserActive = false;
         if (EventEraserEnd != null)
             EventEraserEnd();
     }
