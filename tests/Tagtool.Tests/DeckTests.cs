@@ -4,6 +4,8 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Text.RegularExpressions;
 using Xunit;
 
+// the E3 test's first start runs in this process
+[Collection("in-process")]
 public class DeckTests
 {
     const string itsItem1 = "47a7e628-5707-4505-a540-9436840236bc";
@@ -57,8 +59,14 @@ public class DeckTests
         using (PlayerRun aPlayer = new PlayerRun())
         {
             // save, then insert it at its original place: the newest card is the lowest (y 50)
-            string anOutput = aPlayer.Run(itsToAnimationMode + "tap TTGUI/TTGuiPanelDecks/itsButtonAddItem\nframes 5\n" + itsCards + "tree TTSceneGraph\n"
-                + "tap TTGUI/TTGuiPanelDecks/itsDeckItems 1870 50\nframes 2\ntap itsButtonInsert\nframes 10\ntree TTSceneGraph\n");
+            string anOutput;
+            using (IsolatedPlayer aFirstStart = new IsolatedPlayer("--data", aPlayer.itsDataFolder))
+            {
+                anOutput = aFirstStart.Run(itsToAnimationMode + "tap TTGUI/TTGuiPanelDecks/itsButtonAddItem\nframes 5\n" + itsCards + "tree TTSceneGraph\n"
+                    + "tap TTGUI/TTGuiPanelDecks/itsDeckItems 1870 50\nframes 2\ntap itsButtonInsert\nframes 10\ntree TTSceneGraph\n");
+                // the inserted layer shows
+                Assert.Equal(1f, (float)SceneInProcessTests.Invoke(SceneInProcessTests.GetLayer(aFirstStart, 1), "GetAlphaGlobal"));
+            }
             string[] aNew = Directory.GetDirectories(GetMyDeck(aPlayer)).Where(aDir => !aDir.EndsWith(itsItem1) && !aDir.EndsWith(itsItem2)).ToArray();
             Assert.Single(aNew);
             foreach (string aFile in new[] { "commands.dat", "data.dat", "preview.png" })

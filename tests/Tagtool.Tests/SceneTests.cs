@@ -192,12 +192,12 @@ public class SceneInProcessTests
         }
     }
 
-    static object Invoke(object theObject, string theMethod, params object[] theArgs)
+    public static object Invoke(object theObject, string theMethod, params object[] theArgs)
     {
         return theObject.GetType().GetMethod(theMethod, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, theArgs.Select(theArg => theArg.GetType()).ToArray(), null).Invoke(theObject, theArgs);
     }
 
-    static object GetLayer(IsolatedPlayer thePlayer, int theIndex)
+    public static object GetLayer(IsolatedPlayer thePlayer, int theIndex)
     {
         object aSceneGraph = GetComponent(thePlayer, "TTSceneGraph", "TTSceneGraph");
         return ((IList)Invoke(aSceneGraph, "GetSceneGraphRootLayers"))[theIndex];

@@ -258,6 +258,7 @@ public class TTDataStore : KGFObject
         List<TTDrawCommandBase> tmpCommands = CloneCommands(theRootCommandID, theCommands, out tmpDeckRootID, out tmpDuplicatedNodeIDs);
 
         // make him invisible, so he will not flash.
+        float tmpAlpha = itsSceneGraph.GetSceneGraphNode(tmpDeckRootID).GetAlphaLocal();
         itsSceneGraphNodeManager.SetNodeAlpha(tmpDeckRootID, 0f);
         itsSceneGraph.UpdateAlphaOnRootNodes();
 
@@ -278,6 +279,10 @@ public class TTDataStore : KGFObject
             TTSceneGraphNode theNode = itsSceneGraph.GetSceneGraphNode(tmpDeckRootID);
             AdaptSizeToDeckCardSize(theNode, thePositionWorld);
         }
+
+        // placed: visible again, with his own alpha
+        itsSceneGraphNodeManager.SetNodeAlpha(tmpDeckRootID, tmpAlpha);
+        itsSceneGraph.UpdateAlphaOnRootNodes();
 
         // store states of all scenegraphnodes on the commands
         StoreCurrentNodeStates(tmpCommands);
