@@ -154,6 +154,11 @@ namespace Player
                     aCurrent = "";
                     aSinceBoundary.Add(aCurrent);
                 }
+                else if (aName.StartsWith("ldarg") || anOpCode == OpCodes.Ldnull)
+                {
+                    aCurrent = null;
+                    aSinceBoundary.Add(aCurrent);
+                }
                 else if (anOpCode == OpCodes.Ldfld && aCurrent == "")
                 {
                     FieldInfo aField = ResolveField(theMethod, anOperand);
@@ -267,6 +272,7 @@ namespace Player
                     {
                         string aSource = aSinceBoundary.FirstOrDefault(aValueSince => aValueSince != null && aValueSince.StartsWith("field:"));
                         aCurrent = aSource != null ? "copy:" + aSource.Substring(6) : null;
+                        ReplaceLast(aSinceBoundary, aCurrent);
                     }
                     else if (aCalledName == "AddComponent" && aCalled.IsGenericMethod && aCurrent == "")
                     {
