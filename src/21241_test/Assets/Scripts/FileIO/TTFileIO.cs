@@ -416,6 +416,11 @@ public class TTFileIO : KGFObject
         {
             deck = itsDeckList.GetMyDeck();
         }
+        if (string.IsNullOrEmpty(theDeckItemID) || theDeckItemID.IndexOfAny(new[] { '/', '\\' }) >= 0 || theDeckItemID.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || theDeckItemID == "." || theDeckItemID == "..")
+        {
+            Debug.LogError("invalid deck item id from network: " + theDeckItemID);
+            return;
+        }
         var deckItem = new TTDeckItem();
         deckItem.itsID = theDeckItemID;
         deckItem.SetDeck(deck);
@@ -459,7 +464,7 @@ public class TTFileIO : KGFObject
         string newPath = GetPathToDecks() + "/" + theNewDeckName + "_" + theDeck.itsID;
         try
         {
-            File.Move(oldPath, newPath);
+            Directory.Move(oldPath, newPath);
         }
         catch (Exception e)
         {
