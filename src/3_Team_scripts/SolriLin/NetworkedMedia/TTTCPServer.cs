@@ -291,7 +291,13 @@ public class TTTCPServer : KGFObject
 			}
 		}
 
-		foreach (ClientConnection item in clientConnections)
+		ClientConnection[] currentConnections;
+		lock (clientConnections)
+		{
+			currentConnections = clientConnections.ToArray();
+		}
+
+		foreach (ClientConnection item in currentConnections)
 		{
 			lock (item.receivingProgress)
 			{
@@ -359,6 +365,7 @@ public class TTTCPServer : KGFObject
 		theDataTypeBytes.CopyTo(mergedByteArray, 0);
 		theData.CopyTo(mergedByteArray, theDataTypeBytes.Length);
 
+		lock (clientConnections)
 		foreach (ClientConnection item in clientConnections)
 		{
 			if (item.itsClientIP == theClientIP)
@@ -382,6 +389,7 @@ public class TTTCPServer : KGFObject
 		theDataTypeBytes.CopyTo(mergedByteArray, 0);
 		theData.CopyTo(mergedByteArray, theDataTypeBytes.Length);
 
+		lock (clientConnections)
 		foreach (ClientConnection item in clientConnections)
 		{
 			item.SendData(mergedByteArray);
@@ -397,6 +405,7 @@ public class TTTCPServer : KGFObject
 		theDataTypeBytes.CopyTo(mergedByteArray, 0);
 		theData.CopyTo(mergedByteArray, theDataTypeBytes.Length);
 
+		lock (clientConnections)
 		foreach (ClientConnection item in clientConnections)
 		{
 			if (item.itsClientIP != theIPNotToSendTo)
@@ -419,7 +428,7 @@ public class TTTCPServer : KGFObject
 		}
 		finally
 		{
-			connectionListener.Close();
+			connectionListener?.Close();
 			listeningForConnections = false;
 		}
 	}
@@ -453,7 +462,10 @@ public class TTTCPServer : KGFObject
 		ClientConnection c = new ClientConnection(this, clientSocket, (int)(connectionID));
 		connectionID++;
 
-		clientConnections.Add(c);
+		lock (clientConnections)
+		{
+			clientConnections.Add(c);
+		}
 
 		lock (connectEvents)
 		{
@@ -469,7 +481,10 @@ public class TTTCPServer : KGFObject
 		{
 			disconnectEvents.Enqueue(clientConnection);
 		}
-		clientConnections.Remove(clientConnection);
+		lock (clientConnections)
+		{
+			clientConnections.Remove(clientConnection);
+		}
 	}
 
 	//blocking method that accepts new connections and initiates sessions by creating the client connection object
@@ -537,7 +552,9 @@ public class TTTCPServer : KGFObject
 
 		public string itsClientIP { get; private set; }
 
-		public string itsServerIP => ((IPEndPoint)socket.RemoteEndPoint).Address.ToString();
+		public string itsServerIP => serverIP;
+
+		string serverIP;
 
 		TTTCPServer tcpServer;
 
@@ -565,6 +582,8 @@ public class TTTCPServer : KGFObject
 			socket = clientSocket;
 
 			itsClientIP = ((IPEndPoint)clientSocket.RemoteEndPoint).Address.ToString();
+
+			serverIP = ((IPEndPoint)clientSocket.LocalEndPoint).Address.ToString();
 
 			clientID = clientNumber;
 
