@@ -34,6 +34,9 @@ public class LTDescr
     internal LeanTweenType itsEase = LeanTweenType.linear;
     internal Action itsOnComplete;
 
+    /// <summary>This tween's number, for LeanTween.cancel(gameObject, id).</summary>
+    public int id;
+
     public LTDescr setEase(LeanTweenType easeType)
     {
         itsEase = easeType;
@@ -114,6 +117,7 @@ public class LeanTween : MonoBehaviour
 {
     private static readonly List<LTDescr> itsTweens = new List<LTDescr>();
     private static LeanTween itsRunner;
+    private static int itsLastId;
 
     public static LTDescr moveLocal(GameObject gameObject, Vector3 to, float time)
     {
@@ -142,6 +146,12 @@ public class LeanTween : MonoBehaviour
         itsTweens.RemoveAll(aTween => aTween.itsGameObject == gameObject);
     }
 
+    /// <summary>Cancels the tween of gameObject numbered uniqueId.</summary>
+    public static void cancel(GameObject gameObject, int uniqueId)
+    {
+        itsTweens.RemoveAll(aTween => aTween.itsGameObject == gameObject && aTween.id == uniqueId);
+    }
+
     private static LTDescr Add(LTDescr.eKind theKind, GameObject theGameObject, Vector3 theTo, float theTime)
     {
         if (itsRunner == null)
@@ -153,6 +163,7 @@ public class LeanTween : MonoBehaviour
         aTween.itsGameObject = theGameObject;
         aTween.itsTo = theTo;
         aTween.itsTime = theTime;
+        aTween.id = ++itsLastId;
         itsTweens.Add(aTween);
         return aTween;
     }

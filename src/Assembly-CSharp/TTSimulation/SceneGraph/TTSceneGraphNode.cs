@@ -57,6 +57,7 @@ public class TTSceneGraphNode
     private bool isTweeningPosition = false;
     private bool isTweeningScale = false;
     private bool isTweeningRotation = false;
+    private int itsTweenPositionId = -1;
 
     private TTNetworkClient itsNetworkClient;
 
@@ -495,7 +496,7 @@ public class TTSceneGraphNode
     {
         itsTweenPositions.Clear();
         isTweeningPosition = false;
-        LeanTween.cancelAll();
+        LeanTween.cancel(itsGameObject, itsTweenPositionId);
     }
 
     private void TweenToNextPosition()
@@ -503,7 +504,7 @@ public class TTSceneGraphNode
         if (isTweeningPosition) return;
         isTweeningPosition = true;
         Vector3 aPosition = itsTweenPositions[0];
-        LeanTween.moveLocal(itsGameObject, aPosition, itsTweenDuration).setEase(LeanTweenType.notUsed).setOnComplete(OnTweenToPositionComplete);
+        itsTweenPositionId = LeanTween.moveLocal(itsGameObject, aPosition, itsTweenDuration).setEase(LeanTweenType.notUsed).setOnComplete(OnTweenToPositionComplete).id;
     }
 
     private void OnTweenToPositionComplete()
