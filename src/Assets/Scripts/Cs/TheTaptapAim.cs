@@ -79,7 +79,7 @@ public class TTAim : KGFObject
 
     public void DestroyTrail(string theNetworkID, int theID)
     {
-        if (itsAims[theNetworkID].ContainsKey(theID))
+        if (itsAims.ContainsKey(theNetworkID) && itsAims[theNetworkID].ContainsKey(theID))
         {
             Destroy(itsAims[theNetworkID][theID].Transform.gameObject);
 
@@ -107,7 +107,7 @@ public class TTAim : KGFObject
 
     public void SetTrailPosition(string theNetworkID, int theID, Vector3 thePosition, Color theColorHLSA, float theThickness)
     {
-        if (itsAims[theNetworkID].ContainsKey(theID))
+        if (itsAims.ContainsKey(theNetworkID) && itsAims[theNetworkID].ContainsKey(theID))
         {
             var aAim = itsAims[theNetworkID][theID];
             var aTransform = aAim.Transform;
