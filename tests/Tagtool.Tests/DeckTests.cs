@@ -94,9 +94,11 @@ public class DeckTests
     {
         using (PlayerRun aPlayer = new PlayerRun())
         {
-            // the saved card dragged out of the deck column and dropped at (300, 300); then a stroke begun there
+            // the saved card dragged out of the deck column and dropped at (300, 300); a drag begun below the cards
+            // brings nothing; then a stroke begun at (300, 300)
             string anOutput = aPlayer.Run(itsToAnimationMode + "tap TTGUI/TTGuiPanelDecks/itsButtonAddItem\nframes 5\n"
                 + "down TTGUI/TTGuiPanelDecks/itsDeckItems 1870 50\nmove TTGUI/TTGuiPanelDecks/itsDeckItems 300 300\nup TTGUI/TTGuiPanelDecks/itsDeckItems 300 300\nframes 10\n"
+                + "down TTGUI/TTGuiPanelDecks/itsDeckItems 1870 900\nmove TTGUI/TTGuiPanelDecks/itsDeckItems 600 600\nup TTGUI/TTGuiPanelDecks/itsDeckItems 600 600\nframes 10\n"
                 + "tap TTGUI/TTGuiLayerArea/itsButtonLagacyPaint\n" + SceneTests.Stroke(300, 300) + "tap TTGUI/itsButtonOK\nframes 5\ntree TTSceneGraph\n");
             string[] aLayers = Regex.Matches(anOutput, @"\n  layer_\w+ (\([^,]*, [^,]*),").Select(theMatch => theMatch.Groups[1].Value).ToArray();
             Assert.Equal(3, aLayers.Length);

@@ -267,6 +267,7 @@ public class TTGuiDeckItems : TTGuiButton
     public override void OnPointerDown(PointerEventData theData)
     {
         base.OnPointerDown(theData);
+        itsSelectedDeckItem = null;
         foreach (TTGuiDeckItem theDeckItem in itsDeckItems)
         {
             if (RectTransformUtility.RectangleContainsScreenPoint(theDeckItem.GetRectTransform(), theData.position))
@@ -366,7 +367,7 @@ public class TTGuiDeckItems : TTGuiButton
 
     private float GetInsertLineInset(float thePosition)
     {
-        float theHeight = itsDeckItemTemplate.GetComponent<RectTransform>().rect.height;
+        float theHeight = itsDeckItemTemplate.GetComponent<RectTransform>().rect.width;
         int  theItemCount = itsDeckItems.Count;
         float theInset = 0;
         itsDeckItemToInsertBefore = null;
