@@ -30,7 +30,7 @@ public class TTNetworkMessageAnimationsOffset : ISerializable
         int t = 0;
         foreach (var item in itsOffsets)
         {
-            info.AddValue("a" + t, item.Key, typeof(string));
+            info.AddValue("a" + t, item.Key.ToString(), typeof(string));
             info.AddValue("b" + t, item.Value, typeof(float));
             t++;
         }
