@@ -380,6 +380,7 @@ public class TTTCPClient : KGFObject
         private Socket clientSocket;
         private bool maintainingConnectionToServer;
         private Queue<TTTCPTransmissionProtocol.DataPackage> writeQueue;
+        private string serverIP;
 
         public bool IsConnected {
             get{ return clientSocket != null && clientSocket.Connected; }
@@ -387,7 +388,7 @@ public class TTTCPClient : KGFObject
 
         public string itsServerIP
         {
-            get { return ((IPEndPoint) clientSocket.RemoteEndPoint).Address + ""; }
+            get { return serverIP; }
         }
         
         public string itsIP
@@ -398,6 +399,7 @@ public class TTTCPClient : KGFObject
         public ServerConnection( TTTCPClient tcpClient, Socket socket) {
             this.tcpClient = tcpClient;
             clientSocket = socket;
+            serverIP = ((IPEndPoint) socket.RemoteEndPoint).Address + "";
 
             writeQueue = new Queue<TTTCPTransmissionProtocol.DataPackage>();
             receivingProgress = new Queue<TTTCPTransmissionProtocol.TransmissionProgress>();
