@@ -81,6 +81,7 @@ public class TTGuiSliderFingerControl : TTGuiControl
 			// ID and see if that ID is getting released...
 			if(theData.pointerId == itsFirstPointer.pointerId) {
 				itsSliderSpeedPointer = itsSecondPointer;
+				itsFirstPointer = itsSecondPointer;
 				UnityEngine.Debug.Log("first pointer up: " +  theData.position.ToString() + "/" + itsSliderSpeedPointer.position.ToString());
 			} else {
 				itsSliderSpeedPointer = itsFirstPointer;
