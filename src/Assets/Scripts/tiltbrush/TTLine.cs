@@ -285,6 +285,10 @@ public class TTSceneGraphLine : TTSceneGraphNode
 		float lTimeBetweenPoints = Mathf.Abs(theLinePointPrevious.itsTimeStamp - theLinePointCurrent.itsTimeStamp);
 
 		float lMovementOfPoints = Vector3.Distance(theLinePointPrevious.itsPosition, theLinePointCurrent.itsPosition) / lTimeBetweenPoints;
+		if (float.IsNaN(lMovementOfPoints))
+		{
+			lMovementOfPoints = 0f;
+		}
 
 		//assumption that the maximum distance between two points is 1000 so we can reduce the line alpha if the points are far away
 		float lPointMaxDistance = 1000f;
