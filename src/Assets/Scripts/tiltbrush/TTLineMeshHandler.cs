@@ -261,6 +261,9 @@ public class TTLineMeshHandler
 			int aLast = aPoints.Count - 1;
 			itsMeshStartCap = CreateCapMesh(aPoints[0], aPoints[0].itsPosition - aPoints[1].itsPosition, "_startcap");
 			itsMeshEndCap = CreateCapMesh(aPoints[aLast], aPoints[aLast].itsPosition - aPoints[aLast - 1].itsPosition, "_endcap");
+			int[] anEndCapTriangles = itsMeshEndCap.triangles;
+			Array.Reverse(anEndCapTriangles);
+			itsMeshEndCap.triangles = anEndCapTriangles;
 			itsIsStartCapActive = true;
 		}
 	}
