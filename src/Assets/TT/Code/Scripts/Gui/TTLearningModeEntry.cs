@@ -115,6 +115,7 @@ public class TTLearningModeEntry : KGFObject, IKGFGetText
                 myIcon = itsImage;
             }
 
+            string localizedTitle = "";
             string localizedDescription = "";
             var handleDescription = LocalizationSettings.StringDatabase.GetLocalizedStringAsync("General Localization Table", itsDescription);
             if (handleDescription.IsDone)
@@ -123,10 +124,9 @@ public class TTLearningModeEntry : KGFObject, IKGFGetText
             }
             else
             {
-                handleDescription.Completed += (op) => { localizedDescription = op.Result; };
+                handleDescription.Completed += (op) => { localizedDescription = op.Result; itsPanel.Init(myIcon, localizedTitle, localizedDescription); };
             }
             
-            string localizedTitle = "";
             var handleTitle = LocalizationSettings.StringDatabase.GetLocalizedStringAsync("General Localization Table", itsTitle);
             if (handleTitle.IsDone)
             {
@@ -134,7 +134,7 @@ public class TTLearningModeEntry : KGFObject, IKGFGetText
             }
             else
             {
-                handleTitle.Completed += (op) => { localizedTitle = op.Result; };
+                handleTitle.Completed += (op) => { localizedTitle = op.Result; itsPanel.Init(myIcon, localizedTitle, localizedDescription); };
             }
 
             itsPanel.Init(myIcon, localizedTitle, localizedDescription);
@@ -154,6 +154,7 @@ public class TTLearningModeEntry : KGFObject, IKGFGetText
 
     public void ApplyValues()
     {
+        string localizedTitle = "";
         string localizedDescription = "";
         var handleDescription = LocalizationSettings.StringDatabase.GetLocalizedStringAsync("General Localization Table", itsDescription);
         if (handleDescription.IsDone)
@@ -162,10 +163,9 @@ public class TTLearningModeEntry : KGFObject, IKGFGetText
         }
         else
         {
-            handleDescription.Completed += (op) => { localizedDescription = op.Result; };
+            handleDescription.Completed += (op) => { localizedDescription = op.Result; itsPanel.Init(itsImage, localizedTitle, localizedDescription); };
         }
         
-        string localizedTitle = "";
         var handleTitle = LocalizationSettings.StringDatabase.GetLocalizedStringAsync("General Localization Table", itsTitle);
         if (handleTitle.IsDone)
         {
@@ -173,7 +173,7 @@ public class TTLearningModeEntry : KGFObject, IKGFGetText
         }
         else
         {
-            handleTitle.Completed += (op) => { localizedTitle = op.Result; };
+            handleTitle.Completed += (op) => { localizedTitle = op.Result; itsPanel.Init(itsImage, localizedTitle, localizedDescription); };
         }
         
         itsPanel.Init(itsImage, localizedTitle, localizedDescription);
