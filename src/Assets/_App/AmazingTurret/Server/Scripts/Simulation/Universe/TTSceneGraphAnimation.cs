@@ -253,6 +253,8 @@ public class TTSceneGraphAnimation : TTSceneGraphNode
     {
         if (itsKeyFrames.Length < 2)
         {
+            itsKeyFramesOptimizedForward = new TTAnimationKeyFrame[itsKeyFrames.Length];
+            itsKeyFrames.CopyTo(itsKeyFramesOptimizedForward, 0);
             return;
         }
 
