@@ -67,6 +67,8 @@ public class PhotonManager : Photon.Pun.MonoBehaviourPunCallbacks
 
     private string itsSessionName = "";
 
+    private bool itsJoinLobbyAfterDisconnect = false;
+
     public Action <byte[], int> EventReceivedData;
 
     TTTCPClient itsTcpClient;
@@ -298,7 +300,9 @@ public class PhotonManager : Photon.Pun.MonoBehaviourPunCallbacks
 
         if (PhotonNetwork.IsConnected)
         {
+            itsJoinLobbyAfterDisconnect = true;
             PhotonNetwork.Disconnect();
+            return;
         }
 
         string region = ConvertRegionFromType(TTGlobals.GetRegion());
@@ -468,6 +472,11 @@ public class PhotonManager : Photon.Pun.MonoBehaviourPunCallbacks
         if (cause != DisconnectCause.DisconnectByClientLogic && EventConnectionFailed != null)
             EventConnectionFailed("");
         base.OnDisconnected(cause);
+        if (itsJoinLobbyAfterDisconnect)
+        {
+            itsJoinLobbyAfterDisconnect = false;
+            JoinLobby();
+        }
     }
 
     //To send data, call this function from the second client, with the guid of the first client as the targetIP.
