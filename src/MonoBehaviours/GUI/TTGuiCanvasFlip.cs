@@ -8,6 +8,12 @@ public class TTGuiCanvasFlip : KGFObject
     TTGlobals.EventSettingsChanged += HandleEventSettingsChanged;
   }
 
+  protected override void OnDestroy()
+  {
+    base.OnDestroy();
+    TTGlobals.EventSettingsChanged -= HandleEventSettingsChanged;
+  }
+
   protected virtual void HandleEventSettingsChanged(object arg1, TTSetting arg2)
   {
     if(arg2 == TTSetting.LeftHanded)
