@@ -462,7 +462,7 @@ public class TTGuiColorChooser : TTGuiButton
     itsHue = theHue;
     itsSaturation = theSaturation;
     itsBrightness = theBrightness;
-    itsColorHSLA = new Color(itsHue, itsSaturation, itsBrightness, itsColorHSLA.a);
+    itsColorHSLA = new Color(itsHue, itsSaturation, itsBrightness, itsAlpha);
 
     float aHueShadedTmp = itsHue % 1.0f;
     itsMaterial.SetFloat("_Hue", aHueShadedTmp);
