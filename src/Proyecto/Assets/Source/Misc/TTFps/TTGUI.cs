@@ -165,6 +165,7 @@ public class TTGUI : TTGuiControl
         _newLayerPressed = true;
 
         float scaledDuration = itsButtonNewLayer.itsTapDuration;
+        CancelInvoke("HandleNewLayerHold");
         Invoke("HandleNewLayerHold", scaledDuration);
     }
 
