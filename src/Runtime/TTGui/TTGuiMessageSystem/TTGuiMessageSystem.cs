@@ -243,6 +243,9 @@ public class TTGuiMessageSystem : TTGuiControl {
         } else {
             localizedString.Completed += (op) => {
                 theMessage.itsMessage = op.Result;
+                if(color != "") {
+                    theMessage.itsMessage = "<color=#" + color + ">" + theMessage.itsMessage + "</color>";
+                }
             };
         }
 
@@ -280,7 +283,10 @@ public class TTGuiMessageSystem : TTGuiControl {
             theMessage.itsMessage = localizedString.Result;
         } else {
             localizedString.Completed += (op) => {
-                theMessage.itsMessage = op.Result;
+                theMessage.itsMessage = addToEnd ? partToCombine + op.Result : op.Result + partToCombine;
+                if (color != "") {
+                    theMessage.itsMessage = "<color=#" + color + ">" + theMessage.itsMessage + "</color>";
+                }
             };
         }
         if (addToEnd) {
@@ -324,6 +330,10 @@ public class TTGuiMessageSystem : TTGuiControl {
         } else {
             localizedString.Completed += (op) => {
                 theMessage.itsMessage = op.Result;
+                if(color != "") {
+                    theMessage.itsMessage = "<color=#" + color + ">" + theMessage.itsMessage + "</color>";
+                }
+                theMessage.itsMessage = String.Format(theMessage.itsMessage,dynamic);
             };
         }
         if(color != "") {
