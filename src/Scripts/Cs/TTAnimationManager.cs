@@ -140,13 +140,13 @@ public class TTAnimationManager : KGFObject
         {
             var aMaxUniverseVertical = aUniverse.WorldSize.y / 2.0f;
 
-            var aCameraVerticalMax = aCameraPosition.y + aCameraWidth;
+            var aCameraVerticalMax = aCameraPosition.y + aCameraSize;
             if (aCameraVerticalMax > aMaxUniverseVertical)
             {
                 aCameraVerticalMax = aMaxUniverseVertical;
             }
 
-            var aCameraVerticalMin = aCameraPosition.y - aCameraWidth;
+            var aCameraVerticalMin = aCameraPosition.y - aCameraSize;
             if (aCameraVerticalMin < -aMaxUniverseVertical)
             {
                 aCameraVerticalMin = -aMaxUniverseVertical;
