@@ -74,8 +74,8 @@ public class TTGuiColorPalette : TTGuiButton
         float theBottom = theRowAmount * (theRight);
 
         itsRectTransformContainer.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, 0, theBottom);
-        itsRectTransformContainer.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, theBottom, theBottom);
-        itsRectTransformContainer.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, -theBottom, theBottom);
+        itsRectTransformContainerBottom.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, theBottom, theBottom);
+        itsRectTransformContainerTop.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, -theBottom, theBottom);
 
         TTGuiToggleGroupColor theGroup = this.GetComponent<TTGuiToggleGroupColor>();
 
