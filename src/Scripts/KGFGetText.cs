@@ -336,7 +336,7 @@ public class KGFGetText : MonoBehaviour
             GetText.ReadTranslations(itsFileIO.GetDePoData());
 
         }
-        else if (theLanguage == SystemLanguage.Chinese || theLanguage == SystemLanguage.ChineseTraditional)
+        else if (theLanguage == SystemLanguage.Chinese || theLanguage == SystemLanguage.ChineseTraditional || theLanguage == SystemLanguage.ChineseSimplified)
         {
             GetText.ReadTranslations(itsFileIO.GetZhPoData());
 
