@@ -436,6 +436,7 @@ public class TTSceneGraphLayerManager : KGFObject
                 Mesh aMesh = new Mesh();
                 aMesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
                 aMesh.vertices = lvs.ToArray();
+                aMesh.uv = lvs_uvs.ToArray();
                 aMesh.colors = lvs_colors.ToArray();
                 aMesh.triangles = trianglesAsArray;
                 aMesh.RecalculateBounds();
@@ -670,7 +671,7 @@ public class TTSceneGraphLayerManager : KGFObject
         Guid aNodeID = theMessageNodeBake.itsNodeID;
         bool aBake = theMessageNodeBake.itsBake;
         BakeLinesToMeshInLayer(aNodeID, aBake, true, true);
-        itsSceneGraph.GetSceneGraphLayer(aNodeID).SetColor(TTSceneGraphColorManager.itsColorLocked);
+        itsSceneGraph.GetSceneGraphLayer(aNodeID)?.SetColor(TTSceneGraphColorManager.itsColorLocked);
 
         if (aBake)
         {
@@ -791,7 +792,7 @@ public class TTSceneGraphLayerManager : KGFObject
             }
         }
 
-        for (int i = 0; i < aNodeIDs.Count; i++)
+        if (aNodeIDs.Count > 0)
         {
             TTDrawCommandNodeDelete aCommandNodeDelete = new TTDrawCommandNodeDelete();
             aCommandNodeDelete.Init(aNodeIDs, true);
