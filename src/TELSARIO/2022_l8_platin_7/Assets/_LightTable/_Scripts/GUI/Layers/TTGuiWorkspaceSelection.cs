@@ -524,6 +524,7 @@ public class TTGuiWorkspaceSelection : TTGuiGestureHandler
     private void SaveSelectionStates(Guid theMeshID, bool theSelect)
     {
         TTSceneGraphNode parentLayer = GetLayerForMeshID(theMeshID);
+        if (parentLayer == null) return;
 
         itsSelectionStatesDuringOneAction[parentLayer.GetID()] = theSelect;
     }
@@ -577,6 +578,7 @@ public class TTGuiWorkspaceSelection : TTGuiGestureHandler
         if (nodeItWasMade == null)
         {
             Debug.Log("GetLayerForMeshID: " + theNodeID);
+            return null;
         }
         
         return itsSceneGraph.GetFirstParentOfType<TTSceneGraphLayer>(nodeItWasMade.GetID());
