@@ -27,6 +27,11 @@ public class TTCameraRecording : KGFObject
 		itsData = KGFAccessor.GetObject<TTData>();
 		TTGlobals.EventSettingsChanged += HandleEventSettingsChanged;
 	}
+	protected override void OnDestroy()
+	{
+		base.OnDestroy();
+		TTGlobals.EventSettingsChanged -= HandleEventSettingsChanged;
+	}
 	public void AttachToCamera(Camera theCamera)
 	{
 		transform.SetParent (theCamera.transform);
