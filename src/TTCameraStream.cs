@@ -199,6 +199,11 @@ public class TTCameraStream : KGFObject
 	{
 		itsData.EventVideoSharingStart -= StartStream;
 		itsData.EventVideoSharingStop -= StopStream;
+		itsNetworkClient.EventBeforeJoinSession -= HandleEventBeforeJoinNetworkSession;
+		itsNetworkClient.EventJoinedSession -= HandleEventJoinSessionComplete;
+		itsNetworkClient.EventJoinSessionFailed -= HandleEventJoinSessionComplete;
+		itsNetworkClient.EventReceivedCanvasChanged -= HandleEventSessionCanvasChanged;
+		TTGlobals.EventSettingsChanged -= HandleEventSettingsChanged;
 	}
 	#endregion
 
