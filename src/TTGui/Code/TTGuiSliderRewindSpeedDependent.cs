@@ -41,7 +41,8 @@ public class TTGuiSliderRewindSpeedDependent : TTGuiSlider
         if (tal != null)
         {
             int noOfPointsInLayer = itsDataStore.GetPointCommandsForLayer(tal.GetID()).Count;
-            tValue2 /= noOfPointsInLayer;
+            if (noOfPointsInLayer > 0)
+                tValue2 /= noOfPointsInLayer;
         }
 
         itsPositionYLast = thePosition.y;
