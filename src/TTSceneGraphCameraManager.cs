@@ -131,7 +131,10 @@ public class TTSceneGraphCameraManager : KGFObject
     {
         var renderTexture = CreateRenderTexture("ViewportRT", width, height, antiAliasing);
         GetViewportCamera().GetCamera().targetTexture = renderTexture;
-        SetViewportCameraActive(false);
+        if (!itsViewportCameraActive)
+        {
+            SetViewportCameraActive(false);
+        }
        KGFAccessor.GetObject<TTVideoRecorderAVPro>().SetSourceTexture(renderTexture);
         
     }
