@@ -36,6 +36,7 @@ public class TTAnimationKeyFrame : TTAnimationKeyFrameBase
 		itsRotation = theOther.itsRotation;
 		itsDepth = theOther.itsDepth;
 		itsAlpha = theOther.itsAlpha;
+		itsSpeed = theOther.itsSpeed;
 	}
 
 	public bool IsTheSameAs(TTAnimationKeyFrame theOther)
