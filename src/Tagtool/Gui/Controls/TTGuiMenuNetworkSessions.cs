@@ -92,8 +92,12 @@ public class TTGuiMenuNetworkSessions : TTGuiControl
         }
         else
         {
-            PlayerPrefs.SetString("lastipadress", theText);
-            itsNetworkClient.JoinSession(System.Net.IPAddress.Parse(theText), theText);
+            System.Net.IPAddress address;
+            if (System.Net.IPAddress.TryParse(theText, out address))
+            {
+                PlayerPrefs.SetString("lastipadress", theText);
+                itsNetworkClient.JoinSession(address, theText);
+            }
         }
     }
 
