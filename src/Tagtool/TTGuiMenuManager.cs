@@ -565,7 +565,7 @@ public class TTGuiMenuManager : KGFObject
             }
             else
             {
-                localizedString.Completed += (op) => { theText = op.Result; };
+                localizedString.Completed += (op) => { theText = op.Result; if (theOpen) { itsPanelMenuYesNo.GetComponentInChildren<TTGuiMenuYesNo>(true).SetText(op.Result); } };
             }
         }
        
