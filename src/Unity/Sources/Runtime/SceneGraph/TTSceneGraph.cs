@@ -615,6 +615,7 @@ public class TTSceneGraph : KGFObject
     private void HandleEventReceivedClientDisconnected(string theNetworkID)
     {
         RemoveLocksForNetworkID(theNetworkID);
+        RemoveLocksActiveForNetworkID(theNetworkID);
 
         if (EventLockingChanged != null)
             EventLockingChanged();
@@ -672,6 +673,7 @@ public class TTSceneGraph : KGFObject
     private void RemoveLocks()
     {
         itsSceneGraphNodesLocked.Clear();
+        itsSceneGraphNodesLockedActive.Clear();
     }
 
     private void RemoveLocksActiveForNetworkID(string theNetworkID)
@@ -768,7 +770,7 @@ public class TTSceneGraph : KGFObject
                 if (itsSceneGraphNodesSelected.Contains(aNodeInTree))
                 {
                     SetNodeSelected(aNodeInTree, false);
-                    itsNetworkClient.SendNodesLock(GetSceneGraphNodesLocked());
+                    itsNetworkClient.SendNodesLock(GetSceneGraphNodesSelected());
                 }
                 else
                 {
