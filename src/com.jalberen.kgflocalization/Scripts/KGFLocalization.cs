@@ -170,7 +170,7 @@ public class KGFLocalization : KGFModule , KGFIValidator
         System.Collections.Generic.Dictionary<String, Texture2D> aDictWithTextures =
             itsLanguagePacks[theLanguage].itsDataKGFLocalizedContent.itsDictTextures;
 
-        return aDictWithTextures[KGFLocalizedEditorUtility.GenerateLocalizedContentID(itsTextureToDisplay.name)];
+        return aDictWithTextures.ContainsKey(KGFLocalizedEditorUtility.GenerateLocalizedContentID(itsTextureToDisplay.name)) ? aDictWithTextures[KGFLocalizedEditorUtility.GenerateLocalizedContentID(itsTextureToDisplay.name)] : itsTextureToDisplay;
     }
 
     public AudioSource GetTexture2D(KGFCountryCode theLanguage, AudioSource itsSoundToHear)
@@ -184,7 +184,7 @@ public class KGFLocalization : KGFModule , KGFIValidator
         System.Collections.Generic.Dictionary<String, AudioSource> aDictWithAudioSources =
             itsLanguagePacks[theLanguage].itsDataKGFLocalizedContent.itsDictAudioSources;
 
-        return aDictWithAudioSources[KGFLocalizedEditorUtility.GenerateLocalizedContentID(itsSoundToHear.name)];
+        return aDictWithAudioSources.ContainsKey(KGFLocalizedEditorUtility.GenerateLocalizedContentID(itsSoundToHear.name)) ? aDictWithAudioSources[KGFLocalizedEditorUtility.GenerateLocalizedContentID(itsSoundToHear.name)] : itsSoundToHear;
     }
 
     public void SetLanguage(KGFCountryCode theCountryCode)
