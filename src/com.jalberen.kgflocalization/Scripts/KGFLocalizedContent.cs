@@ -60,12 +60,14 @@ public class KGFLocalizedContent : KGFObject, KGFIValidator
 
         foreach (Texture2D aTexture in itsDataKGFLocalizedContent.itsTextures)
         {
-            itsDataKGFLocalizedContent.itsDictTextures.Add(KGFLocalizedEditorUtility.GenerateLocalizedContentID(aTexture.name), aTexture);
+            if (aTexture != null)
+                itsDataKGFLocalizedContent.itsDictTextures.Add(KGFLocalizedEditorUtility.GenerateLocalizedContentID(aTexture.name), aTexture);
         }
 
         foreach (AudioSource aAudioSource in itsDataKGFLocalizedContent.itsAudioSources)
         {
-            itsDataKGFLocalizedContent.itsDictAudioSources.Add(KGFLocalizedEditorUtility.GenerateLocalizedContentID(aAudioSource.name), aAudioSource);
+            if (aAudioSource != null)
+                itsDataKGFLocalizedContent.itsDictAudioSources.Add(KGFLocalizedEditorUtility.GenerateLocalizedContentID(aAudioSource.name), aAudioSource);
         }
     }
 
