@@ -74,6 +74,7 @@ public class TTGuiButton : TTGuiControl {
 
         if (theSetting == TTSetting.ShowButtonLabels && itsLegendeText != null) {
             if (TTGlobals.GetSetting(TTSetting.ShowButtonLabels)) {
+                itsLegendeText.gameObject.SetActive(true);
                 itsIconImage.GetComponent<RectTransform>().anchoredPosition = itsIconPositionIncButtonLabel;
             }
             else {
