@@ -45,6 +45,7 @@ public class TTGuiButtonDeckMenuEntry : TTGuiButton {
         bool isSame        = theText == itsDeck.itsName;
 
         if (isPlaceholder || isEmpty || isSame) {
+            itsPanelDeckRename.EventFinishedInput -= HandleEventPanelDeckRenameFinishedInput;
             return;
         }
         TTFileIO aFileIO = KGFAccessor.GetObject<TTFileIO>();
@@ -133,7 +134,10 @@ public class TTGuiButtonDeckMenuEntry : TTGuiButton {
         else {
             aOp.Completed += (AsyncOperationHandle<string> op) => {
                 aLocalizedString = op.Result;
+                itsMenuManager.GetPanelMenuYesNo().ForceMenuClose = false;
+                itsMenuManager.OpenMenuYesNo(true, string.Format(aLocalizedString, "<color=#ffffff><b>" + itsDeck.GetName() + "</b></color>"), HandleEventDeleteDeck, HandleEventDoNotDeleteDeck, false);
             };
+            return;
         }
 
         string aDeckName = "<color=#ffffff><b>" + itsDeck.GetName() + "</b></color>";
@@ -173,6 +177,7 @@ public class TTGuiButtonDeckMenuEntry : TTGuiButton {
             else {
                 aOp.Completed += (AsyncOperationHandle<string> op) => {
                     aLocalizedText = op.Result;
+                    itsLabel.text = aLocalizedText;
                 };
             }
             itsLabel.text = aLocalizedText;

@@ -168,8 +168,10 @@ public class DeckProTests
             string anOutput = aPlayer.Run("tap " + itsNewDeck + "\nframes 5\ntree TTGUI/TTGuiPanelDecks/itsDeckItems/itsRectTransformScrollviewContent");
             Assert.DoesNotContain("itsDeckItemTemplate(Clone)", anOutput);
 
-            // renamed: the same deck under the new name
+            // renamed (after a rename to its own name, which changes nothing): the same deck under the new name
             anOutput = aPlayer.Run("tap " + itsNewDeck + "/itsButtonMore\ntap " + itsNewDeck + "/itsButtonRename\nframes 2\n"
+                + "type TTGUI/TTGuiPanelInput/itsInputField Props\ntap TTGUI/TTGuiPanelInput/itsButtonConfirm\nframes 5\n"
+                + "tap " + itsNewDeck + "/itsButtonMore\ntap " + itsNewDeck + "/itsButtonRename\nframes 2\n"
                 + "type TTGUI/TTGuiPanelInput/itsInputField Shapes\ntap TTGUI/TTGuiPanelInput/itsButtonConfirm\nframes 5\ntree " + itsNewDeck + "/Label");
             Assert.Contains("\"Shapes\"", anOutput);
             Assert.Equal(new[] { Path.Combine(aDecks, "Shapes_" + aCreated.Substring(aCreated.IndexOf("Props_") + 6)) }, Directory.GetDirectories(aDecks, "*_*").Where(theDir => !theDir.Contains("My Deck_")));
