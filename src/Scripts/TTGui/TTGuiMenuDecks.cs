@@ -307,7 +307,7 @@ public class TTGuiMenuDecks : TTGuiControl
             }
             else
             {
-                localizationHandle.Completed += (AsyncOperationHandle<string> op) => { localizedDefaultDeckName = op.Result; };
+                localizationHandle.Completed += (AsyncOperationHandle<string> op) => { localizedDefaultDeckName = op.Result; itsPanelInput.itsInputField.text = localizedDefaultDeckName; };
             }
 
             itsPanelInput.EventFinishedInput += HandleEventPanelDeckRenameFinishedInput;
