@@ -125,23 +125,19 @@ public class TTGuiButtonDeckMenuEntry : TTGuiButton {
         itsMenuManager.OpenMenuDecks(false);
         itsTTGui.ActivatePanelLockInspectorAndDropdowns(true);
 
-        string aLocalizedString = "";
         AsyncOperationHandle<string> aOp = LocalizationSettings.StringDatabase.GetLocalizedStringAsync("General Localization Table", "M_DeleteDeck");
 
         if (aOp.IsDone) {
-            aLocalizedString = aOp.Result;
+            OpenMenuDeleteDeck(aOp.Result);
         }
         else {
-            aOp.Completed += (AsyncOperationHandle<string> op) => {
-                aLocalizedString = op.Result;
-                itsMenuManager.GetPanelMenuYesNo().ForceMenuClose = false;
-                itsMenuManager.OpenMenuYesNo(true, string.Format(aLocalizedString, "<color=#ffffff><b>" + itsDeck.GetName() + "</b></color>"), HandleEventDeleteDeck, HandleEventDoNotDeleteDeck, false);
-            };
-            return;
+            aOp.Completed += (AsyncOperationHandle<string> op) => { OpenMenuDeleteDeck(op.Result); };
         }
+    }
 
+    private void OpenMenuDeleteDeck(string theLocalizedString) {
         string aDeckName = "<color=#ffffff><b>" + itsDeck.GetName() + "</b></color>";
-        var aText = string.Format(aLocalizedString, aDeckName);
+        var aText = string.Format(theLocalizedString, aDeckName);
 
         itsMenuManager.GetPanelMenuYesNo().ForceMenuClose = false;
         itsMenuManager.OpenMenuYesNo(true, aText, HandleEventDeleteDeck, HandleEventDoNotDeleteDeck, false);
