@@ -552,9 +552,7 @@ public class TTTCPServer : KGFObject
 
 		public string itsClientIP { get; private set; }
 
-		public string itsServerIP => serverIP;
-
-		string serverIP;
+		public string itsServerIP { get; private set; }
 
 		TTTCPServer tcpServer;
 
@@ -583,7 +581,7 @@ public class TTTCPServer : KGFObject
 
 			itsClientIP = ((IPEndPoint)clientSocket.RemoteEndPoint).Address.ToString();
 
-			serverIP = ((IPEndPoint)clientSocket.LocalEndPoint).Address.ToString();
+			itsServerIP = ((IPEndPoint)clientSocket.LocalEndPoint).Address.ToString();
 
 			clientID = clientNumber;
 

@@ -170,7 +170,8 @@ public class KGFLocalization : KGFModule , KGFIValidator
         System.Collections.Generic.Dictionary<String, Texture2D> aDictWithTextures =
             itsLanguagePacks[theLanguage].itsDataKGFLocalizedContent.itsDictTextures;
 
-        return aDictWithTextures.ContainsKey(KGFLocalizedEditorUtility.GenerateLocalizedContentID(itsTextureToDisplay.name)) ? aDictWithTextures[KGFLocalizedEditorUtility.GenerateLocalizedContentID(itsTextureToDisplay.name)] : itsTextureToDisplay;
+        Texture2D aTexture;
+        return aDictWithTextures.TryGetValue(KGFLocalizedEditorUtility.GenerateLocalizedContentID(itsTextureToDisplay.name), out aTexture) ? aTexture : itsTextureToDisplay;
     }
 
     public AudioSource GetTexture2D(KGFCountryCode theLanguage, AudioSource itsSoundToHear)
@@ -184,7 +185,8 @@ public class KGFLocalization : KGFModule , KGFIValidator
         System.Collections.Generic.Dictionary<String, AudioSource> aDictWithAudioSources =
             itsLanguagePacks[theLanguage].itsDataKGFLocalizedContent.itsDictAudioSources;
 
-        return aDictWithAudioSources.ContainsKey(KGFLocalizedEditorUtility.GenerateLocalizedContentID(itsSoundToHear.name)) ? aDictWithAudioSources[KGFLocalizedEditorUtility.GenerateLocalizedContentID(itsSoundToHear.name)] : itsSoundToHear;
+        AudioSource anAudioSource;
+        return aDictWithAudioSources.TryGetValue(KGFLocalizedEditorUtility.GenerateLocalizedContentID(itsSoundToHear.name), out anAudioSource) ? anAudioSource : itsSoundToHear;
     }
 
     public void SetLanguage(KGFCountryCode theCountryCode)
