@@ -119,7 +119,8 @@ public static class TTTCPTransmissionProtocol
 			}
 		}
 
-		byte[] recvBytes = new byte[erspHeader.MessageSize];
+		//the buffer grows with the data that arrives, not with the size that the header declares
+		byte[] recvBytes = new byte[0];
 
 		long totalCompleteRead = 0;
 		int currentCompleteRead = 0;
@@ -129,6 +130,11 @@ public static class TTTCPTransmissionProtocol
 		while (totalCompleteRead < erspHeader.MessageSize)
 		{
 			int count = (int)Math.Min(erspHeader.MessageSize - totalCompleteRead, socket.ReceiveBufferSize);
+
+			if (totalCompleteRead + count > recvBytes.Length)
+			{
+				Array.Resize(ref recvBytes, (int)Math.Min(erspHeader.MessageSize, Math.Max(totalCompleteRead + count, 2L * recvBytes.Length)));
+			}
 
 			currentCompleteRead = socket.Receive(recvBytes, (int)totalCompleteRead, count, SocketFlags.None);
 
