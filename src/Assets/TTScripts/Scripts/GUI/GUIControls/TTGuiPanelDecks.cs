@@ -358,6 +358,7 @@ public class TTGuiPanelDecks : TTGuiControl
 
     public void Init()
     {
+        itsDeckItems.EventChangeDeckitemOrder += HandleEventDeckItemOrderChanged;
         string id = itsTTDeckList.GetLastOpenedDeckID();
         if (id == "")
         {
@@ -366,7 +367,6 @@ public class TTGuiPanelDecks : TTGuiControl
 
         TTDeck deck = itsTTDeckList.GetDeckWithID(id);
         itsDeckItems.OpenDeckItems(deck, false);
-        itsDeckItems.EventChangeDeckitemOrder += HandleEventDeckItemOrderChanged;
 
         AdaptButtonState();
     }
