@@ -49,9 +49,9 @@ public class TTGuiSelectionFavouriteArea : TTGuiSelection
 	protected override void UpdateSelection(float theDepth1, float theDepth2)
 	{
 		float aPanelHeight = itsPanelFavourites.rect.height;
-        //flip up down coordinates
-        float aFlippedPointerDepth1 = Mathf.Abs(theDepth1 - 1f);
-        float aFlippedPointerDepth2 = Mathf.Abs(theDepth2 - 1f);
+        //the local y values normalized to the panel, then flipped up down
+        float aFlippedPointerDepth1 = Mathf.Abs((theDepth1 - itsPanelFavourites.rect.yMin) / aPanelHeight - 1f);
+        float aFlippedPointerDepth2 = Mathf.Abs((theDepth2 - itsPanelFavourites.rect.yMin) / aPanelHeight - 1f);
 
         float aPointerDepth1 = Mathf.Min(aFlippedPointerDepth1, aFlippedPointerDepth2);
         float aPointerDepth2 = Mathf.Max(aFlippedPointerDepth1, aFlippedPointerDepth2);
