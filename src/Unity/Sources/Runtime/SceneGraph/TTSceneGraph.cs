@@ -599,7 +599,7 @@ public class TTSceneGraph : KGFObject
         foreach (TTSceneGraphLayer aLayer in GetSceneGraphLayers().Values)
         {
             if (!aLayer.IsRewinded)
-                return;
+                continue;
 
             int aCount = aLayer.GetNumberOfVisiblePoints();
             itsNetworkClient.SendLayerSetPointCount(aLayer, aCount);
