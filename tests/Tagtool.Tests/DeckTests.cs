@@ -116,9 +116,11 @@ public class DeckTests
             Directory.CreateDirectory(aPlayer.itsDataFolder);
             File.WriteAllText(Path.Combine(aPlayer.itsDataFolder, "PlayerPrefs.txt"), "i\tUseFavourites\t1\n");
             const string aShowUngroup = "tree TTGUI/TTGuiInspectorActions/itsButtonUngroupNodes\n";
-            const string aShowSelection = "tree TTGUI/TTGuiFavouriteList/itsFavouriteControlTemplate(Clone)/itsImageSelection\n" + aShowUngroup;
+            const string aShowRows = "tree TTGUI/TTGuiInspectorAnimations/itsAnimationSlots\n";
+            const string aShowSelection = "tree TTGUI/TTGuiFavouriteList/itsFavouriteControlTemplate(Clone)/itsImageSelection\n" + aShowUngroup + aShowRows;
             string anOutput = aPlayer.Run(SceneTests.TwoLayers + "tap TTGUI/TTGuiInspectorActions/itsButtonFavouriteTrue\nframes 3\ntree TTGUI/TTGuiInspectorActions/itsButtonFavouriteFalse\n"
                 + SceneTests.BoxOnLayerArea + "tap TTGUI/TTGuiInspectorActions/itsButtonGroupNodeds\nframes 3\ntree TTGUI/TTGuiFavouriteList\n" + aShowUngroup
+                + AnimationTests.itsRecordFreeHand + aShowRows
                 + "tap TTGUI/itsPanelFavourites 50 50\nframes 3\n" + aShowSelection + "tap TTGUI/itsPanelFavourites 500 500\nframes 3\n" + aShowSelection);
             Assert.Contains("\nitsButtonFavouriteFalse (", anOutput);
             // the group holds one favourite: one control in the list, the inspector acts on the group (ungroup)
@@ -126,6 +128,8 @@ public class DeckTests
             // tapped on the panel, the favourite is selected and the inspector acts on it, a layer; empty space deselects it
             Assert.Equal(new[] { "", "(0.6, 1, 0, 1)", "[off]", "(0.5, 0.5, 0.5, 1)", "" }, Regex.Matches(anOutput, @"\n(itsImageSelection|itsButtonUngroupNodes) (\[off\] )?\([^)]*\)( color (\([^)]*\)))?")
                 .Select(theMatch => theMatch.Groups[1].Value == "itsImageSelection" ? theMatch.Groups[4].Value : theMatch.Groups[2].Value.Trim()).ToArray());
+            // the animation inspector's rows: the group's recording, none for the selected favourite, the group's again
+            Assert.Equal(new[] { 1, 0, 1 }, anOutput.Split("\nitsAnimationSlots (").Skip(1).Select(theScreen => Regex.Matches(theScreen, @"itsGuiAnimationTemplate\(Clone\)").Count).ToArray());
         }
     }
 

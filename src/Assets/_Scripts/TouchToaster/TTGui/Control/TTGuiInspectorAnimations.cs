@@ -386,8 +386,8 @@ public class TTGuiInspectorAnimations : TTGuiButton
 
     private void UpdateButtonStates()
     {
-        UpdateAnimationStates();
         UpdatePlayPauseButton();
+        UpdateAnimationStates();
         int favNodeCount = itsSceneGraph.GetFavouritesSelected().Count;
         itsUseFavourites = false;
         if (favNodeCount != 0)
